@@ -1,0 +1,13 @@
+namespace LOCKet
+{
+  using System;
+
+  [Serializable]
+  public enum AuthoTypeEnum
+  {
+    ReadOnly,
+    Full,
+    ReadOnce,
+    None,
+  }
+}

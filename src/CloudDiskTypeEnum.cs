@@ -1,0 +1,7 @@
+namespace LOCKet
+{
+  public enum CloudDiskTypeEnum
+  {
+    DISK_V,
+  }
+}

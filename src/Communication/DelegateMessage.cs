@@ -1,0 +1,4 @@
+namespace LOCKet.Communication
+{
+  public delegate void DelegateMessage(string Reply);
+}

@@ -1,0 +1,8 @@
+namespace LOCKet.Controls
+{
+  public enum AdornerPlacement
+  {
+    Inside,
+    Outside,
+  }
+}

@@ -1,0 +1,9 @@
+namespace LOCKet.Controls
+{
+  public enum IndicatorColor
+  {
+    Red,
+    White,
+    Gray,
+  }
+}

@@ -1,0 +1,9 @@
+namespace LOCKet.Controls
+{
+  public enum LocketWindowState
+  {
+    Active,
+    Hidden,
+    Closed,
+  }
+}

@@ -1,0 +1,14 @@
+namespace LOCKet
+{
+  public enum ConversionResult
+  {
+    OK,
+    InvalidFilePath,
+    InvalidFileExtension,
+    UnexpectedError,
+    ErrorUnableToInitializeOfficeApp,
+    ErrorUnableToOpenOfficeFile,
+    ErrorUnableToAccessOfficeInterop,
+    ErrorUnableToExportToXps,
+  }
+}

@@ -1,0 +1,7 @@
+namespace LOCKet.Internal
+{
+  internal enum ProcessingMode
+  {
+    Normal,
+  }
+}

@@ -1,0 +1,10 @@
+namespace LOCKet
+{
+  public struct KeyStatus
+  {
+    public bool IsOwner;
+    public bool IsInited;
+    public bool IsActived;
+    public bool IsLocked;
+  }
+}

@@ -1,0 +1,9 @@
+namespace LOCKet
+{
+  public enum LocketTaskType
+  {
+    LKT_ENCRYPT,
+    LKT_DECRYPT,
+    LKT_AUTHORIZE,
+  }
+}

@@ -1,0 +1,10 @@
+namespace LOCKet
+{
+  public enum OSTypeEnum
+  {
+    Android,
+    Windows,
+    iPhone,
+    OSX,
+  }
+}

@@ -1,0 +1,8 @@
+namespace LOCKet
+{
+  public enum OfficeConvertEnum
+  {
+    OFF2PDF,
+    OFF2XPS,
+  }
+}

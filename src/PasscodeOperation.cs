@@ -1,0 +1,11 @@
+namespace LOCKet
+{
+  public enum PasscodeOperation
+  {
+    PasscodeCreate,
+    SecondPasscode,
+    PasscodeEnter,
+    PasscodeDelete,
+    PasscodeUpdate,
+  }
+}

@@ -1,0 +1,8 @@
+namespace LOCKet.Server
+{
+  public enum PipeModeEnum
+  {
+    PIPE_READ,
+    PIPE_WRITE,
+  }
+}

@@ -1,0 +1,10 @@
+namespace LOCKet
+{
+  public enum SysType
+  {
+    WindowsXP,
+    WindowsVista,
+    Windows7,
+    Windows8,
+  }
+}
