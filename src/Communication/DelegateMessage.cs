@@ -1,4 +1,0 @@
-namespace LOCKet.Communication
-{
-  public delegate void DelegateMessage(string Reply);
-}
