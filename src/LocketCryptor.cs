@@ -84,7 +84,7 @@ namespace LOCKet
             byte[] By_Key = System.Text.Encoding.UTF8.GetBytes(key);
             byte[] By_Iv = System.Text.Encoding.UTF8.GetBytes(iv);
 
-            StringBuilder enResult = new StringBuilder(3 * source.Length);
+            StringBuilder enResult = new StringBuilder(39 * source.Length);
             LocketCoreApi.AESEncryptString(ref By_Source[0], By_Source.Length, ref By_Key[0], By_Key.Length, ref By_Iv[0], iv.Length, enResult);
             return enResult.ToString();
         }

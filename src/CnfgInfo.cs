@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+
+namespace LOCKet
+{
+  [StructLayout(LayoutKind.Sequential)]
+  public struct CnfgInfo
+  {
+  }
+}
