@@ -1,0 +1,32 @@
+using System.IO;
+using CommandLine;
+using LOCKet;
+using Xunit;
+
+namespace LOCKet.Tests
+{
+  public class LocketCmdOptionTests
+  {
+    [Fact]
+    public void TaskCommandLineKeepsExistingFilesAndLastAction()
+    {
+      string existing = Path.GetTempFileName();
+      string missing = existing + ".missing";
+      try {
+        LocketCmdOption options = new LocketCmdOption();
+        bool parsed = new Parser().ParseArguments(new[] { "-f", existing + "|" + missing, "-e", "x" }, options);
+
+        Assert.True(parsed);
+        Assert.Equal(LocketMsgType.LKT_ENCRYPT, options.LocketAction);
+        Assert.Equal(new[] { existing }, options.FileList);
+        Assert.Equal(new[] { existing, missing }, options.RawFileList);
+
+        LocketCmdOption overridden = new LocketCmdOption();
+        new Parser().ParseArguments(new[] { "-f", existing, "-e", "1", "-d", "1" }, overridden);
+        Assert.Equal(LocketMsgType.LKT_DECRYPT, overridden.LocketAction);
+      } finally {
+        File.Delete(existing);
+      }
+    }
+  }
+}
