@@ -7,6 +7,13 @@ using LOCKet.Controls;
 
 namespace LOCKet {
     public partial class LocketAlert : LocketBoardlessWindow {
+        public LocketAlert() : base("LocketAlert", true)
+        {
+            InitializeComponent();
+            KeyDown += OnKeyDown;
+            Loaded += OnLoaded;
+        }
+
         public LocketAlert(string title, string message, string oktext) :this()
         {
             LogTool.Logger.LogFunction();

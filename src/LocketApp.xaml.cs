@@ -193,7 +193,7 @@ namespace LOCKet
                     pipeClient.Send(startupContent, LocketConstant.LKT_OPEN_PIPE, 1000);
                     Thread.Sleep(500);
                 }
-                LocketWindow.ExitApp();
+                this.Shutdown();
             }
         }
 

@@ -476,7 +476,7 @@ namespace LOCKet
 
 
 
-        public LocketAuthorizationWindow()
+        public LocketAuthorizationWindow() : base("LocketAuthorizationWindow", false)
         {
             InitializeComponent();
             FriendList = new LKTObservableCollection<LocketContact>();

@@ -18,6 +18,15 @@ namespace LOCKet
 
         public bool HasValidateKey { get => _HasValidateKey; set => _HasValidateKey = value; }
 
+        public LocketKeyValidationWindow(string fileId, string fileName, LocketAuthenticationType authoType) : base("LocketKeyValidationWindow", true)
+        {
+            _fileId = fileId;
+            _fileName = fileName;
+            _authoType = authoType;
+            InitializeComponent();
+            Loaded += OnLoaded;
+        }
+
         private void Close_Button_Click(object sender, RoutedEventArgs e)
         {
             this.Close();

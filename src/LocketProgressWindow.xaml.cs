@@ -23,6 +23,15 @@ namespace LOCKet
 
         #endregion
 
+        public LocketProgresWindow() : base("LocketProgresWindow", false)
+        {
+            InitializeComponent();
+            this.m_pViewModel = new ProgressViewModel();
+            this.m_pViewModel.CompleteEvent += OnProgressStop;
+            this.m_pViewModel.CancelEvent += OnProgressCancel;
+            this.DataContext = this.m_pViewModel;
+        }
+
         #region LocketEvent
 
         public override void OnKickOut()

@@ -128,6 +128,22 @@ namespace LOCKet
 
         #endregion
 
+        public LocketShareCenter() : base("LocketShareCenter", false)
+        {
+            InitializeComponent();
+            _shareRecord = new Dictionary<string, ObservableCollection<LocketShareEvent>>();
+            _contactsIndex = new Dictionary<string, int>();
+            _mapRwLock = new ReaderWriterLock();
+            _contactopRWLock = new ReaderWriterLock();
+            _tabLockerList = new List<string>();
+            _inboxDb = new LocketInboxTable();
+            _outboxDb = new LocketOutboxTable();
+            FriendsList = new ObservableCollection<LocketContact>();
+            MessageList = new ObservableCollection<LocketShareEvent>();
+            DataContext = this;
+            Activated += OnActive;
+        }
+
         #region Server Callbacks
 
         public override void OnKickOut()

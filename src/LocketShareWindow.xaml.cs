@@ -79,7 +79,7 @@ namespace LOCKet
             }
         }
 
-        public LocketShareWindow()
+        public LocketShareWindow() : base("LocketShareWindow", false)
         {
             InitializeComponent();
             this.DataContext = this;

@@ -164,6 +164,15 @@ namespace LOCKet
         bool isFirstLogin;
         Thread countingThread;
 
+        public LocketSignInWindow() : base("LocketSignInWindow", false)
+        {
+            InitializeComponent();
+            VM = new AccountSignViewModel();
+            DataContext = VM;
+            isFirstLogin = true;
+            CommandManager.AddPreviewExecutedHandler(this, cmdNoPaste);
+        }
+
         void ClearSensitiveInfo()
         {
             VM.Password = string.Empty;

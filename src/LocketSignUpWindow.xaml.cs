@@ -55,6 +55,15 @@ namespace LOCKet
         public bool IsPasswordValid { get; set; }
         #endregion
 
+        public LocketSignUpWindow() : base("LocketSignUpWindow", false)
+        {
+            InitializeComponent();
+            viewModel = new AccountSignViewModel();
+            viewModel.NeedVaildatePhone = true;
+            DataContext = viewModel;
+            CommandManager.AddPreviewExecutedHandler(this, OnCheckPaste);
+        }
+
         #region CallBack
         private void OnCheckPaste(object sender, ExecutedRoutedEventArgs e)
         {

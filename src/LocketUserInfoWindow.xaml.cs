@@ -105,7 +105,7 @@ namespace LOCKet
 
 		private bool _isActivated = true;
 
-		public LocketUserInfoWindow()
+		public LocketUserInfoWindow() : base("LocketUserInfoWindow", false)
 		{
 			InitializeComponent();
 		}

@@ -164,9 +164,9 @@ namespace LOCKet
                 header.Add(new KeyValuePair<string, string>("x-zz-app-version",
                     LocketString.LoadLktString("IDR_LOCKET_VERSION")));
                 if (url.StartsWith("ws", StringComparison.CurrentCultureIgnoreCase))
-                    m_oWebSocket = new WebSocket(url, string.Empty, cookie, header, string.Empty, WebSocketVersion.None);
+                    m_oWebSocket = new WebSocket(url, string.Empty, cookie, header, string.Empty, string.Empty, WebSocketVersion.None);
                 else
-                    m_oWebSocket = new WebSocket("ws://" + url, string.Empty, cookie, header, string.Empty, WebSocketVersion.None);
+                    m_oWebSocket = new WebSocket("ws://" + url, string.Empty, cookie, header, string.Empty, string.Empty, WebSocketVersion.None);
                 m_oWebSocket.Opened += new EventHandler(socket_Opened);
                 m_oWebSocket.Closed += new EventHandler(socket_Closed);
                 m_oWebSocket.MessageReceived += new EventHandler<MessageReceivedEventArgs>(socket_MessageReceived);

@@ -51,6 +51,8 @@ namespace LOCKet
 		public LocketWindow()
 		{
 			InitializeComponent();
+			LocketApp.NotifyIcon = trayIcon;
+			Loaded += delegate { Hide(); Startup(); UpdateCheck(); };
 		}
 
 		private void MenuItem_DisplayUserInfo_Click(object sender, RoutedEventArgs e)

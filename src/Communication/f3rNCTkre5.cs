@@ -75,8 +75,7 @@ namespace LOCKet.Communication
                 byte[] reciveBytes = new byte[3000];
                 int i = pipeServer1.Read(reciveBytes, 0, 3000);
                 string message;
-                message = System.Text.Encoding.UTF8.GetString(reciveBytes);
-                message = message.Remove(i);
+                message = System.Text.Encoding.UTF8.GetString(reciveBytes, 0, i);
                 message = message.Replace('\0', ' ');
                 message = message.Trim();
 
@@ -101,8 +100,7 @@ namespace LOCKet.Communication
                 byte[] reciveBytes = new byte[3000];
                 int i = pipeStream.Read(reciveBytes, 0, 3000);
                 string message;
-                message = System.Text.Encoding.UTF8.GetString(reciveBytes);
-                message = message.Remove(i);
+                message = System.Text.Encoding.UTF8.GetString(reciveBytes, 0, i);
                 message = message.Replace('\0', ' ');
                 message = message.Trim();
 

@@ -130,13 +130,13 @@ namespace LOCKet.Controls
         /// <summary>
         /// 关闭窗口
         /// </summary>
-        /// <param name="isClose"></param>
-        public void Dismiss(bool isClose)
+        /// <param name="forceClose"></param>
+        public void Dismiss(bool forceClose)
         {
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
               delegate
               {
-                  if (isClose == true)
+                  if (forceClose == true)
                   {
                       if ( !m_isClosing )
                       {

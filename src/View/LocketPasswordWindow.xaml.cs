@@ -14,6 +14,11 @@ namespace LOCKet.View
     {
 		string _originalPasscode;
 
+		public LocketPasswordWindow() : base("LocketPasswordWindow", false)
+		{
+			InitializeComponent();
+		}
+
 		public static readonly DependencyProperty IsPwdsValidProperty = DependencyProperty.Register("IsPwdsValid", typeof(bool), typeof(LocketPasswordWindow));
 		public bool IsPwdsValid
 		{
