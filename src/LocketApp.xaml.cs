@@ -185,7 +185,7 @@ namespace LOCKet
                 base.StartupUri = new Uri("./view/LocketWindow.xaml", UriKind.Relative);
 
                 // Keep the startup arguments until initialization is completed
-                if (0 == this.m_objCLOInfo.FileList.Count) this.m_strWaitContent = string.Empty;
+                if (0 == this.m_objCLOInfo.FileList.Count && 0 == this.m_objCLOInfo.OptionHash.Length) this.m_strWaitContent = string.Empty;
                 else this.m_strWaitContent = startupContent;
             } else {
                 LocketAsynPipeClient pipeClient = new LocketAsynPipeClient();

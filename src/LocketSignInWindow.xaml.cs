@@ -103,6 +103,8 @@ namespace LOCKet
                         else
                         {
                             LocketCryptor.GetRSAKeyPair(VM.Password, out userPbKey, out userPvKey);
+                            LocketDataCenter.Instance.AccountInfo.UserPrivateKey = userPvKey;
+                            LocketDataCenter.Instance.AccountInfo.UserPublicKey = userPbKey;
                         }
 
                         var paras = new Dictionary<string, string>();

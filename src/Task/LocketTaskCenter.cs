@@ -235,7 +235,7 @@ namespace LOCKet.Task
             switch (actionType)
             {
                 default:
-                    taskInfo.CyphorFile = (string)task[LocketConstant.LKT_TASK_EFILE];
+                    taskInfo.CyphorFile = LocketDictionary.GetStringValue(task, LocketConstant.LKT_TASK_EFILE);
                     break;
                 case LocketMsgType.LKT_SHARE:
                     taskInfo.TaskFile = (string)task[LocketConstant.LKT_TASK_SHARES];

@@ -73,6 +73,7 @@ namespace LOCKet.View
 			if (window.HasConfirmed)
 			{
 				_originalPasscode = window.GetPasscode();
+				LocketDataCenter.Instance.Server.SetTempPasscode(_originalPasscode);
 				ShowDialog();
 			}
 			else
