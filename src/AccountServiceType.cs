@@ -4,7 +4,7 @@ namespace LOCKet
   {
     Internal,
     Standard,
-    ZENZET = 3,
+    MINELIN = 3,
     LIFETIME = 4,
   }
 }

@@ -10,9 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using LOCKet.Task;
 using LOCKet.View;
-using LOCKet.Window;
 using LOCKet.ViewModel;
-using LOCKet.View.NfController;
 using LOCKet.Files;
 using LOCKet.Model;
 using LOCKet.Controls;
@@ -487,8 +485,8 @@ namespace LOCKet
 
             //init comboItems
             this._comboItems = new LKTObservableCollection<LocketPermissionComboxItem>();
-            _comboItems.Add(new LocketPermissionComboxItem() { Text = LocketString.LoadLktString("IDR_STR_TP_FULL_PERMISSION"), Value = (int)DesktopPermissionType.LKT_DESKTOP_PERMISSION_ALL, IsActived = false });
-            _comboItems.Add(new LocketPermissionComboxItem() { Text = LocketString.LoadLktString("IDR_STR_TP_WATCH_ONLY"), Value = (int)DesktopPermissionType.LKT_DESKTOP_PERMISSION_WATCH, IsActived = false });
+            _comboItems.Add(new LocketPermissionComboxItem() { PermissionName = LocketString.LoadLktString("IDR_STR_TP_FULL_PERMISSION"), PermissionCode = (AuthoTypeEnum)DesktopPermissionType.LKT_DESKTOP_PERMISSION_ALL, IsActived = false });
+            _comboItems.Add(new LocketPermissionComboxItem() { PermissionName = LocketString.LoadLktString("IDR_STR_TP_WATCH_ONLY"), PermissionCode = (AuthoTypeEnum)DesktopPermissionType.LKT_DESKTOP_PERMISSION_WATCH, IsActived = false });
 
 
             this.DataContext = this;

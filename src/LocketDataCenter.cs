@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.CompilerServices;
-using LOCKet.Util;
 using RestSharp;
 using System.Web.Script.Serialization;
 using System.Windows.Threading;

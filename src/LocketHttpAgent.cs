@@ -12,7 +12,6 @@ using System.Threading;
 using LOCKet.Files;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
-using LOCKet.CloudDisk;
 
 
 namespace LOCKet

@@ -5,7 +5,6 @@ using System.Text;
 using System.Runtime.Serialization.Json;
 using LOCKet.Model;
 using System.Windows;
-using LOCKet.UI;
 
 namespace LOCKet
 {

@@ -16,7 +16,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using LOCKet.Agent;
 using Point = System.Windows.Point;
 using TallComponents.PDF.Rasterizer;
 using TallComponents.PDF.Rasterizer.Configuration;
@@ -102,7 +101,7 @@ namespace LOCKet
 
                 for (int pageNr = 0; pageNr < pageCount; pageNr++)
                 {
-                    Page page = document.Pages[pageNr];
+                    TallComponents.PDF.Rasterizer.Page page = document.Pages[pageNr];
 
                     // convert page to WPF fixed  page 
 
@@ -147,7 +146,7 @@ namespace LOCKet
             PdfLayer.Children.Add(bitmapImage);
 
             // A Bisque outline of the same pixel size marks the page bounds over the image.
-            Rectangle rect = new Rectangle() { Width = bitmap.PixelWidth, Height = bitmap.PixelHeight, Stroke = new SolidColorBrush(Colors.Bisque) };
+            System.Windows.Shapes.Rectangle rect = new System.Windows.Shapes.Rectangle() { Width = bitmap.PixelWidth, Height = bitmap.PixelHeight, Stroke = new SolidColorBrush(Colors.Bisque) };
             Canvas.SetLeft(rect, 0);
             Canvas.SetTop(rect, 1200 * pageNr);
             PdfLayer.Children.Add(rect);

@@ -47,6 +47,44 @@ namespace LOCKet
         }
     }
 
+    /// <summary>
+    /// Command Pattern: Execute raises Executing, runs InvokeAction and then raises Executed.
+    /// </summary>
+    public abstract class RelayCommand : IRelayCommand
+    {
+        public event EventHandler Executed;
+        public event EventHandler Executing;
+
+        protected RelayCommand() { }
+
+        /// <summary>
+        /// WPF asks CanExecute again whenever the CommandManager suggests a requery.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public virtual bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            EventHandler executing = this.Executing;
+            if (executing != null)
+                executing(this, EventArgs.Empty);
+            this.InvokeAction(parameter);
+            EventHandler executed = this.Executed;
+            if (executed != null)
+                executed(this, EventArgs.Empty);
+        }
+
+        protected abstract void InvokeAction(object parameter);
+    }
+
     public class LocketTrayMoudeLeftClickCommand : RelayCommand
     {
         /// <summary>

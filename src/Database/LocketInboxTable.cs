@@ -38,8 +38,6 @@ namespace LOCKet.Database
 
         public LocketInboxTable()
         {
-            LkHelper.ActiveQuestCounter();
-
             using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
             {
                 using (SQLiteCommand cmd = new SQLiteCommand())

@@ -33,8 +33,6 @@ namespace LOCKet.Database
 
         public LocketOutboxTable()
         {
-            LkHelper.ActiveQuestCounter();
-
             //Build Outbox Cache Table
             using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
             {

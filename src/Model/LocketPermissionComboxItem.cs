@@ -20,5 +20,12 @@ namespace LOCKet.Model
             get { return m_PermissionCode; }
             set { m_PermissionCode = value; }
         }
+        private bool m_IsActived;
+
+        public bool IsActived
+        {
+            get { return m_IsActived; }
+            set { m_IsActived = value; }
+        }
     }
 }

@@ -345,7 +345,6 @@ namespace LOCKet.Model
         private LocketFile _file;
         public LocketShareEvent()
         {
-            LOCKet.Sniffer.LocketRegistrar.SniffMe();
             _FilePathTemp = string.Empty;
             _NeedOpen = true;
             _HasComment = false;

@@ -1,0 +1,10 @@
+namespace LOCKet
+{
+  /// <summary>
+  /// Display state of the viewer window.
+  /// </summary>
+  public enum SnapState
+  {
+    Normal,
+  }
+}
