@@ -435,7 +435,7 @@ namespace LOCKet
             _hWndSource = HwndSource.FromHwnd(wih.Handle);
             // add wnd proc hook
             _hWndSource.AddHook(WndProc);
-            _hWndNextViewer = LocketApi.SetClipboardViewer(wih.Handle);
+            _hWndNextViewer = Interop.ClipboardNativeMethods.SetClipboardViewer(wih.Handle);
         }
 
         private void RemoveHook()
@@ -452,7 +452,7 @@ namespace LOCKet
 
         private void FreeHook()
         {
-            LocketApi.ChangeClipboardChain(_hWndSource.Handle, _hWndNextViewer);
+            Interop.ClipboardNativeMethods.ChangeClipboardChain(_hWndSource.Handle, _hWndNextViewer);
 
             _hWndNextViewer = IntPtr.Zero;
             _hWndSource.RemoveHook(WndProc);
@@ -528,14 +528,14 @@ namespace LOCKet
                     }
                     else if (_hWndNextViewer != IntPtr.Zero)
                     {
-                        LocketApi.SendMessage(_hWndNextViewer, msg, wParam, lParam);
+                        Interop.ClipboardNativeMethods.SendMessage(_hWndNextViewer, msg, wParam, lParam);
                     }
 
                     break;
 
                 case WM_DRAWCLIPBOARD:
                     SetClipBoardText();
-                    LocketApi.SendMessage(_hWndNextViewer, msg, wParam, lParam);
+                    Interop.ClipboardNativeMethods.SendMessage(_hWndNextViewer, msg, wParam, lParam);
                     break;
             }
 
