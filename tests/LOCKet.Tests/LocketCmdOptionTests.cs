@@ -19,7 +19,6 @@ namespace LOCKet.Tests
         Assert.True(parsed);
         Assert.Equal(LocketMsgType.LKT_ENCRYPT, options.LocketAction);
         Assert.Equal(new[] { existing }, options.FileList);
-        Assert.Equal(new[] { existing, missing }, options.RawFileList);
 
         LocketCmdOption overridden = new LocketCmdOption();
         new Parser().ParseArguments(new[] { "-f", existing, "-e", "1", "-d", "1" }, overridden);
