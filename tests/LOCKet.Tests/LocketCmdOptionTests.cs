@@ -27,5 +27,19 @@ namespace LOCKet.Tests
         File.Delete(existing);
       }
     }
+
+    [Fact]
+    public void HashTaskKeepsItsTrimmedHashAndReplyPipe()
+    {
+      LocketCmdOption options = new LocketCmdOption();
+      new Parser().ParseArguments(new[] { "-f", "missing.lkt", "-a", "1", "-h", " 0A1B2C ", "-p", " sdkPipe " }, options);
+
+      Assert.Equal(LocketMsgType.LKT_AUTHORIZE, options.LocketAction);
+      Assert.Empty(options.FileList);
+      Assert.Equal("0A1B2C", options.OptionHash);
+      Assert.True(options.NeedSharePipe());
+      Assert.Equal("sdkPipe", options.OptionPipe);
+      Assert.False(new LocketCmdOption().NeedSharePipe());
+    }
   }
 }
