@@ -68,6 +68,9 @@ namespace LOCKet
         // current doc content, for encoding
         private string _fileContent = string.Empty;
 
+        // bytes of the text file, decoded again when another encoding is chosen
+        private byte[] _fileBytes;
+
         private string _fileTitle = string.Empty;
 
         // current doc type
@@ -418,6 +421,8 @@ namespace LOCKet
         private void CreateEncodings()
         {
             EncodingsViewModel = new LocketEncodingModel();
+            // DataContext is set before the list exists; without this notice the encoding box stays empty
+            OnPropertyChanged("EncodingsViewModel");
         }
 
         #endregion
@@ -564,7 +569,8 @@ namespace LOCKet
         /// <param name="e"></param>
         private void OnClosedWindows(object sender, EventArgs e)
         {
-            RemoveHook();
+            // FreeHook was never called, so the closed window stayed in the clipboard viewer chain
+            FreeHook();
             deleteFileFromDisk(_oFilePath);
             if (File.Exists(_oFilePath))
             {
@@ -1264,7 +1270,8 @@ namespace LOCKet
                 {
                     tf = (TranslateTransform)(((TransformGroup)ImgViewer.RenderTransform).Children[2]);
                 }
-                var diff = xPoint1 - e.GetPosition(imageBorder);
+                // the drag start is taken against the shown border; imageBorder was used for the GIF too
+                var diff = xPoint1 - e.GetPosition(border);
                 tf.X = xPointImg1.X - diff.X;
                 tf.Y = xPointImg1.Y - diff.Y;
             }
@@ -1382,6 +1389,7 @@ namespace LOCKet
 
             _fPathText = _fEncording = fEncording.BodyName;
             _fileContent = File.ReadAllText(e, fEncording);
+            _fileBytes = File.ReadAllBytes(e);
 
             p.Inlines.Add(_fileContent);
 
@@ -1458,11 +1466,10 @@ namespace LOCKet
         {
             // change current encoding content
             var targetEncoding = Encoding.GetEncoding(toEn);
-            var originalEncoding = Encoding.GetEncoding(fromEn);
 
-            byte[] bytes = originalEncoding.GetBytes(_fileContent);
-            byte[] newBytes = Encoding.Convert(originalEncoding, targetEncoding, bytes);
-            string content = targetEncoding.GetString(newBytes);
+            // the file's bytes are read with the chosen encoding; converting the already decoded
+            // text from one encoding to the other gave back the same text, so the choice did nothing
+            string content = targetEncoding.GetString(_fileBytes);
 
             var para = new Paragraph();
             para.Inlines.Add(content);

@@ -72,7 +72,8 @@ namespace LOCKet.Files{
             officeFile.Add("H",DocType.TXT);
             officeFile.Add("HPP",DocType.TXT);
             officeFile.Add("HTM",DocType.TXT);
-            officeFile.Add("TML",DocType.TXT);
+            // HTML was split into "HTM" and "TML"
+            officeFile.Add("HTML",DocType.TXT);
             officeFile.Add("HXX",DocType.TXT);
             officeFile.Add("INC",DocType.TXT);
             officeFile.Add("INI",DocType.TXT);
@@ -83,8 +84,8 @@ namespace LOCKet.Files{
             officeFile.Add("LOG",DocType.TXT);
             officeFile.Add("LUA",DocType.TXT);
             officeFile.Add("M",DocType.TXT);
-            officeFile.Add("MARKDO",DocType.TXT);
-            officeFile.Add("WN",DocType.TXT);
+            // MARKDOWN was split into "MARKDO" and "WN"
+            officeFile.Add("MARKDOWN",DocType.TXT);
             officeFile.Add("MAT",DocType.TXT);
             officeFile.Add("MD",DocType.TXT);
             officeFile.Add("MDOWN",DocType.TXT);
@@ -116,7 +117,7 @@ namespace LOCKet.Files{
             officeFile.Add("V",DocType.TXT);
             officeFile.Add("B",DocType.TXT);
             officeFile.Add("XHTML",DocType.TXT);
-            officeFile.Add("XML",DocType.TXT);
+            // "XML" is not listed here: this table is looked up first, so XML came out as TXT and never reached the XML viewer
             officeFile.Add("YAML",DocType.TXT);
             officeFile.Add("YML",DocType.TXT);
         }
