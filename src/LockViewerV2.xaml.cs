@@ -421,7 +421,7 @@ namespace LOCKet
         private void CreateEncodings()
         {
             EncodingsViewModel = new LocketEncodingModel();
-            // DataContext is set before the list exists; without this notice the encoding box stays empty
+            // DataContext is set before the list exists, so the binding is told of it
             OnPropertyChanged("EncodingsViewModel");
         }
 
@@ -569,7 +569,6 @@ namespace LOCKet
         /// <param name="e"></param>
         private void OnClosedWindows(object sender, EventArgs e)
         {
-            // FreeHook was never called, so the closed window stayed in the clipboard viewer chain
             FreeHook();
             deleteFileFromDisk(_oFilePath);
             if (File.Exists(_oFilePath))
@@ -1270,7 +1269,6 @@ namespace LOCKet
                 {
                     tf = (TranslateTransform)(((TransformGroup)ImgViewer.RenderTransform).Children[2]);
                 }
-                // the drag start is taken against the shown border; imageBorder was used for the GIF too
                 var diff = xPoint1 - e.GetPosition(border);
                 tf.X = xPointImg1.X - diff.X;
                 tf.Y = xPointImg1.Y - diff.Y;
@@ -1467,8 +1465,7 @@ namespace LOCKet
             // change current encoding content
             var targetEncoding = Encoding.GetEncoding(toEn);
 
-            // the file's bytes are read with the chosen encoding; converting the already decoded
-            // text from one encoding to the other gave back the same text, so the choice did nothing
+            // the file's bytes are read again with the chosen encoding
             string content = targetEncoding.GetString(_fileBytes);
 
             var para = new Paragraph();

@@ -72,7 +72,6 @@ namespace LOCKet.Files{
             officeFile.Add("H",DocType.TXT);
             officeFile.Add("HPP",DocType.TXT);
             officeFile.Add("HTM",DocType.TXT);
-            // HTML was split into "HTM" and "TML"
             officeFile.Add("HTML",DocType.TXT);
             officeFile.Add("HXX",DocType.TXT);
             officeFile.Add("INC",DocType.TXT);
@@ -84,7 +83,6 @@ namespace LOCKet.Files{
             officeFile.Add("LOG",DocType.TXT);
             officeFile.Add("LUA",DocType.TXT);
             officeFile.Add("M",DocType.TXT);
-            // MARKDOWN was split into "MARKDO" and "WN"
             officeFile.Add("MARKDOWN",DocType.TXT);
             officeFile.Add("MAT",DocType.TXT);
             officeFile.Add("MD",DocType.TXT);
@@ -117,7 +115,6 @@ namespace LOCKet.Files{
             officeFile.Add("V",DocType.TXT);
             officeFile.Add("B",DocType.TXT);
             officeFile.Add("XHTML",DocType.TXT);
-            // "XML" is not listed here: this table is looked up first, so XML came out as TXT and never reached the XML viewer
             officeFile.Add("YAML",DocType.TXT);
             officeFile.Add("YML",DocType.TXT);
         }
