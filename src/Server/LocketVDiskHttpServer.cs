@@ -36,6 +36,13 @@ namespace LOCKet.Server
             this.UnBindVDisk();
         }
 
+        // The binding is cleared at sign-out and was read again only when this object was made,
+        // so after signing in again a bound cloud disk counted as unbound.
+        public override void OnSignedIn()
+        {
+            this.GetLocketWebDiskFromCenter();
+        }
+
         public override void OnSignedOut()
         {
             this.localCloudCookie = string.Empty;
