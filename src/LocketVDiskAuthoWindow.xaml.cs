@@ -26,12 +26,25 @@ namespace LOCKet
 
         private void OnNavigating(object sender, NavigatingCancelEventArgs e)
         {
-            if (null == e.Uri || !e.Uri.AbsoluteUri.StartsWith(LocketConstant.LKT_VDISK_APPURL, StringComparison.OrdinalIgnoreCase)) return;
+            e.Cancel = TakeAuthoCode(e.Uri);
+        }
 
-            e.Cancel = true;
-            AuthoCode = HttpUtility.ParseQueryString(e.Uri.Query)[LocketConstant.VDISK_FIELD_AUTHOCODE] ?? string.Empty;
+        /// <summary>
+        /// A redirect that the page answers reaches the callback address without a Navigating event.
+        /// </summary>
+        private void OnNavigated(object sender, NavigationEventArgs e)
+        {
+            TakeAuthoCode(e.Uri);
+        }
+
+        private bool TakeAuthoCode(Uri uri)
+        {
+            if (null == uri || !uri.AbsoluteUri.StartsWith(LocketConstant.LKT_VDISK_APPURL, StringComparison.OrdinalIgnoreCase)) return false;
+
+            AuthoCode = HttpUtility.ParseQueryString(uri.Query)[LocketConstant.VDISK_FIELD_AUTHOCODE] ?? string.Empty;
             BindSucceeded = 0 < AuthoCode.Length;
             Dismiss(true);
+            return true;
         }
 
         private void OnCancel(object sender, RoutedEventArgs e)
