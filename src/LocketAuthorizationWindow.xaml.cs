@@ -404,9 +404,7 @@ namespace LOCKet
                 }// end compare the phone number
             }
             this.IsBusy = true;
-            // The agent reads this request's argument as a dictionary of phone and invite flag; the
-            // bare phone string it was given made the agent's thread throw. An authorization needs a
-            // registered user with a public key, so no temporary user is invited here.
+            // An authorization needs a registered user with a public key, so no one is invited here.
             Dictionary<string, object> dic = new Dictionary<string, object>();
             dic.Add(LocketConstant.LKT_SERVER_FIELD_PHONE, PhoneNumber);
             dic.Add(LocketConstant.LKT_SERVER_FIELD_INVITE, false);

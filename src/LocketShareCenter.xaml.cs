@@ -896,8 +896,6 @@ namespace LOCKet
 
                     if (LocketTaskHelper.ValidateKeyIdentity(item.FileID, item.FileName, LocketAuthenticationType.LKT_AUTH))
                     {
-                        // The server wants the passcode with this request, and it was never handed
-                        // to the agent here, so the request threw unless an earlier task had set it.
                         LocketDataCenter.Instance.Server.SetTempPasscode(passcode);
 
                         LocketDataCenter.Instance.Server.CancelFileShare(item.FileID, item.PairID);

@@ -225,8 +225,6 @@ namespace LOCKet
 			ServiceDue = string.Empty;
 			VdiskName = string.Empty;
 			HasBindCloudDisk = false;
-			// Only the close button set this again, so after a sign-out the cloud disk state of
-			// the next account was never read.
 			_isActivated = true;
 		}
 	}

@@ -527,8 +527,6 @@ namespace LOCKet.Model
                 foreach (LocketContact contact in _contacts)
                 {
                     string relatedKey = LocketCryptor.RSAEncryptFilekeyWithPublicKey(_file.RawFileKey, contact.PublicKey);
-                    // The pair id sent was ShareID, which a new share never has; the share center
-                    // keeps this share under PairID and cancels it by PairID.
                     bool succeeded = LocketDataCenter.Instance.Server.ShareFile(FileID,
                     contact.FriendId, relatedKey, this.AuthoType, Comment, AccessCode, CopyRef, PairID);
                     if (succeeded)

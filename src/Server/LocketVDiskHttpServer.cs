@@ -36,8 +36,7 @@ namespace LOCKet.Server
             this.UnBindVDisk();
         }
 
-        // The binding is cleared at sign-out and was read again only when this object was made,
-        // so after signing in again a bound cloud disk counted as unbound.
+        // The binding is cleared at sign-out and read again at sign-in.
         public override void OnSignedIn()
         {
             this.GetLocketWebDiskFromCenter();
