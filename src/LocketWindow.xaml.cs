@@ -52,7 +52,7 @@ namespace LOCKet
 		{
 			InitializeComponent();
 			LocketApp.NotifyIcon = trayIcon;
-			Loaded += delegate { Hide(); Startup(); UpdateCheck(); };
+			Loaded += delegate { Hide(); Startup(); };
 		}
 
 		private void MenuItem_DisplayUserInfo_Click(object sender, RoutedEventArgs e)
