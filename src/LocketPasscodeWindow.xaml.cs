@@ -107,7 +107,7 @@ namespace LOCKet
             if (Request_Type.REQ_MODIFY_PASSCODE == type) {
                 account.UpdateAccFromPwd2Device(_currentPasscode);
                 account.UpdateAccFromDevice2Passcode(_passcode);
-            } else if (account.IsDevEncryptedPv) {
+            } else if (Request_Type.REQ_VERIFY_PASSCODE == type && account.IsDevEncryptedPv) {
                 account.UpdateAccFromDevice2Passcode(_passcode);
             }
             account.UpdatePsdCount(5);

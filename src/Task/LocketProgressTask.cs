@@ -435,11 +435,11 @@ namespace LOCKet.Task
           {
             lktInfo.FileType = LocketDataCenter.Instance.FileTypeInfo.GetDocType(lktInfo.DeFilePath);
             bool flag1 = false;
-            if (!lktInfo.IsMine && DocType.NONE != lktInfo.FileType && (AuthoTypeEnum.ReadOnce == lktInfo.AuthoType || AuthoTypeEnum.ReadOnly == lktInfo.AuthoType))
+            if (!lktInfo.IsMine && DocType.NONE != lktInfo.FileType && DocType.OFFICE >= lktInfo.FileType && (AuthoTypeEnum.ReadOnce == lktInfo.AuthoType || AuthoTypeEnum.ReadOnly == lktInfo.AuthoType))
               flag1 = true;
             if (!flag1)
             {
-              if (!lktInfo.IsMine && DocType.NONE == lktInfo.FileType && (AuthoTypeEnum.ReadOnce == lktInfo.AuthoType || AuthoTypeEnum.ReadOnly == lktInfo.AuthoType))
+              if (!lktInfo.IsMine && (DocType.NONE == lktInfo.FileType || DocType.OFFICE < lktInfo.FileType) && (AuthoTypeEnum.ReadOnce == lktInfo.AuthoType || AuthoTypeEnum.ReadOnly == lktInfo.AuthoType))
                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_FILE, LocketString.LoadLktString("IDR_STR_PROMOT_FILE_NOT_SUPPORT"));
               else
                 new LocketEditor().Open(lktInfo.DeFilePath, lktInfo.EnFilePath, lktInfo.FileId, true);
