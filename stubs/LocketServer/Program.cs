@@ -169,7 +169,7 @@ Dictionary<string, object?> UserJson(User u, bool withKeys)
         ["pv1_status"] = u.Pv1Status, ["zcode"] = u.Zcode != null, ["status"] = u.Status,
         ["service_type"] = u.ServiceType, ["usekey"] = u.UseKey, ["service_due"] = u.ServiceDue,
     };
-    if (withKeys && u.Pv1Status) { d["pk"] = u.Pk; d["pv"] = u.Pv; }
+    if (withKeys && (u.Pv1Status || u.Pv != "")) { d["pk"] = u.Pk; d["pv"] = u.Pv; }
     return d;
 }
 
@@ -298,6 +298,7 @@ api.MapPost("/users/sign_up", async (HttpContext c) =>
         Trust(u, deviceId, c);
         Bind(c, u, deviceId);
         Console.WriteLine($"[user] {phone} signed up as {u.Id} ({username})");
+        if (!u.Pv1Status && u.Pv != "") return Json(new { id = u.Id, username = u.Username, phone = u.Phone, pk = u.Pk, pv = u.Pv });
         return Json(new { id = u.Id, username = u.Username, phone = u.Phone });
     });
 });
@@ -375,7 +376,8 @@ api.MapGet("/users/basic_info", (HttpContext c) => Dev(c, false, (s, u) =>
     var found = store.UserByPhone(phone);
     if (found == null && Query(c, "toInvite") == "1" && ValidPhone(phone))
     {
-        found = new User { Id = Signing.NewId(12), Phone = phone, Username = phone, IsTemp = true, Created = Store.Now() };
+        var (pk, pv) = Signing.InviteKeys();
+        found = new User { Id = Signing.NewId(12), Phone = phone, Username = phone, IsTemp = true, Created = Store.Now(), Pk = pk, Pv = pv };
         store.S.Users[found.Id] = found;
         u.Contacts.Add(found.Id);
         Console.WriteLine($"[user] {u.Phone} invited {phone} (temporary user {found.Id})");

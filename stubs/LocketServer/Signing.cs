@@ -69,6 +69,22 @@ public static class Signing
         return Convert.ToHexStringLower(cipher);
     }
 
+    /// <summary>
+    /// An invited user's RSA-1024 key pair, held until the user signs up. Pk: upper-hex PKCS#1 RSAPublicKey
+    /// DER. Pv: hex of AES-256-CBC (PKCS#7) over the PKCS#1 RSAPrivateKey DER, IV = ASCII "FEDCBA9876543210",
+    /// followed by the hex of the random 32-byte key.
+    /// </summary>
+    public static (string Pk, string Pv) InviteKeys()
+    {
+        using var rsa = RSA.Create(1024);
+        using var aes = Aes.Create();
+        aes.Key = RandomNumberGenerator.GetBytes(32);
+        var der = rsa.ExportRSAPrivateKey();
+        var cipher = aes.EncryptCbc(der, Encoding.ASCII.GetBytes("FEDCBA9876543210"), PaddingMode.PKCS7);
+        CryptographicOperations.ZeroMemory(der);
+        return (Convert.ToHexString(rsa.ExportRSAPublicKey()), Convert.ToHexString(cipher) + Convert.ToHexString(aes.Key));
+    }
+
     /// <summary>True when the client's version (e.g. "1.4.3") wants encrypted websocket frames.</summary>
     public static bool WantsEncryptedFrames(string? version) =>
         !int.TryParse((version ?? "").Replace(".", ""), out var v) || v > 106;

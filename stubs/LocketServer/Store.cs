@@ -10,7 +10,7 @@ public sealed class User
     public string Username { get; set; } = "";
     public string Pwd { get; set; } = "";            // lower-hex sha1 of the password, as the client sends it
     public string Pk { get; set; } = "";
-    public string Pv { get; set; } = "";             // password-wrapped private key, opaque
+    public string Pv { get; set; } = "";             // password-wrapped private key, opaque; an invited user's key pair (Signing.InviteKeys) while pv1_status is false
     public bool Pv1Status { get; set; }
     public string? Zcode { get; set; }               // sha1 of the passcode, null until one is created
     public bool Status { get; set; } = true;
