@@ -82,10 +82,12 @@ namespace LOCKet.View
 
 		private void Change()
 		{
+			var oldPwd = Dispatcher.Invoke(() => pwd1.Password);
+			var newPwd = Dispatcher.Invoke(() => pwd2.Password);
 			var oldPrv = LocketCryptor.DecrytpUsrPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, _originalPasscode);
-			var encPrv = LocketCryptor.EncryptUserPrivateKey(oldPrv, pwd2.Password);
-			var newPrv = LocketCryptor.DecrytpUsrPrivateKey(encPrv, pwd2.Password);
-			var retStatus = LocketDataCenter.Instance.Server.ResetPasssword(LocketCryptor.GetStrSHA1(pwd1.Password), LocketCryptor.GetStrSHA1(pwd2.Password), encPrv);
+			var encPrv = LocketCryptor.EncryptUserPrivateKey(oldPrv, newPwd);
+			var newPrv = LocketCryptor.DecrytpUsrPrivateKey(encPrv, newPwd);
+			var retStatus = LocketDataCenter.Instance.Server.ResetPasssword(LocketCryptor.GetStrSHA1(oldPwd), LocketCryptor.GetStrSHA1(newPwd), encPrv);
 			switch (retStatus)
 			{
 				case HttpStatusCode.NoContent:
