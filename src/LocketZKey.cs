@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 using System;
+using System.Threading;
 
 namespace LOCKet
 {
@@ -45,15 +46,19 @@ namespace LOCKet
             }
         }
 
+        private int m_comThreadId;
+
         public LocketZKey()
         {
             KeyID = null;
             CoInitialize(IntPtr.Zero);
+            m_comThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 
         ~LocketZKey()
         {
-            CoUninitialize();
+            // COM is counted per thread: only the thread that initialized it may uninitialize it
+            if (Thread.CurrentThread.ManagedThreadId == m_comThreadId) CoUninitialize();
         }
 
         public string GetKeyID()
