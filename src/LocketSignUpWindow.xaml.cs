@@ -183,7 +183,7 @@ namespace LOCKet
             {
                 SendDesktopMsg(LocketMsgType.LKT_GET_PHONE_CODE, LocketString.LoadLktString("IDR_STR_ERROR_BAD_PHONE"));
             }
-            else
+            else if ((int)code >= 200 && (int)code < 300)
                 StartSendCode();
         }
         private void ThreadCountSending()
