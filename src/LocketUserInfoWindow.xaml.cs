@@ -43,8 +43,7 @@ namespace LOCKet
 				_userName = value;
 				OnPropertyChanged("UserName");
 
-				if (_userName.Length > 1)
-					NameCap = _userName.Substring(0, 1).ToUpper();
+				NameCap = string.IsNullOrEmpty(_userName) ? string.Empty : _userName.Substring(0, 1).ToUpper();
 			}
 		}
 
