@@ -350,6 +350,7 @@ namespace LOCKet.Files
             }
 
             string bkTempFilePath = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
+            bool destinationDeleted = false;
 
             try
             {
@@ -358,6 +359,7 @@ namespace LOCKet.Files
                     // Back up the existing file, then overwrite it
                     System.IO.File.Copy(destinationPath, bkTempFilePath, true);
                     System.IO.File.Delete(destinationPath);
+                    destinationDeleted = true;
                     System.IO.File.Copy(sourcePath, destinationPath, true);
                 }
                 else
@@ -366,7 +368,7 @@ namespace LOCKet.Files
             catch (System.Exception)
             {
                 fileStatus = FileActionStatusEnum.F_ERROR;
-                if (true == couldOverwrite && System.IO.File.Exists(destinationPath))
+                if (destinationDeleted)
                     System.IO.File.Copy(bkTempFilePath, destinationPath, true);
             }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using LOCKet;
 using LOCKet.Files;
+using LOCKet.Task;
 using Xunit;
 
 namespace LOCKet.Tests
@@ -52,6 +53,28 @@ namespace LOCKet.Tests
       } finally {
         Directory.Delete(folder, true);
       }
+    }
+
+    [Fact]
+    public void OverwriteThatFailsKeepsTheEncryptedFile()
+    {
+      string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+      Directory.CreateDirectory(folder);
+      try {
+        string lkt = Path.Combine(folder, "report.docx.lkt");
+        File.WriteAllText(lkt, "encrypted");
+        Assert.Equal(FileActionStatusEnum.F_ERROR, LocketFile.SafeCopyFile(Path.Combine(folder, "gone.tmp"), lkt, true));
+        Assert.Equal("encrypted", File.ReadAllText(lkt));
+      } finally {
+        Directory.Delete(folder, true);
+      }
+    }
+
+    [Fact]
+    public void OpenedFileTypeFollowsTheExtension()
+    {
+      FileTypeReference types = new FileTypeReference();
+      Assert.Equal(DocType.TXT, types.GetDocType("page.html.lkt"));
     }
   }
 }
