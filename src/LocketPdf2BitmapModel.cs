@@ -77,6 +77,8 @@ namespace LOCKet
             // Existing page images are removed here, on the calling thread, which must be the
             // thread that owns the canvas.
             PdfLayer.Children.Clear();
+            CanvasHeight = 0;
+            CanvasWidth = 0;
             _work = new Thread(() => InBackgroundHandleNewPdf(pdfPath, e, 800, 1200, 80));
             // STA is required because FixedPage and RenderTargetBitmap are WPF objects that must
             // be created on a single-threaded apartment thread.
@@ -92,14 +94,15 @@ namespace LOCKet
                 // The page count is capped by the last argument, which OpenPdfBitmap passes as 80,
                 // so at most 80 pages are rendered.
                 int pageCount = Math.Min(document.Pages.Count, dpi);
-                // Both sizes are set only while they are still zero, so they keep the values from
-                // the first document; for 3 pages the height is 3600, one 1200-unit slot per page.
+                // Both sizes are set only while they are still zero, as OpenPdfBitmap leaves them for
+                // each document; for 3 pages the height is 3600, one 1200-unit slot per page.
                 if ((0 == CanvasHeight) && (pageCount > 0))
                     CanvasHeight = 1200 * pageCount;
                 if ((0 == CanvasWidth) && (pageCount > 0))
                     CanvasWidth = document.Pages[0].Width;
 
-                for (int pageNr = 0; pageNr < pageCount; pageNr++)
+                // A thread that is no longer _work belongs to a document since replaced, so it stops.
+                for (int pageNr = 0; pageNr < pageCount && _work == Thread.CurrentThread; pageNr++)
                 {
                     TallComponents.PDF.Rasterizer.Page page = document.Pages[pageNr];
 
@@ -127,19 +130,22 @@ namespace LOCKet
                     GUIThreadDelegate updateUI_delegate = BitmapUIThreadTask;
                     // BeginInvoke queues the placement at Background priority without waiting, so
                     // rendering continues while the UI adds earlier pages.
-                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, updateUI_delegate, bitmap, pageNr, progess);
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, updateUI_delegate, bitmap, pageNr, progess, Thread.CurrentThread);
                 }
             }
         }
 
-        private delegate void GUIThreadDelegate(RenderTargetBitmap bitmap, int pageNr, int progress);
+        private delegate void GUIThreadDelegate(RenderTargetBitmap bitmap, int pageNr, int progress, Thread work);
         
         /// <summary>
         /// Runs on the UI thread and places the bitmap unscaled at a top of 1200 times the page
-        /// index, for example 2400 for index 2, matching the 1200-pixel bitmap height.
+        /// index, for example 2400 for index 2, matching the 1200-pixel bitmap height. A page
+        /// queued by the thread of a document since replaced is dropped.
         /// </summary>
-        public void BitmapUIThreadTask(RenderTargetBitmap bitmap, int pageNr, int progress)
+        public void BitmapUIThreadTask(RenderTargetBitmap bitmap, int pageNr, int progress, Thread work)
         {
+            if (work != _work)
+                return;
             Image bitmapImage = new Image { Source = bitmap, Stretch = Stretch.None };
             Canvas.SetLeft(bitmapImage, 0);
             Canvas.SetTop(bitmapImage, 1200 * pageNr);
