@@ -468,7 +468,7 @@ namespace LOCKet
         /// </summary>
         private void SetClipBoardText()
         {
-            string clpObj;
+            string clpObj = null;
             if (Clipboard.ContainsText())
             {
                 clpObj = Clipboard.GetText();
@@ -497,9 +497,11 @@ namespace LOCKet
                     "The type of the data in the clipboard is not supported by this sample.";
             }
 
-            if (IsActive)
+            // the notice text set here raises this change notice again, so it is not set twice
+            string noCopy = LocketString.LoadLktString("IDR_STR_PROMOT_NO_COPY");
+            if (IsActive && noCopy != clpObj)
             {
-                Clipboard.SetText(LocketString.LoadLktString("IDR_STR_PROMOT_NO_COPY"));
+                Clipboard.SetText(noCopy);
             }
         }
 
@@ -571,6 +573,9 @@ namespace LOCKet
         {
             FreeHook();
             deleteFileFromDisk(_oFilePath);
+            // an animated image is shown from a renamed copy
+            if (File.Exists(DifImageUrl))
+                LocketFile.RemoveFile(DifImageUrl);
             if (File.Exists(_oFilePath))
             {
                 try
@@ -899,7 +904,9 @@ namespace LOCKet
                 {
                     if (curPage <= TotalPages && curPage > 0)
                     {
-
+                        // pages are converted as they are reached, so those up to the typed one are added first
+                        while (xpsSeqDoc.References.Count < curPage)
+                            GetMorePdfPage();
                         PdfViewer.GoToPage(curPage);
                     }
                 }
@@ -1029,10 +1036,11 @@ namespace LOCKet
             var renderSettings = new RenderSettings();
             renderSettings.TextSettings.ResolveFont += TextSettings_ResolveFont;
 
-            var currentPage = CurrentDocPage;
-            var toPage = Math.Min(CurrentDocPage + 1, TotalPages);
+            // each reference holds one converted page, so the next page follows the last one converted
+            var currentPage = xpsSeqDoc.References.Count;
+            var toPage = Math.Min(currentPage + 1, TotalPages);
 
-            if (toPage > CurrentDocPage)
+            if (toPage > currentPage)
             {
                 var xpsDocument = document.ConvertToWpf(renderSettings, new ConvertToWpfOptions(), currentPage, toPage, new Summary());
 
@@ -1177,7 +1185,8 @@ namespace LOCKet
             if (string.IsNullOrEmpty(DifImageUrl))
                 DifImageUrl = e;
 
-            gifimageViewer.SetBitMap(new System.Drawing.Bitmap(DifImageUrl));
+            // read through memory, so the bitmap does not hold the copy open until close deletes it
+            gifimageViewer.SetBitMap(new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(DifImageUrl))));
             gifimageViewer.StartAnimate();
         }
 
