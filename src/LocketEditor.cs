@@ -126,6 +126,7 @@ namespace LOCKet
                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_GENERAL, msg);
 
                 Process.Start("rundll32.exe", String.Format("shell32.dll,OpenAs_RunDLL \"{0}\"", m_pluginPath));
+                process.Dispose();
                 return;
             }
 
@@ -197,6 +198,7 @@ namespace LOCKet
                 if (File.Exists(m_pluginPath))
                     File.SetAttributes(m_pluginPath, FileAttributes.ReadOnly | FileAttributes.Hidden);
             }
+            process.Dispose();
         }
 
         private void FileSysEvent(LKT_FILE_STATUS e)
