@@ -1036,7 +1036,7 @@ namespace LOCKet
                 string strVallist = GetCheckValue(reqMethord, reqResponse);
                 strResp = reqResponse.Headers[ "Authorization"];
                 strResp = strResp.Replace("LOCKet", "").Trim().ToLower();
-                bret = (strResp == strVallist) ;
+                bret = !string.IsNullOrEmpty(strVallist) && (strResp == strVallist) ;
             }
             catch
             {
@@ -1121,7 +1121,7 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb)
 			{
-                ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
 				return dRetCode;
 			}
 			reqStream.Write ( content );
@@ -1167,7 +1167,14 @@ namespace LOCKet
 			{
 				StreamWriter reqStream = null;
 
-				reqStream = new StreamWriter ( request.GetRequestStream () );
+				try{
+					reqStream = new StreamWriter ( request.GetRequestStream () );
+				}
+				catch ( WebException exWeb)
+				{
+					dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+					return dRetCode;
+				}
 				reqStream.Write ( content );
 				reqStream.Flush ();
 				reqStream.Close (); 
@@ -1206,7 +1213,14 @@ namespace LOCKet
 			HttpWebRequest request = GetHttpWebRequest( reqMethord, deleteUrl ) as HttpWebRequest;
 			request.Method = "DELETE";
 			StreamWriter reqStream = null; 
-			reqStream = new StreamWriter( request.GetRequestStream () );
+			try{
+				reqStream = new StreamWriter( request.GetRequestStream () );
+			}
+			catch ( WebException exWeb)
+			{
+                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+				return dRetCode;
+			}
 			reqStream.Write ( content );
 			reqStream.Flush ();
 			reqStream.Close ();  
@@ -1296,6 +1310,7 @@ namespace LOCKet
                             break;
                         }
                 }
+                exWeb.Response.Close();
             }
             else
             {

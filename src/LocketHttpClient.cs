@@ -296,7 +296,7 @@ namespace LOCKet
                 var sAuth = ComputeResponseSignature(e, o);
                 sRet = o.Headers["Authorization"];
                 sRet = sRet.Replace("LOCKet", "").Trim().ToLower();
-                bRet = (sRet == sAuth);
+                bRet = !string.IsNullOrEmpty(sAuth) && (sRet == sAuth);
                 
             }
             catch (Exception)
