@@ -20,6 +20,7 @@ namespace LOCKet
 
         public override void OnSignedIn()
         {
+            m_bSignedOut = false;
             CreateSocket();
         }
 
@@ -163,6 +164,13 @@ namespace LOCKet
                 List<KeyValuePair<string, string>> header = new List<KeyValuePair<string, string>>();
                 header.Add(new KeyValuePair<string, string>("x-zz-app-version",
                     LocketString.LoadLktString("IDR_LOCKET_VERSION")));
+                if (null != m_oWebSocket)
+                {
+                    m_oWebSocket.Opened -= socket_Opened;
+                    m_oWebSocket.Closed -= socket_Closed;
+                    m_oWebSocket.MessageReceived -= socket_MessageReceived;
+                    m_oWebSocket.Dispose();
+                }
                 if (url.StartsWith("ws", StringComparison.CurrentCultureIgnoreCase))
                     m_oWebSocket = new WebSocket(url, string.Empty, cookie, header, string.Empty, string.Empty, WebSocketVersion.None);
                 else
