@@ -70,7 +70,7 @@ namespace LOCKet
             Dictionary<string, T> jsonDic = new Dictionary<string, T>();
             // Blank or unparseable JSON yields a new empty dictionary. The receiving dictionary is
             // never read or changed; it only fixes T.
-            if (!string.IsNullOrEmpty(json.Trim()))
+            if (!string.IsNullOrWhiteSpace(json))
             {
                 try
                 {
