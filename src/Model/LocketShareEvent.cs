@@ -450,7 +450,7 @@ namespace LOCKet.Model
                 WebClientObj.UploadFileCompleted += new UploadFileCompletedEventHandler(CompletedUploadFile);
                 WebClientObj.UploadFileAsync(new Uri(url), "PUT", FilePath, outTable);
             }
-            else IsCanceled = false;
+            else { IsTransforming = IsUploading = IsCanceled = false; }
 
         }
 
@@ -599,6 +599,13 @@ namespace LOCKet.Model
             if (IsCanceled || e.Cancelled)
             {
                 IsCanceled = false;
+                return;
+            }
+            if (null != e.Error)
+            {
+                IsDownloading = IsTransforming = false;
+                this.FileProgSize = 0;
+                LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_GENERAL, LocketString.LoadLktString("IDR_STR_PROMOT_VDISK_ERROR"));
                 return;
             }
             LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_DOWNLOAD,
