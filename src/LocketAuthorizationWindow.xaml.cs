@@ -88,8 +88,8 @@ namespace LOCKet
             get { return _friendList; }
             set
             {
-                this.OnPropertyChanged("FriendList");
                 this._friendList = value;
+                this.OnPropertyChanged("FriendList");
             }
         }
 
@@ -98,8 +98,8 @@ namespace LOCKet
             get { return _comboItems; }
             set
             {
-                this.OnPropertyChanged("ComboItems");
                 this._comboItems = value;
+                this.OnPropertyChanged("ComboItems");
             }
         }
 
@@ -217,6 +217,7 @@ namespace LOCKet
 
         private void RequestAuthorizationDetailsBgCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            Request_WorkerCompleted(sender, e);
         }
         private void Request_WorkerReport(object sender, ProgressChangedEventArgs e)
         {
@@ -347,6 +348,9 @@ namespace LOCKet
 
         private void Request_WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (null == e.Error) return;
+            LocketNotification.Instance.SetErrorMsg(LocketMsgType.LKT_NETWORK_NOT_AVAILABLE);
+            TaskExit(LocketMsgType.LKT_NETWORK_NOT_AVAILABLE);
         }
 
 
