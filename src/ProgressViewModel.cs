@@ -275,7 +275,8 @@ namespace LOCKet
 
         public void DisableCancel(object sender, EventArgs arg)
         {
-            EnabledHandler(sender, arg);
+            if (null != EnabledHandler)
+                EnabledHandler(sender, arg);
         }
 
     }

@@ -32,6 +32,12 @@ namespace LOCKet.Tests
     }
 
     [Fact]
+    public void ProgressCancelCanBeDisabledBeforeTheWindowListens()
+    {
+      new ProgressViewModel().Cancel.DisableCancel(null, System.EventArgs.Empty);
+    }
+
+    [Fact]
     public void EncryptedAndDecryptedNamesFollowTheOriginalName()
     {
       string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
