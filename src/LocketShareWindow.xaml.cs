@@ -49,25 +49,25 @@ namespace LOCKet
             get { return this.contacts;}
             set 
             {
-                this.OnPropertyChanged("Contacts");
                 this.contacts = value;
+                this.OnPropertyChanged("Contacts");
             }
         }
 
         public string Comment
         {
             get { return this.comments; }
-            set { this.OnPropertyChanged("Comment"); this.comments = value; }
+            set { this.comments = value; this.OnPropertyChanged("Comment"); }
         }
         public bool NeedBindCloud
         {
             get { return this.needBindCloud; }
-            set { this.OnPropertyChanged("NeedBindCloud"); this.needBindCloud = value; }
+            set { this.needBindCloud = value; this.OnPropertyChanged("NeedBindCloud"); }
         }
         public bool HasSelected
         {
             get { return this.hasSelected; }
-            set { this.OnPropertyChanged("HasSelected"); this.hasSelected = value; }
+            set { this.hasSelected = value; this.OnPropertyChanged("HasSelected"); }
         }
         public string FileName
         {
@@ -249,12 +249,16 @@ namespace LOCKet
                         foreach (LocketContact c in friends)
                         {
                             if (c.FriendId == friendId)
+                            {
                                 friends.Remove(c);
-                            break;
+                                c.IsSelected = false;
+                                break;
+                            }
                         }
                     }
                 }
             }
+            isExisting = 0 == friends.Count;
             return isExisting;
         }
 
