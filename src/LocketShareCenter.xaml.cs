@@ -176,7 +176,7 @@ namespace LOCKet
             {
                 Name = item.ContactName,
                 
-                Capital = item.ContactName.Substring(0, 1).ToUpper(),
+                Capital = item.ContactName.PadRight(1).Substring(0, 1).ToUpper(),
 
                 FileName = item.FileName,
 
@@ -306,7 +306,7 @@ namespace LOCKet
                 foreach (LocketShareEvent item in tempList)
                     _shareRecord[owner].Add(item);
 
-                if (null != SelectedFriend)
+                if (null != SelectedFriend && SelectedFriend.FriendId == owner)
                     MessageList = _shareRecord[owner];
 
                 if (LocketDataCenter.Instance.AccountInfo.UserID == owner)
@@ -453,7 +453,7 @@ namespace LOCKet
                                 {
                                     Name = item.GetStringValue(LocketConstant.LKT_SERVER_FIELD_CONTACT),
 
-                                    Capital = item.GetStringValue(LocketConstant.LKT_SERVER_FIELD_CONTACT).Substring(0, 1).ToUpper(),
+                                    Capital = item.GetStringValue(LocketConstant.LKT_SERVER_FIELD_CONTACT).PadRight(1).Substring(0, 1).ToUpper(),
 
                                     FileName = item.GetStringValue(LocketConstant.LKT_SERVER_FIELD_FNAME),
 
@@ -478,7 +478,10 @@ namespace LOCKet
                             AddNewFriends(temp);
                         }
                     }
-                    catch { }
+                    catch
+                    {
+                        SendDesktopMsg(LocketMsgType.LKT_NETWORK_NOT_AVAILABLE, LocketString.LoadLktString("IDR_STR_ERROR_SERVER"));
+                    }
 
                     System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
                     {
