@@ -73,6 +73,9 @@ namespace LOCKet
             isClosing = false;
             InitializeComponent();
             Hardcodet.Wpf.TaskbarNotification.TaskbarIcon.AddBalloonClosingHandler(this, OnBalloonClosing);
+            BalloonText = msg.MsgDetail;
+            Title = msg.Contact;
+            NotifyMsgType = msg.EventType;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnBalloonClosing(object sender, System.Windows.RoutedEventArgs e)

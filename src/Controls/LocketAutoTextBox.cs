@@ -36,8 +36,8 @@ namespace LOCKet.Controls
         private ObservableCollection<LocketAutoCompleteEntry> _itemsSource;
         private System.Timers.Timer _timer;
         /// <summary>
-        /// One-shot flag, set just before the code itself writes to the text box, so that the
-        /// following TextChanged is swallowed and cleared instead of reopening the list.
+        /// One-shot flag, set just before the code itself writes new text to the text box, so that
+        /// the following TextChanged is swallowed and cleared instead of reopening the list.
         /// </summary>
         private bool _bTextChanged = false;
         /// <summary>
@@ -85,7 +85,7 @@ namespace LOCKet.Controls
 
             set
             {
-                _bTextChanged = true;
+                _bTextChanged = _txtBox.Text != (value ?? string.Empty);
                 _txtBox.Text = value;
             }
         }

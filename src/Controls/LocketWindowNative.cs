@@ -1,8 +1,9 @@
 /*
- * Brings a WPF window to the front after showing it. Show and ShowModel display the window and
- * then call Max. Max briefly attaches the foreground window's thread input to the target window's
- * thread so that the z-order change is accepted, raises the window and detaches again. It then
- * restores the window if it is minimized and activates it.
+ * Brings a WPF window to the front after showing it. Show displays the window and then calls Max;
+ * ShowModel queues Max to run once the dialog is up and then shows the dialog. Max briefly
+ * attaches the foreground window's thread input to the target window's thread so that the
+ * z-order change is accepted, raises the window and detaches again. It then restores the window
+ * if it is minimized and activates it.
  */
 using System;
 using System.Windows;
@@ -52,8 +53,8 @@ namespace LOCKet.Controls
         /// <param name="window"></param>
         public void ShowModel(Window window)
         {
+            window.Dispatcher.BeginInvoke(new Action(() => Max(window)));
             window.ShowDialog();
-            Max(window);
         }
 
         /// <summary>

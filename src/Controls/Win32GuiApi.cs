@@ -16,7 +16,7 @@ namespace LOCKet.Controls
     /// </summary>
     public class Win32GuiApi
     {
-        public const long WS_CAPTION = 0x000C0000L;
+        public const long WS_CAPTION = 0x00C00000L;
 
         // 扩展窗口风格 
         public const long WS_EX_LAYERED = 0x00080000L;
@@ -69,7 +69,7 @@ namespace LOCKet.Controls
                                    );
 
         [DllImport("gdi32.dll")]
-        public static extern IntPtr CreatePolygonRgn(Point[] lppt, int cPoints, int fnPolyFillMode);
+        public static extern IntPtr CreatePolygonRgn(System.Drawing.Point[] lppt, int cPoints, int fnPolyFillMode);
 
         /// <summary>
         /// hrgnDest must already be a region handle, and it is overwritten with the combination of
