@@ -16,8 +16,8 @@ namespace LOCKet.Task
         private Dictionary<string, TaskInfoStruc> _dicTask;
         private List<string> _usingTasks;
         private Dictionary<string, int> _joinCount;
-        private static ReaderWriterLock _joinLocker;
-        private static ReaderWriterLock _taskLocker;
+        private ReaderWriterLock _joinLocker;
+        private ReaderWriterLock _taskLocker;
         private Thread _workThread;
         private bool _stopChecking;
         private Dictionary<string, bool> _dicPasscodeTime;
@@ -253,11 +253,15 @@ namespace LOCKet.Task
             if(!isExisted)
             {
                 _taskLocker.AcquireWriterLock(3600000);
-                Trace.Write("LOCKET - ADD PARSED TASK:" + fileName);
-                _dicTask.Add(fileName, taskInfo);
+                isExisted = _dicTask.ContainsKey(fileName);
+                if (!isExisted)
+                {
+                    Trace.Write("LOCKET - ADD PARSED TASK:" + fileName);
+                    _dicTask.Add(fileName, taskInfo);
+                }
                 _taskLocker.ReleaseWriterLock();
 
-                IncreaseJoinCount(taskInfo.TaskId);
+                if (!isExisted) IncreaseJoinCount(taskInfo.TaskId);
             }
         }
 
@@ -265,6 +269,7 @@ namespace LOCKet.Task
         {
             TaskInfoStruc taskInfo = new TaskInfoStruc();
             string taskFileKey = null;
+            _taskLocker.AcquireReaderLock(3600000);
             foreach (KeyValuePair<string, TaskInfoStruc> pair in _dicTask)
             {
                 taskInfo = pair.Value;
@@ -275,6 +280,7 @@ namespace LOCKet.Task
                 }
                 Trace.Write("LOCKET - LAUNCH NEW TASK: " + taskInfo.TaskId.ToString());
             }
+            _taskLocker.ReleaseReaderLock();
            
             return taskInfo;
         }
@@ -451,6 +457,7 @@ namespace LOCKet.Task
             string updatorName = Path.Combine(Path.GetTempPath(), "LOCKetInstaller.exe");
             client.DownloadFileCompleted += (sender, e) =>
             {
+                if (null != e.Error || e.Cancelled) return;
                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_APP_UPDATE, LocketString.LoadLktString("IDR_STR_PROMOT_START_UPDATE"));
                 try
                 {
@@ -465,7 +472,7 @@ namespace LOCKet.Task
 
                 }
             };
-            var uri = new Uri("http://www.minelin.example/download/LOCKetInstaller.exe");
+            var uri = new Uri("https://www.minelin.example/download/LOCKetInstaller.exe");
             client.DownloadFileAsync(uri, updatorName);
         }
 
