@@ -36,7 +36,6 @@ namespace LOCKet.Communication
                     pipeServer1.Close();
                 else
                 {
-                    pipeServer1.EndWaitForConnection(null);
                     pipeServer1.Close();
                 }
             };
@@ -58,7 +57,7 @@ namespace LOCKet.Communication
         public void Listen(string pipeName)
         {
                 _pipeName = pipeName;
-                Thread aThread = new Thread(BeginListenning) { IsBackground = false };
+                Thread aThread = new Thread(BeginListenning) { IsBackground = true };
                 aThread.Start();
         }
 
@@ -69,9 +68,9 @@ namespace LOCKet.Communication
                 return;
             }
             pipeServer1 = new NamedPipeServerStream(_pipeName, PipeDirection.In, 50, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-            pipeServer1.WaitForConnection();
             try
             {
+                pipeServer1.WaitForConnection();
                 byte[] reciveBytes = new byte[3000];
                 int i = pipeServer1.Read(reciveBytes, 0, 3000);
                 string message;
