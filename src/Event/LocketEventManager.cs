@@ -18,10 +18,9 @@ namespace LOCKet.Event
     {
         private Dictionary<string, ILocketEvent> mDicSubscriber;
         /// <summary>
-        /// Static, so one lock is shared by every instance, and it is replaced each time the
-        /// constructor runs.
+        /// Each instance has its own lock, made by the constructor, guarding its own dictionary.
         /// </summary>
-        private static ReaderWriterLock rwl;
+        private ReaderWriterLock rwl;
 
         public LocketEventManager()
         {

@@ -1,8 +1,9 @@
 /*
  * Grants or revokes file access for a list of contacts on a background thread. CreateAuthoTask
- * stores the file id, contacts, callback and keys in fields, then starts WorkThread, which reads
- * them. A second call before the first finishes overwrites those shared fields. For each contact,
- * the callback reports whether access was being added and whether the server call succeeded.
+ * stores the file id, contacts, callback and keys in fields, then starts WorkThread on a copy of
+ * the task, so a second call before the first finishes leaves the first worker's values alone. For
+ * each contact, the callback reports whether access was being added and whether the server call
+ * succeeded.
  */
 using System.Collections.Generic;
 using System.Text;
@@ -32,7 +33,7 @@ namespace LOCKet.Task
             _callback = callback;
             _fileId = fileid;
             _filekey = filekey;
-            Thread task = new Thread(WorkThread) { IsBackground = true };
+            Thread task = new Thread(((LocketAuthorizationTask)MemberwiseClone()).WorkThread) { IsBackground = true };
             task.Start();
         }
 

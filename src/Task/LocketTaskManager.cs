@@ -15,6 +15,7 @@ namespace LOCKet.Task{
             if (taskList.ContainsKey(taskID)){
                 throw new Exception("Duplicate Task Found in Task Manager");
             }
+            taskList.Add(taskID, task);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void OnRetrieveCode()

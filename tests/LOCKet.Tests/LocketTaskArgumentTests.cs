@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using LOCKet;
+using LOCKet.Event;
 using LOCKet.Files;
+using LOCKet.Task;
 using Xunit;
 
 namespace LOCKet.Tests
@@ -52,6 +56,31 @@ namespace LOCKet.Tests
       } finally {
         Directory.Delete(folder, true);
       }
+    }
+
+    [Fact]
+    public void TaskManagerFindsARegisteredTaskAgain()
+    {
+      LocketTaskManager manager = new LocketTaskManager(null);
+      manager.RegisterTask("task-1", new TaskInfoStruc { TaskId = "task-1" });
+      Assert.Throws<Exception>(() => manager.RegisterTask("task-1", new TaskInfoStruc { TaskId = "task-1" }));
+    }
+
+    [Fact]
+    public void SubscribingGoesOnWhileAnotherEventManagerIsMade()
+    {
+      LocketEventManager events = new LocketEventManager();
+      Exception error = null;
+      Thread subscriber = new Thread(() => {
+        try {
+          for (int i = 0; i < 200000; i++) events.SubscribeEvent("main", null);
+        } catch (Exception e) {
+          error = e;
+        }
+      });
+      subscriber.Start();
+      while (subscriber.IsAlive) new LocketEventManager();
+      Assert.Null(error);
     }
   }
 }
