@@ -106,29 +106,34 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-
-                    Dictionary<string, object> dictParams = new Dictionary<string, object>();
-                    dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
-                    dictParams["@pairId"] = share.PairID;
-                    DataTable dtCheckExist = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId and {2}=@pairId order by {3} desc limit 0,1",
-                        InboxTableName, colOwnerId, colPairID, colShareDate), dictParams);
-                    if (0 == dtCheckExist.Rows.Count)
+                    using (SQLiteCommand cmd = new SQLiteCommand())
                     {
-                        sh.Insert(InboxTableName, dictItem);
-                    }
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
 
-                    con.Close();
+                        Dictionary<string, object> dictParams = new Dictionary<string, object>();
+                        dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
+                        dictParams["@pairId"] = share.PairID;
+                        DataTable dtCheckExist = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId and {2}=@pairId order by {3} desc limit 0,1",
+                            InboxTableName, colOwnerId, colPairID, colShareDate), dictParams);
+                        if (0 == dtCheckExist.Rows.Count)
+                        {
+                            sh.Insert(InboxTableName, dictItem);
+                        }
+
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
 
         }
 
@@ -143,50 +148,55 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictParams = new Dictionary<string, object>();
-                    dictParams["@contactId"] = contactid;
-                    dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
-                    DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@contactId and {2}=@ownerId order by {3} asc", 
-                        InboxTableName, colUserId, colOwnerId, colShareDate), dictParams);
-
-                    foreach (DataRow dr in dt.Rows)
+                    using (SQLiteCommand cmd = new SQLiteCommand())
                     {
-                        LocketShareEvent rawshare = new LocketShareEvent()
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictParams = new Dictionary<string, object>();
+                        dictParams["@contactId"] = contactid;
+                        dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
+                        DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@contactId and {2}=@ownerId order by {3} asc", 
+                            InboxTableName, colUserId, colOwnerId, colShareDate), dictParams);
+
+                        foreach (DataRow dr in dt.Rows)
                         {
-                            ContactID = dr[colUserId].ToString(),
-                            ContactName = LocketDataCenter.Instance.AccountInfo.UserName,//contact name is random generated, no name, load from account info
-                            OwnerID = dr[colUserId].ToString(),
-                            FileID = dr[colFileId].ToString(),
-                            ShareDate = dr[colShareDate].ToString(),
-                            FileName = dr[colFileName].ToString(),
-                            FileTotalSize = (long)dr[colFileSize],
-                            AuthoType = (AuthoTypeEnum)Convert.ToInt32(dr[colAuthoType].ToString()),
-                            Comment = dr[colShareComment].ToString(),
-                            ShareID = dr[colShareId].ToString(),
-                            CopyRef = dr[colCopyRef].ToString(),
-                            PairID = dr[colPairID].ToString(),
-                            FileHash = dr[colFileHash].ToString(),
-                            IsNew = Convert.ToBoolean(dr[colHasRead]),
-                            IsPrivateShare = Convert.ToBoolean(dr[colPrivateShare]),
-                            AccessCode = dr[colAccessCode].ToString(),
+                            LocketShareEvent rawshare = new LocketShareEvent()
+                            {
+                                ContactID = dr[colUserId].ToString(),
+                                ContactName = LocketDataCenter.Instance.AccountInfo.UserName,//contact name is random generated, no name, load from account info
+                                OwnerID = dr[colUserId].ToString(),
+                                FileID = dr[colFileId].ToString(),
+                                ShareDate = dr[colShareDate].ToString(),
+                                FileName = dr[colFileName].ToString(),
+                                FileTotalSize = (long)dr[colFileSize],
+                                AuthoType = (AuthoTypeEnum)Convert.ToInt32(dr[colAuthoType].ToString()),
+                                Comment = dr[colShareComment].ToString(),
+                                ShareID = dr[colShareId].ToString(),
+                                CopyRef = dr[colCopyRef].ToString(),
+                                PairID = dr[colPairID].ToString(),
+                                FileHash = dr[colFileHash].ToString(),
+                                IsNew = Convert.ToBoolean(dr[colHasRead]),
+                                IsPrivateShare = Convert.ToBoolean(dr[colPrivateShare]),
+                                AccessCode = dr[colAccessCode].ToString(),
 
-                        };
+                            };
 
-                        shareList.Add(LocketShareEvent.DecryptShareEvent(rawshare));
+                            shareList.Add(LocketShareEvent.DecryptShareEvent(rawshare));
+                        }
+
+                        con.Close();
                     }
-
-                    con.Close();
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
 
             return shareList;
         }
@@ -199,23 +209,28 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictCondition = new Dictionary<string, object>();
-                    dictCondition[colPairID] = LocketShareEvent.EncryptShareEvent(rawShare).PairID;
+                    using (SQLiteCommand cmd = new SQLiteCommand())
+                    {
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictCondition = new Dictionary<string, object>();
+                        dictCondition[colPairID] = LocketShareEvent.EncryptShareEvent(rawShare).PairID;
 
-                    sh.Update(InboxTableName, dictItem, dictCondition);
+                        sh.Update(InboxTableName, dictItem, dictCondition);
 
-                    con.Close();
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
         }
 
         public string GetTimeCursor(string contactid) //contactid is userid for me.
@@ -224,26 +239,31 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictParams = new Dictionary<string, object>();
-                    dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
-                    dictParams["@contactId"] = contactid;
-                    DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId and {2}=@contactId order by {3} desc limit 0,1",
-                        InboxTableName, colOwnerId, colUserId, colShareDate), dictParams);
-                    if (dt.Rows.Count > 0)
-                        cursor = dt.Rows[0][colShareDate].ToString();
+                    using (SQLiteCommand cmd = new SQLiteCommand())
+                    {
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictParams = new Dictionary<string, object>();
+                        dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
+                        dictParams["@contactId"] = contactid;
+                        DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId and {2}=@contactId order by {3} desc limit 0,1",
+                            InboxTableName, colOwnerId, colUserId, colShareDate), dictParams);
+                        if (dt.Rows.Count > 0)
+                            cursor = dt.Rows[0][colShareDate].ToString();
 
-                    con.Close();
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
             return cursor;
         }
 

@@ -90,29 +90,34 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-
-                    Dictionary<string, object> dictParams = new Dictionary<string, object>();
-                    dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
-                    dictParams["@pairId"] = share.PairID;
-                    DataTable dtCheckExist = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId and {2}=@pairId order by {3} desc limit 0,1",
-                        OutboxTableName, colOwnerId, colPairID, colShareDate), dictParams);
-                    if (0 == dtCheckExist.Rows.Count)
+                    using (SQLiteCommand cmd = new SQLiteCommand())
                     {
-                        sh.Insert(OutboxTableName, dictItem);
-                    }
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
 
-                    con.Close();
+                        Dictionary<string, object> dictParams = new Dictionary<string, object>();
+                        dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
+                        dictParams["@pairId"] = share.PairID;
+                        DataTable dtCheckExist = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId and {2}=@pairId order by {3} desc limit 0,1",
+                            OutboxTableName, colOwnerId, colPairID, colShareDate), dictParams);
+                        if (0 == dtCheckExist.Rows.Count)
+                        {
+                            sh.Insert(OutboxTableName, dictItem);
+                        }
+
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
         }
 
         public void RemoveItem(LocketShareEvent rawShare)
@@ -121,22 +126,28 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    cmd.CommandText = string.Format("DELETE FROM {0} WHERE {1}=@pairId;", OutboxTableName, colPairID);
-                    cmd.Parameters.Clear();
-                    cmd.Parameters.AddWithValue("@pairId", share.PairID);
-                    cmd.ExecuteNonQuery();
-                    cmd.Parameters.Clear();
-                    con.Close();
+                    using (SQLiteCommand cmd = new SQLiteCommand())
+                    {
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        cmd.CommandText = string.Format("DELETE FROM {0} WHERE {1}=@pairId;", OutboxTableName, colPairID);
+                        cmd.Parameters.Clear();
+                        cmd.Parameters.AddWithValue("@pairId", share.PairID);
+                        cmd.ExecuteNonQuery();
+                        cmd.Parameters.Clear();
+                        con.Close();
+                    }
                 }
             }
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
             
         }
 
@@ -148,23 +159,28 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictCondition = new Dictionary<string, object>();
-                    dictCondition[colShareId] = shareid;
+                    using (SQLiteCommand cmd = new SQLiteCommand())
+                    {
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictCondition = new Dictionary<string, object>();
+                        dictCondition[colShareId] = shareid;
 
-                    sh.Update(OutboxTableName, dictItem, dictCondition);
+                        sh.Update(OutboxTableName, dictItem, dictCondition);
 
-                    con.Close();
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
         }
 
 
@@ -175,23 +191,28 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictCondition = new Dictionary<string, object>();
-                    dictCondition[colPairID] = share.PairID;
+                    using (SQLiteCommand cmd = new SQLiteCommand())
+                    {
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictCondition = new Dictionary<string, object>();
+                        dictCondition[colPairID] = LocketShareEvent.EncryptShareEvent(share).PairID;
 
-                    sh.Update(OutboxTableName, dictItem, dictCondition);
+                        sh.Update(OutboxTableName, dictItem, dictCondition);
 
-                    con.Close();
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
         }
 
         public List<LocketShareEvent> LoadSentItemsFromCache()
@@ -200,50 +221,55 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictParams = new Dictionary<string, object>();
-                    dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
-                    DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId order by {2} asc",
-                        OutboxTableName, colOwnerId, colShareDate), dictParams);
-
-                    foreach (DataRow dr in dt.Rows)
+                    using (SQLiteCommand cmd = new SQLiteCommand())
                     {
-                        LocketShareEvent rawshare = new LocketShareEvent()
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictParams = new Dictionary<string, object>();
+                        dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
+                        DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId order by {2} asc",
+                            OutboxTableName, colOwnerId, colShareDate), dictParams);
+
+                        foreach (DataRow dr in dt.Rows)
                         {
-                            ContactID = dr[colContactId].ToString(),
-                            ContactName = dr[colContactName].ToString(),
-                            OwnerID = LocketDataCenter.Instance.AccountInfo.UserID,
+                            LocketShareEvent rawshare = new LocketShareEvent()
+                            {
+                                ContactID = dr[colContactId].ToString(),
+                                ContactName = dr[colContactName].ToString(),
+                                OwnerID = LocketDataCenter.Instance.AccountInfo.UserID,
 
 
-                            FileID = dr[colFileId].ToString(),
-                            ShareDate = dr[colShareDate].ToString(),
-                            FileName = dr[colFileName].ToString(),
-                            FileTotalSize = (long)dr[colFileSize],
-                            AuthoType = (AuthoTypeEnum)Convert.ToInt32(dr[colAuthoType].ToString()),
-                            Comment = dr[colShareComment].ToString(),
-                            ShareID = dr[colShareId].ToString(),
-                            CopyRef = dr[colCopyRef].ToString(),
-                            PairID = dr[colPairID].ToString(),
-                            FileHash = dr[colFileHash].ToString(),
-                            LocalFilePath = dr[colLocalPath].ToString(),
-                            IsNew = false,
-                            IsMine = true
-                        };
+                                FileID = dr[colFileId].ToString(),
+                                ShareDate = dr[colShareDate].ToString(),
+                                FileName = dr[colFileName].ToString(),
+                                FileTotalSize = (long)dr[colFileSize],
+                                AuthoType = (AuthoTypeEnum)Convert.ToInt32(dr[colAuthoType].ToString()),
+                                Comment = dr[colShareComment].ToString(),
+                                ShareID = dr[colShareId].ToString(),
+                                CopyRef = dr[colCopyRef].ToString(),
+                                PairID = dr[colPairID].ToString(),
+                                FileHash = dr[colFileHash].ToString(),
+                                LocalFilePath = dr[colLocalPath].ToString(),
+                                IsNew = false,
+                                IsMine = true
+                            };
 
-                        shareList.Add(LocketShareEvent.DecryptShareEvent(rawshare));
+                            shareList.Add(LocketShareEvent.DecryptShareEvent(rawshare));
+                        }
+
+                        con.Close();
                     }
-
-                    con.Close();
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
             return shareList;
         }
 
@@ -253,25 +279,30 @@ namespace LOCKet.Database
 
             locker.AcquireWriterLock(1440000);//24 mins
 
-            using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
+            try
             {
-                using (SQLiteCommand cmd = new SQLiteCommand())
+                using (SQLiteConnection con = new SQLiteConnection(@"data source=" + LocketCacheManager.GetLktTempDatabasePath()))
                 {
-                    cmd.Connection = con;
-                    con.Open();
-                    SQLiteHelper sh = new SQLiteHelper(cmd);
-                    Dictionary<string, object> dictParams = new Dictionary<string, object>();
-                    dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
-                    DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId order by {2} desc limit 0,1",
-                        OutboxTableName, colOwnerId, colShareDate), dictParams);
-                    if (dt.Rows.Count > 0)
-                        cursor = dt.Rows[0][colShareDate].ToString();
+                    using (SQLiteCommand cmd = new SQLiteCommand())
+                    {
+                        cmd.Connection = con;
+                        con.Open();
+                        SQLiteHelper sh = new SQLiteHelper(cmd);
+                        Dictionary<string, object> dictParams = new Dictionary<string, object>();
+                        dictParams["@ownerId"] = LocketDataCenter.Instance.AccountInfo.UserID;
+                        DataTable dt = SelectWithParameters(cmd, string.Format("select * from {0} where {1}=@ownerId order by {2} desc limit 0,1",
+                            OutboxTableName, colOwnerId, colShareDate), dictParams);
+                        if (dt.Rows.Count > 0)
+                            cursor = dt.Rows[0][colShareDate].ToString();
 
-                    con.Close();
+                        con.Close();
+                    }
                 }
             }
-
-            locker.ReleaseWriterLock();
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
             return cursor;
         }
 
