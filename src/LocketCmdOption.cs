@@ -50,7 +50,7 @@ namespace LOCKet
       RawFileList = new List<string>();
       m_pipeServerName = string.Empty;
       m_hash = string.Empty;
-      OptionFiles = string.Empty;     
+      RawFiles = string.Empty;     
       //1.4.3init
       AppendLktExtension = true;
     }  

@@ -21,8 +21,8 @@ namespace LOCKet
         {
             TimeSpan t = TimeSpan.FromSeconds(seconds);
             string retString = string.Empty;
-            if (0 < t.Hours)
-                retString = string.Format("{0}h:{1}m", t.Hours, t.Minutes);
+            if (0 < (int)t.TotalHours)
+                retString = string.Format("{0}h:{1}m", (int)t.TotalHours, t.Minutes);
             else if (0 < t.Minutes)
                 retString = string.Format("{0}m:{1}s", t.Minutes, t.Seconds);
             else

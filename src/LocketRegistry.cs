@@ -117,7 +117,14 @@ namespace LOCKet
             // Writes always go under ClassesRoot, whatever root was used for the read.
             // CreateSubKey opens the key if it exists and creates it otherwise.
             rkey = Registry.ClassesRoot.CreateSubKey(subKey);
-            rkey.SetValue(regValue, objValue);
+            try
+            {
+                rkey.SetValue(regValue, objValue);
+            }
+            finally
+            {
+                rkey.Close();
+            }
         }
     }
 

@@ -260,6 +260,7 @@ namespace LOCKet.Task
         image1.Dispose();
         pThumb = Path.Combine(LocketCacheManager.GetLktThumbDirectory(), Path.GetFileName(orgpv));
         image2.Save(pThumb);
+        image2.Dispose();
       }
       catch
       {
@@ -323,6 +324,7 @@ namespace LOCKet.Task
           image1.Dispose();
           pThumb = Path.Combine(LocketCacheManager.GetLktThumbDirectory(), Path.GetFileName(taskFile));
           image2.Save(pThumb);
+          image2.Dispose();
         }
         catch
         {
