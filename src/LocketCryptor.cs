@@ -1,8 +1,6 @@
-using Microsoft.SqlServer.Server;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -10,14 +8,12 @@ namespace LOCKet
 {
     public class LocketCryptor
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetPBKDF2Str(String str)
         {
             String strSha1 = GetStrSHA1(str);
             return PasswordHash.CreateHash(strSha1, 32, 5000, GetStrSHA1(strSha1));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ConvertStr2Hex(String str)
         {
             byte[] utf8Bytes = System.Text.Encoding.UTF8.GetBytes(str);
@@ -26,7 +22,6 @@ namespace LOCKet
             return hexStr;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetRSAKeyPair(String kk, out String pk, out String pv)
         {
             pk = pv = String.Empty;
@@ -42,7 +37,6 @@ namespace LOCKet
             pv = hexPv.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String DecrytpUsrPrivateKey(String pvHex, String rawKk)
         {
             rawKk = GetPBKDF2Str(rawKk);
@@ -59,7 +53,6 @@ namespace LOCKet
             return ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String EncryptUserPrivateKey(String pvHex, String kk)
         {
             kk = GetPBKDF2Str(kk);
@@ -72,7 +65,6 @@ namespace LOCKet
             return enResult.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String AESEncrypt(String source, String key, String iv)
         {
             if (String.IsNullOrEmpty(source))
@@ -89,7 +81,6 @@ namespace LOCKet
             return enResult.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String AESDecrypt(String sourceHex, String rawKey, String iv)
         {
             if (String.IsNullOrEmpty(sourceHex))
@@ -109,7 +100,6 @@ namespace LOCKet
             return deResult.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String AESDecryptWithKeyHex(String sourceHex, String keyhex, String iv)
         {
             if (String.IsNullOrEmpty(sourceHex))
@@ -129,7 +119,6 @@ namespace LOCKet
             return deResult.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String AESDecryptVDiskToken(String en_token)
         {
             if (String.IsNullOrEmpty(en_token)) return String.Empty;
@@ -144,7 +133,6 @@ namespace LOCKet
             return LocketDictionary.GetStringValue(tokenDic, LocketConstant.VDISK_FIELD_ACCESSTOKEN);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String AESDecrypVDiskRefToken(String en_token)
         {
             if (String.IsNullOrEmpty(en_token)) return String.Empty;
@@ -159,7 +147,6 @@ namespace LOCKet
             return LocketDictionary.GetStringValue(tokenDic, LocketConstant.VDISK_FIELD_REFACCTOKEN);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetCompletePv(String passcode)
         {
             if (String.IsNullOrEmpty(passcode)) throw new Exception("Need Passcode to decrypt private key");
@@ -174,7 +161,6 @@ namespace LOCKet
         /// </summary>
         /// <param name="str">输入字符串</param>
         /// <returns>字符串的sha1</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetStrSHA1(String str)
         {
             SHA1CryptoServiceProvider SHA1CSP = new SHA1CryptoServiceProvider();
@@ -190,7 +176,6 @@ namespace LOCKet
         /// </summary>
         /// <param name="filePath">文件完整路径</param>
         /// <returns>文件的sha1</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetFileSHA1(String filePath)
         {
             String strSHA1 = String.Empty;
@@ -223,7 +208,6 @@ namespace LOCKet
         /// </summary>
         /// <param name="hex">字符串的16进制格式</param>
         /// <returns>字符串</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ConvertHex2String(String hex)
         {
             byte[] By_utf8 = new byte[hex.Length / 2];
@@ -237,7 +221,6 @@ namespace LOCKet
             return str;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Byte[] ConvertHex2Byte(String hex)
         {
             byte[] By_utf8 = new byte[hex.Length / 2];
@@ -256,7 +239,6 @@ namespace LOCKet
         /// <param name="strHex">16进制表示字符串</param>
         /// <param name="Key">对称密钥</param>
         /// <returns>解密的字符串</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String DecryptString(String strHex, String Key)
         {
             byte[] By_rawStr = System.Text.Encoding.UTF8.GetBytes(strHex);
@@ -272,7 +254,6 @@ namespace LOCKet
         }
 
         // 字节数组转16进制字符串 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ByteToString(byte[] buff)
 
         {
@@ -292,7 +273,6 @@ namespace LOCKet
         #endregion
 
         #region 其他
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String RSADecryptFileKeyWithPrivateKey(String fileEnkey, String usrPv)
         {
             byte[] By_rawStr = System.Text.Encoding.UTF8.GetBytes(fileEnkey);
@@ -308,7 +288,6 @@ namespace LOCKet
             return ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String RSAEncryptFilekeyWithPublicKey(String rawFileKey, String usrPk)
         {
             byte[] By_rawFileKey = System.Text.Encoding.UTF8.GetBytes(rawFileKey);
@@ -324,7 +303,6 @@ namespace LOCKet
             return ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetRandow32Hex()
         {
             byte[] randomBytes = new byte[16];
@@ -335,7 +313,6 @@ namespace LOCKet
             return BitConverter.ToString(randomBytes).Replace("-", "").ToLower();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String GetRandow64Hex()
         {
             return GetRandow32Hex() + GetRandow32Hex();
