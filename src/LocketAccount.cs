@@ -216,7 +216,7 @@ namespace LOCKet
         public void UpdateAccFromPwd2Device(string passwrod)
         {
             IsDevEncryptedPv = true;
-            string privateKey = LocketCryptor.DecrytpUsrPrivateKey(UserPrivateKey, passwrod);
+            string privateKey = LocketCryptor.DecryptUserPrivateKey(UserPrivateKey, passwrod);
             string passcodeEcrypted = LocketCryptor.EncryptUserPrivateKey(privateKey, LocketMac.GetMacAddress());
             
             UserPrivateKey = passcodeEcrypted;
@@ -232,7 +232,7 @@ namespace LOCKet
         /// <param name="passcode">passcode used to update</param> 
         public void UpdateAccFromDevice2Passcode(string passcode)
         {
-            string privateKey = LocketCryptor.DecrytpUsrPrivateKey(UserPrivateKey, LocketMac.GetMacAddress());
+            string privateKey = LocketCryptor.DecryptUserPrivateKey(UserPrivateKey, LocketMac.GetMacAddress());
             string deviceEncrypted = LocketCryptor.EncryptUserPrivateKey(privateKey, passcode);
             UserPrivateKey = deviceEncrypted;
 

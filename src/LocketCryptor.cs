@@ -37,7 +37,7 @@ namespace LOCKet
             pv = hexPv.ToString();
         }
 
-        public static String DecrytpUsrPrivateKey(String pvHex, String rawKk)
+        public static String DecryptUserPrivateKey(String pvHex, String rawKk)
         {
             rawKk = GetPBKDF2Str(rawKk);
             byte[] By_pvHex = System.Text.Encoding.UTF8.GetBytes(pvHex);
@@ -133,7 +133,7 @@ namespace LOCKet
             return LocketDictionary.GetStringValue(tokenDic, LocketConstant.VDISK_FIELD_ACCESSTOKEN);
         }
 
-        public static String AESDecrypVDiskRefToken(String en_token)
+        public static String AESDecryptVDiskRefToken(String en_token)
         {
             if (String.IsNullOrEmpty(en_token)) return String.Empty;
 
@@ -151,7 +151,7 @@ namespace LOCKet
         {
             if (String.IsNullOrEmpty(passcode)) throw new Exception("Need Passcode to decrypt private key");
             //解密用户的私钥
-            String clearPv = LocketCryptor.DecrytpUsrPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, passcode);
+            String clearPv = LocketCryptor.DecryptUserPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, passcode);
             return clearPv;
         }
 
@@ -303,7 +303,7 @@ namespace LOCKet
             return ret;
         }
 
-        public static String GetRandow32Hex()
+        public static String GetRandom32Hex()
         {
             byte[] randomBytes = new byte[16];
             using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
@@ -313,9 +313,9 @@ namespace LOCKet
             return BitConverter.ToString(randomBytes).Replace("-", "").ToLower();
         }
 
-        public static String GetRandow64Hex()
+        public static String GetRandom64Hex()
         {
-            return GetRandow32Hex() + GetRandow32Hex();
+            return GetRandom32Hex() + GetRandom32Hex();
         }
         #endregion
     }

@@ -93,7 +93,7 @@ namespace LOCKet
                             string pvKey = userPvKey.Substring(userPvKey.Length - 64);
                             string pvPhrase = LocketCryptor.AESDecryptWithKeyHex(pvEncryp, pvKey, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
                             string pvPhraseEncryp = LocketCryptor.EncryptUserPrivateKey(pvPhrase, VM.Password);
-                            string pvStr = LocketCryptor.DecrytpUsrPrivateKey(pvPhraseEncryp, VM.Password);
+                            string pvStr = LocketCryptor.DecryptUserPrivateKey(pvPhraseEncryp, VM.Password);
                             //old user
                             LocketDataCenter.Instance.AccountInfo.UserPrivateKey = pvPhraseEncryp;
                             LocketDataCenter.Instance.AccountInfo.UserPublicKey = userPbKey;

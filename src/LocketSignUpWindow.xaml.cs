@@ -236,7 +236,7 @@ namespace LOCKet
                         string aesKey = privateTwins.Substring(privateTwins.Length - 64, 64);
                         string privateKey = LocketCryptor.AESDecryptWithKeyHex(aesEnc, aesKey, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
                         string privateEnc = LocketCryptor.EncryptUserPrivateKey(privateKey, viewModel.Password);
-                        string privateDec = LocketCryptor.DecrytpUsrPrivateKey(privateEnc, viewModel.Password);
+                        string privateDec = LocketCryptor.DecryptUserPrivateKey(privateEnc, viewModel.Password);
                         Dictionary<string, string> dictRSAKeysReplace = new Dictionary<string, string>();
                         dictRSAKeysReplace.Add(LocketConstant.LKT_SERVER_FIELD_PV, privateEnc);
                         dictRSAKeysReplace.Add(LocketConstant.LKT_SERVER_FIELD_PK, publicKey);

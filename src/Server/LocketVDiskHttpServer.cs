@@ -75,7 +75,7 @@ namespace LOCKet.Server
 
             dicRetToken.Add("username", LocketDictionary.GetStringValue(dicUserInfo, "user_name"));
             string clearText = LocketDictionary.MakeJsonString(dicRetToken);
-            string seed = LocketCryptor.GetRandow32Hex();
+            string seed = LocketCryptor.GetRandom32Hex();
             string sDecrypted = LocketCryptor.AESEncrypt(clearText, seed, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
 
             localCloudCookie = sDecrypted + LocketCryptor.ConvertStr2Hex(seed);
@@ -100,7 +100,7 @@ namespace LOCKet.Server
         {
             string sAccessToken = string.Empty;
             if (this.bindStatus)
-                sAccessToken = LocketCryptor.AESDecrypVDiskRefToken(this.localCloudCookie);
+                sAccessToken = LocketCryptor.AESDecryptVDiskRefToken(this.localCloudCookie);
 
             return sAccessToken;
         }

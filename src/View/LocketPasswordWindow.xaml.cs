@@ -84,9 +84,9 @@ namespace LOCKet.View
 		{
 			var oldPwd = Dispatcher.Invoke(() => pwd1.Password);
 			var newPwd = Dispatcher.Invoke(() => pwd2.Password);
-			var oldPrv = LocketCryptor.DecrytpUsrPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, _originalPasscode);
+			var oldPrv = LocketCryptor.DecryptUserPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, _originalPasscode);
 			var encPrv = LocketCryptor.EncryptUserPrivateKey(oldPrv, newPwd);
-			var newPrv = LocketCryptor.DecrytpUsrPrivateKey(encPrv, newPwd);
+			var newPrv = LocketCryptor.DecryptUserPrivateKey(encPrv, newPwd);
 			var retStatus = LocketDataCenter.Instance.Server.ResetPasssword(LocketCryptor.GetStrSHA1(oldPwd), LocketCryptor.GetStrSHA1(newPwd), encPrv);
 			switch (retStatus)
 			{

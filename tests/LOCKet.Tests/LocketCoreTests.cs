@@ -72,7 +72,7 @@ namespace LOCKet.Tests
       Assert.True(LocketFile.ValidateLocketFile(lkt, out string foundId));
       Assert.Equal(id, foundId);
       Assert.Equal(hash, LocketCryptor.GetFileSHA1(lkt), StringComparer.OrdinalIgnoreCase);
-      Assert.Equal(content, Decrypt(lkt, key, LocketCryptor.DecrytpUsrPrivateKey(pv, "owner password")));
+      Assert.Equal(content, Decrypt(lkt, key, LocketCryptor.DecryptUserPrivateKey(pv, "owner password")));
     }
 
     [Fact]
@@ -82,9 +82,9 @@ namespace LOCKet.Tests
       LocketCryptor.GetRSAKeyPair("owner", out string ownerPk, out string ownerPv);
       LocketCryptor.GetRSAKeyPair("contact", out string contactPk, out string contactPv);
       string lkt = Encode(MakeFile("plan.txt", content), ownerPk, out string id, out string key, out string hash);
-      string contactClearPv = LocketCryptor.DecrytpUsrPrivateKey(contactPv, "contact");
+      string contactClearPv = LocketCryptor.DecryptUserPrivateKey(contactPv, "contact");
 
-      string rawKey = LocketCryptor.RSADecryptFileKeyWithPrivateKey(key, LocketCryptor.DecrytpUsrPrivateKey(ownerPv, "owner"));
+      string rawKey = LocketCryptor.RSADecryptFileKeyWithPrivateKey(key, LocketCryptor.DecryptUserPrivateKey(ownerPv, "owner"));
       string contactKey = LocketCryptor.RSAEncryptFilekeyWithPublicKey(rawKey, contactPk);
 
       Assert.Equal(content, Decrypt(lkt, contactKey, contactClearPv));
@@ -95,12 +95,12 @@ namespace LOCKet.Tests
     public void PrivateKeyRewrapNeedsTheSameSecret()
     {
       LocketCryptor.GetRSAKeyPair("password", out string pk, out string pv);
-      string clearPv = LocketCryptor.DecrytpUsrPrivateKey(pv, "password");
+      string clearPv = LocketCryptor.DecryptUserPrivateKey(pv, "password");
       string deviceWrapped = LocketCryptor.EncryptUserPrivateKey(clearPv, "00:11:22:33:44:55");
 
       Assert.NotEmpty(clearPv);
-      Assert.Equal(clearPv, LocketCryptor.DecrytpUsrPrivateKey(deviceWrapped, "00:11:22:33:44:55"));
-      Assert.NotEqual(clearPv, LocketCryptor.DecrytpUsrPrivateKey(deviceWrapped, "123456"));
+      Assert.Equal(clearPv, LocketCryptor.DecryptUserPrivateKey(deviceWrapped, "00:11:22:33:44:55"));
+      Assert.NotEqual(clearPv, LocketCryptor.DecryptUserPrivateKey(deviceWrapped, "123456"));
     }
 
     [Fact]
