@@ -151,8 +151,7 @@ namespace LOCKet
         {
             if (String.IsNullOrEmpty(passcode)) throw new Exception("Need Passcode to decrypt private key");
             //解密用户的私钥
-            String clearPv = LocketCryptor.DecryptUserPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, passcode);
-            return clearPv;
+            return LocketCryptor.DecryptUserPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, passcode);
         }
 
         #region SHA1加密
@@ -217,8 +216,7 @@ namespace LOCKet
                 By_utf8[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
             }
 
-            String str = Encoding.UTF8.GetString(By_utf8);
-            return str;
+            return Encoding.UTF8.GetString(By_utf8);
         }
 
         public static Byte[] ConvertHex2Byte(String hex)
