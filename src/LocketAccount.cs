@@ -18,7 +18,7 @@ namespace LOCKet
         private string userID; //user id which is used in PB
         private string userMail; // user email address
         private string userBackMail;// user email address for receiving back the token
-        private bool isKeyBackeuped; //is backup mail has sent by manual
+        private bool isKeyBackedUp; //is backup mail has sent by manual
         private string userPublicKey; // public key
         private string userPrivateKey; // private key
         private string sessionID; //session id is used while communicating with backend server
@@ -87,12 +87,12 @@ namespace LOCKet
 
 
         /// <summary>
-        /// IsKeyBackeuped property
+        /// IsKeyBackedUp property
         /// </summary>
-        public bool IsKeyBackeuped
+        public bool IsKeyBackedUp
         {
-            get { return isKeyBackeuped; }
-            set { isKeyBackeuped = value; }
+            get { return isKeyBackedUp; }
+            set { isKeyBackedUp = value; }
         }
 
         /// <summary>
@@ -212,14 +212,14 @@ namespace LOCKet
         /// <summary>
         /// Update the account to use device key
         /// </summary>
-        /// <param name="passwrod">current passcode</param>
-        public void UpdateAccFromPwd2Device(string passwrod)
+        /// <param name="password">current passcode</param>
+        public void UpdateAccFromPwd2Device(string password)
         {
             IsDevEncryptedPv = true;
-            string privateKey = LocketCryptor.DecryptUserPrivateKey(UserPrivateKey, passwrod);
-            string passcodeEcrypted = LocketCryptor.EncryptUserPrivateKey(privateKey, LocketMac.GetMacAddress());
+            string privateKey = LocketCryptor.DecryptUserPrivateKey(UserPrivateKey, password);
+            string deviceEncrypted = LocketCryptor.EncryptUserPrivateKey(privateKey, LocketMac.GetMacAddress());
             
-            UserPrivateKey = passcodeEcrypted;
+            UserPrivateKey = deviceEncrypted;
             //Update the passcode count
             PasscodeCount = 5;
 
@@ -233,8 +233,8 @@ namespace LOCKet
         public void UpdateAccFromDevice2Passcode(string passcode)
         {
             string privateKey = LocketCryptor.DecryptUserPrivateKey(UserPrivateKey, LocketMac.GetMacAddress());
-            string deviceEncrypted = LocketCryptor.EncryptUserPrivateKey(privateKey, passcode);
-            UserPrivateKey = deviceEncrypted;
+            string passcodeEncrypted = LocketCryptor.EncryptUserPrivateKey(privateKey, passcode);
+            UserPrivateKey = passcodeEncrypted;
 
             IsDevEncryptedPv = false;
             UpdateToBuffer(false);

@@ -51,7 +51,7 @@ namespace LOCKet
                     account.UserName = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_USERNAME);
                     account.UserID = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_ID);
                     account.PhoneNumber = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PHONE);
-                    account.IsKeyBackeuped = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_PV1_STATUS);
+                    account.IsKeyBackedUp = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_PV1_STATUS);
                     account.UsePasscode = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_ZCODE);
                     account.Status = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_STATUS);
                     account.AccountType = (AccountServiceType)(LocketDictionary.GetInt32Value(content, LocketConstant.LKT_SERVER_SERVICE_TYPE));
@@ -66,7 +66,7 @@ namespace LOCKet
                     }
 
                     //update account infomation in local
-                    if (account.IsKeyBackeuped)
+                    if (account.IsKeyBackedUp)
                     {         
                         account.UserPublicKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PK);
                         account.UserPrivateKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PV);
