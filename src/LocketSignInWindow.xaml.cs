@@ -14,11 +14,11 @@ namespace LOCKet
 {
     public partial class LocketSignInWindow : LocketBoardlessWindow
     {
-        void RequestCB(Request_Type type, HttpStatusCode statucode, 
+        void RequestCB(Request_Type type, HttpStatusCode statusCode, 
                         Dictionary<string, object> content, object spcParam)
         {
-            LocketApp.wifiEnabled = (HttpStatusCode.OK == statucode);
-            switch (statucode)
+            LocketApp.wifiEnabled = (HttpStatusCode.OK == statusCode);
+            switch (statusCode)
             {
                 case HttpStatusCode.Unauthorized:
                 {
@@ -136,13 +136,13 @@ namespace LOCKet
             IsBusy = false;
         }
 
-        void BackupKeyCB(Request_Type type, HttpStatusCode statucode,
+        void BackupKeyCB(Request_Type type, HttpStatusCode statusCode,
                        Dictionary<string, object> content, object spcParam)
         {
             if (!(type == Request_Type.REQ_BK_KEYS))
                 return;
 
-            switch (statucode)
+            switch (statusCode)
             {
                 case HttpStatusCode.NoContent:
                 {
@@ -389,7 +389,7 @@ namespace LOCKet
             VM.PhoneNumber = this.PhoneTX.Text;
         }
 
-        void OnShareChanged(object sender, TextCompositionEventArgs e)
+        void OnNumericTextInput(object sender, TextCompositionEventArgs e)
         {
             e.Handled = !LocketValidation.onlyNumeric(e.Text);
         }
