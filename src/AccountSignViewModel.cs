@@ -18,7 +18,7 @@ namespace LOCKet
             LogTool.Logger.LogFunction();
 
             this.IsPhoneValide = false;
-            this.ButtonString = (string)LocketString.LoadLktString("IDR_STR_LABEL_GET_VERIFY_CODE");
+            this.ButtonString = LocketString.LoadLktString("IDR_STR_LABEL_GET_VERIFY_CODE");
             this.IsBusy = this.IsPhoneValide = false;
             this.NeedVaildatePhone = false;
             this.PhoneNumber = this.Password = this.Code = this.Alise = string.Empty;
