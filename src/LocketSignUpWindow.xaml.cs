@@ -224,10 +224,10 @@ namespace LOCKet
             switch (code)
             {
                 case HttpStatusCode.OK:
-                    LocketAccount st = LocketDataCenter.Instance.AccountInfo;
-                    st.UserName = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_USERNAME);
-                    st.PhoneNumber = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PHONE);
-                    st.UserID = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_ID);
+                    LocketAccount account = LocketDataCenter.Instance.AccountInfo;
+                    account.UserName = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_USERNAME);
+                    account.PhoneNumber = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PHONE);
+                    account.UserID = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_ID);
                     string privateTwins = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PV);
                     string publicKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PK);
                     if (!string.IsNullOrEmpty(publicKey) && !string.IsNullOrEmpty(privateTwins))
