@@ -24,10 +24,10 @@ namespace LOCKet
             Loaded += delegate { passcodeBox.Focus(); };
         }
 
-        public LocketPasscodeWindow(string title, string promot) : this()
+        public LocketPasscodeWindow(string title, string prompt) : this()
         {
             Title = titleText.Text = title;
-            promotText.Text = promot;
+            promptText.Text = prompt;
         }
 
         public void CreatePasscode()
