@@ -156,7 +156,7 @@ namespace LOCKet
 			_isActivated = true;
 		}
 
-		private void cd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		private void CloudDisk_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			if (!LocketDataCenter.Instance.VDiskServer.CheckVDiskBindStatus())
 			{
