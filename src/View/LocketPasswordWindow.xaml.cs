@@ -28,9 +28,9 @@ namespace LOCKet.View
 
 		private void PasswordChanged(object sender, RoutedEventArgs e)
 		{
-			var oldPwd = pwd1.Password;
-			var newPwd = pwd2.Password;
-			var confirmPwd = pwd3.Password;
+			var oldPwd = oldPwdBox.Password;
+			var newPwd = newPwdBox.Password;
+			var confirmPwd = confirmPwdBox.Password;
 
 			if (oldPwd.Length >= 6 && newPwd.Length >= 6 && newPwd.Equals(confirmPwd))
 			{
@@ -45,7 +45,7 @@ namespace LOCKet.View
 		private void ChangePwd_Click(object sender, RoutedEventArgs e)
 		{
 			
-			if (!LocketValidation.IsPasswordValid(pwd2.Password))
+			if (!LocketValidation.IsPasswordValid(newPwdBox.Password))
 			{
 				SendDesktopMsg(LocketMsgType.LKT_PASSWORD, LocketString.LoadLktString("IDR_STR_PROMOT_PWD_RULE"));
 				return;
@@ -61,7 +61,7 @@ namespace LOCKet.View
 
 		protected override void OnClose(object sender, System.EventArgs e)
 		{
-			this.pwd1.Password = this.pwd2.Password = this.pwd3.Password;
+			this.oldPwdBox.Password = this.newPwdBox.Password = this.confirmPwdBox.Password;
 			base.Dismiss(true);
 		}
 
@@ -82,8 +82,8 @@ namespace LOCKet.View
 
 		private void Change()
 		{
-			var oldPwd = Dispatcher.Invoke(() => pwd1.Password);
-			var newPwd = Dispatcher.Invoke(() => pwd2.Password);
+			var oldPwd = Dispatcher.Invoke(() => oldPwdBox.Password);
+			var newPwd = Dispatcher.Invoke(() => newPwdBox.Password);
 			var oldPrv = LocketCryptor.DecryptUserPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, _originalPasscode);
 			var encPrv = LocketCryptor.EncryptUserPrivateKey(oldPrv, newPwd);
 			var newPrv = LocketCryptor.DecryptUserPrivateKey(encPrv, newPwd);
