@@ -14,10 +14,10 @@ namespace LOCKet
         private static extern bool WriteKeyID(ref byte pID, int length);
 
         [DllImport("LOCKetCore.dll", EntryPoint = "GetPriviteKey", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
-        private static extern void GetPriviteKey(ref byte pPV, ref int length);
+        private static extern void GetPrivateKey(ref byte pPV, ref int length);
 
         [DllImport("LOCKetCore.dll", EntryPoint = "WritePriviteKey", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool WritePriviteKey(ref byte pPV, int length);
+        private static extern bool WritePrivateKey(ref byte pPV, int length);
 
         // data section
         [DllImport("LOCKetCore.dll", EntryPoint = "GetZData", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
@@ -86,22 +86,22 @@ namespace LOCKet
             return pluggedIn;
         }
 
-        public string GetPriviteKey()
+        public string GetPrivateKey()
         {
             if (!IsKeyPluggedIn()) return string.Empty;
             byte[] buffer = new byte[LocketConstant.LKT_ZKEY_PV_LENGTH];
             int length = 0;
-            GetPriviteKey(ref buffer[0], ref length);
+            GetPrivateKey(ref buffer[0], ref length);
             string pv = Encoding.UTF8.GetString(buffer);
             if (length < LocketConstant.LKT_ZKEY_PV_LENGTH) pv = pv.Remove(length);
             return pv;
         }
 
-        public bool WritePriviteKey(string pv)
+        public bool WritePrivateKey(string pv)
         {
             if (!IsKeyPluggedIn()) return false;
             byte[] buffer = Encoding.UTF8.GetBytes(pv);
-            return WritePriviteKey(ref buffer[0], buffer.Length);
+            return WritePrivateKey(ref buffer[0], buffer.Length);
         }
     }
 }
