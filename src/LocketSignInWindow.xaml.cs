@@ -14,11 +14,11 @@ namespace LOCKet
 {
     public partial class LocketSignInWindow : LocketBoardlessWindow
     {
-        void RequestCB(Request_Type type, HttpStatusCode statucode, 
+        void RequestCB(Request_Type type, HttpStatusCode statusCode, 
                         Dictionary<string, object> content, object spcParam)
         {
-            LocketApp.wifiEnabled = (HttpStatusCode.OK == statucode);
-            switch (statucode)
+            LocketApp.wifiEnabled = (HttpStatusCode.OK == statusCode);
+            switch (statusCode)
             {
                 case HttpStatusCode.Unauthorized:
                 {
@@ -51,7 +51,7 @@ namespace LOCKet
                     account.UserName = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_USERNAME);
                     account.UserID = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_ID);
                     account.PhoneNumber = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PHONE);
-                    account.IsKeyBackeuped = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_PV1_STATUS);
+                    account.IsKeyBackedUp = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_PV1_STATUS);
                     account.UsePasscode = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_ZCODE);
                     account.Status = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_STATUS);
                     account.AccountType = (AccountServiceType)(LocketDictionary.GetInt32Value(content, LocketConstant.LKT_SERVER_SERVICE_TYPE));
@@ -66,7 +66,7 @@ namespace LOCKet
                     }
 
                     //update account infomation in local
-                    if (account.IsKeyBackeuped)
+                    if (account.IsKeyBackedUp)
                     {         
                         account.UserPublicKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PK);
                         account.UserPrivateKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PV);
@@ -93,7 +93,7 @@ namespace LOCKet
                             string pvKey = userPvKey.Substring(userPvKey.Length - 64);
                             string pvPhrase = LocketCryptor.AESDecryptWithKeyHex(pvEncryp, pvKey, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
                             string pvPhraseEncryp = LocketCryptor.EncryptUserPrivateKey(pvPhrase, VM.Password);
-                            string pvStr = LocketCryptor.DecrytpUsrPrivateKey(pvPhraseEncryp, VM.Password);
+                            string pvStr = LocketCryptor.DecryptUserPrivateKey(pvPhraseEncryp, VM.Password);
                             //old user
                             LocketDataCenter.Instance.AccountInfo.UserPrivateKey = pvPhraseEncryp;
                             LocketDataCenter.Instance.AccountInfo.UserPublicKey = userPbKey;
@@ -136,13 +136,13 @@ namespace LOCKet
             IsBusy = false;
         }
 
-        void BackupKeyCB(Request_Type type, HttpStatusCode statucode,
+        void BackupKeyCB(Request_Type type, HttpStatusCode statusCode,
                        Dictionary<string, object> content, object spcParam)
         {
             if (!(type == Request_Type.REQ_BK_KEYS))
                 return;
 
-            switch (statucode)
+            switch (statusCode)
             {
                 case HttpStatusCode.NoContent:
                 {
@@ -389,7 +389,7 @@ namespace LOCKet
             VM.PhoneNumber = this.PhoneTX.Text;
         }
 
-        void OnShareChanged(object sender, TextCompositionEventArgs e)
+        void OnNumericTextInput(object sender, TextCompositionEventArgs e)
         {
             e.Handled = !LocketValidation.onlyNumeric(e.Text);
         }

@@ -224,10 +224,10 @@ namespace LOCKet
             switch (code)
             {
                 case HttpStatusCode.OK:
-                    LocketAccount st = LocketDataCenter.Instance.AccountInfo;
-                    st.UserName = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_USERNAME);
-                    st.PhoneNumber = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PHONE);
-                    st.UserID = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_ID);
+                    LocketAccount account = LocketDataCenter.Instance.AccountInfo;
+                    account.UserName = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_USERNAME);
+                    account.PhoneNumber = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PHONE);
+                    account.UserID = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_ID);
                     string privateTwins = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PV);
                     string publicKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PK);
                     if (!string.IsNullOrEmpty(publicKey) && !string.IsNullOrEmpty(privateTwins))
@@ -236,7 +236,7 @@ namespace LOCKet
                         string aesKey = privateTwins.Substring(privateTwins.Length - 64, 64);
                         string privateKey = LocketCryptor.AESDecryptWithKeyHex(aesEnc, aesKey, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
                         string privateEnc = LocketCryptor.EncryptUserPrivateKey(privateKey, viewModel.Password);
-                        string privateDec = LocketCryptor.DecrytpUsrPrivateKey(privateEnc, viewModel.Password);
+                        string privateDec = LocketCryptor.DecryptUserPrivateKey(privateEnc, viewModel.Password);
                         Dictionary<string, string> dictRSAKeysReplace = new Dictionary<string, string>();
                         dictRSAKeysReplace.Add(LocketConstant.LKT_SERVER_FIELD_PV, privateEnc);
                         dictRSAKeysReplace.Add(LocketConstant.LKT_SERVER_FIELD_PK, publicKey);
