@@ -3,13 +3,11 @@
  */
 using System.Windows;
 using System.Windows.Media.Imaging;
-using System.Runtime.CompilerServices;
 
 namespace LOCKet 
 {
     public class LocketImage
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static BitmapImage LoadImage(string imgid)
         {
             // Throws if the key is missing or if the resource found is not a BitmapImage.
@@ -17,7 +15,6 @@ namespace LOCKet
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public LocketImage()
         {
         }

@@ -8,7 +8,6 @@ using Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Word = Microsoft.Office.Interop.Word;
-using System.Runtime.CompilerServices;
 
 namespace LOCKet
 {
@@ -18,7 +17,6 @@ namespace LOCKet
         public string ResultText { get; set; }
         public Exception ResultError { get; set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OfficeConversionResult()
         {
             // UnexpectedError is the default, so a result whose status is never set carries that
@@ -27,21 +25,18 @@ namespace LOCKet
             ResultText = string.Empty;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OfficeConversionResult(ConversionResult result)
             : this()
         {
             Result = result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OfficeConversionResult(ConversionResult result, string resultText)
             : this(result)
         {
             this.ResultText = resultText;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OfficeConversionResult(ConversionResult result, string resultText, Exception exc)
             : this(result, resultText)
         {

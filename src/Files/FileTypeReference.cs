@@ -19,7 +19,6 @@ namespace LOCKet.Files{
 		private Dictionary<string,DocType> keynoteGenieFile;
 		private Dictionary<string,DocType> aiFile;
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public FileTypeReference(){
             officeFile = new Dictionary<string,DocType>();
             imageFile = new Dictionary<string,DocType>();
@@ -50,7 +49,6 @@ namespace LOCKet.Files{
 			LoadVideoFile();
 			LoadAudioFile ();
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadOfficeFile(){
             officeFile.Add("APPLESCRIPT",DocType.TXT);
             officeFile.Add("AS",DocType.TXT);
@@ -118,7 +116,6 @@ namespace LOCKet.Files{
             officeFile.Add("YAML",DocType.TXT);
             officeFile.Add("YML",DocType.TXT);
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadImageFile(){
             imageFile.Add("PNG",DocType.IMAGE);
             imageFile.Add("JPG",DocType.IMAGE);
@@ -130,12 +127,10 @@ namespace LOCKet.Files{
 			imageFile.Add("ICO",DocType.IMAGE);
 			imageFile.Add("GIF",DocType.DIMAGE);
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadXMLFile(){
             xmlFile.Add("XML", DocType.XML);
             xmlFile.Add("XAML", DocType.XML);
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadPDFFileTypes()
         {
             pdfFile.Add("PDF", DocType.PDF);
@@ -143,7 +138,6 @@ namespace LOCKet.Files{
         /// <summary>
         /// load office file
         /// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadOfficeFileTypes() {
 			officeType.Add("DOC", DocType.OFFICE);
 			officeType.Add("DOCX", DocType.OFFICE);
@@ -152,27 +146,21 @@ namespace LOCKet.Files{
 			officeType.Add("PPTX", DocType.OFFICE);
 			officeType.Add("PPT", DocType.OFFICE);
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadPSFile(){
 			psFile.Add("PS",DocType.PS);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadPagesFile(){
 			pagesFile.Add("PAGES",DocType.PAGE);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadNumberFile(){
 			numberGenieFile.Add("NUMBERS",DocType.NUMBER);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadKeynoteFile(){
 			keynoteGenieFile.Add("KEYNOTE",DocType.KEYNOTE);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadAIFile(){
 			aiFile.Add("AI",DocType.AI);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void LoadOfficeDetailTypes() {
             wordFile.Add("DOC", DocType.WORD);
             wordFile.Add("DOCX", DocType.WORD);
@@ -182,7 +170,6 @@ namespace LOCKet.Files{
             pptFile.Add("PPT", DocType.PPT);
 
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadVideoFile(){
 			video.Add ("3G2", DocType.VIDEO);
 			video.Add ("3GP", DocType.VIDEO);
@@ -213,7 +200,6 @@ namespace LOCKet.Files{
 			video.Add ("QT", DocType.VIDEO);
 			video.Add ("SWF", DocType.VIDEO);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		void LoadAudioFile(){
 			audio.Add ("AAC", DocType.MUSIC);
 			audio.Add ("AIF", DocType.MUSIC);
@@ -239,7 +225,6 @@ namespace LOCKet.Files{
 			audio.Add ("TAK", DocType.MUSIC);
 			audio.Add ("MP2", DocType.MUSIC);
 		}
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         string GetExtendName(string fileName) {
             string dst = fileName.ToUpper();
             dst = dst.Replace(".LKT","");
@@ -247,7 +232,6 @@ namespace LOCKet.Files{
 			if(ext.Length>=1) ext = ext.Remove(0,1);
             return ext;
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public DocType GetDetailOfficeType(string docName) {
             string ext=GetExtendName(docName);
             DocType type = DocType.NONE;
@@ -258,11 +242,9 @@ namespace LOCKet.Files{
             }
             return type;
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public DocType GetDocType(string docName) {
 			return GetDocTypeByExtension (GetExtendName (docName));
         }
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public DocType GetDocTypeByExtension(string extension){
 			string ext=extension.Replace(".","").ToUpper();
 			DocType type = DocType.NONE;
