@@ -86,12 +86,12 @@ namespace LOCKet
         // file 
         private LocketFile _pFile;
 
-        private bool _pefos;
+        private bool _isLoading;
 
         //current system type,for all UI display
         private SysType _sType;
 
-        private bool _tisb;
+        private bool _isBusy;
 
         private ReaderWriterLock xpsLock = new ReaderWriterLock();
 
@@ -219,11 +219,11 @@ namespace LOCKet
         {
             get
             {
-                return _tisb;
+                return _isBusy;
             }
             set
             {
-                _tisb = value;
+                _isBusy = value;
                 OnPropertyChanged("IsBusy");
             }
         }
@@ -232,11 +232,11 @@ namespace LOCKet
         {
             get
             {
-                return _pefos;
+                return _isLoading;
             }
             set
             {
-                _pefos = value;
+                _isLoading = value;
                 OnPropertyChanged("IsLoading");
             }
         }
