@@ -60,10 +60,10 @@ namespace LOCKet
         private int _currentpage = 1;
 
         // selected encoding
-        private string _fPathText;
+        private string _selectedEncoding;
 
         // current text encoding
-        private string _fEncording;
+        private string _fEncoding;
 
         // current doc content, for encoding
         private string _fileContent = string.Empty;
@@ -1392,10 +1392,10 @@ namespace LOCKet
         {
             Paragraph p = new Paragraph();
 
-            var fEncording = GetFileEncoding(e);
+            var fEncoding = GetFileEncoding(e);
 
-            _fPathText = _fEncording = fEncording.BodyName;
-            _fileContent = File.ReadAllText(e, fEncording);
+            _selectedEncoding = _fEncoding = fEncoding.BodyName;
+            _fileContent = File.ReadAllText(e, fEncoding);
             _fileBytes = File.ReadAllBytes(e);
 
             p.Inlines.Add(_fileContent);
@@ -1454,12 +1454,12 @@ namespace LOCKet
             var box = sender as ComboBox;
             if (box != null && null != box.SelectedItem)
             {
-                _fPathText = box.SelectedItem.ToString();
+                _selectedEncoding = box.SelectedItem.ToString();
 
-                if (CurrentDocType == DocType.TXT && !_fEncording.Equals(_fPathText))
+                if (CurrentDocType == DocType.TXT && !_fEncoding.Equals(_selectedEncoding))
                 {
-                    ChangeEncoding(_fEncording, _fPathText);
-                    _fEncording = _fPathText;
+                    ChangeEncoding(_fEncoding, _selectedEncoding);
+                    _fEncoding = _selectedEncoding;
                 }
             }
         }
