@@ -79,7 +79,7 @@ namespace LOCKet
         //flowdocument
         private FlowDocument _mDoc;
 
-        private bool _mouseWealCtrl;
+        private bool _mouseWheelCtrl;
 
         private string _oFilePath;
 
@@ -278,7 +278,7 @@ namespace LOCKet
             
 
             IsBusy = true;
-            _mouseWealCtrl = false;
+            _mouseWheelCtrl = false;
             // win show type
             OsType = LocketDataCenter.Instance.WindowsType;
             FileName = Path.GetFileName(filePath);
@@ -651,13 +651,13 @@ namespace LOCKet
 
         #endregion
 
-        #region private void OnMouseDoubleCLicked(object sender, MouseButtonEventArgs e)
+        #region private void OnMouseDoubleClicked(object sender, MouseButtonEventArgs e)
         /// <summary>
         /// double clicked on the min titlebar,to change windows
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnMouseDoubleCLicked(object sender, MouseButtonEventArgs e)
+        private void OnMouseDoubleClicked(object sender, MouseButtonEventArgs e)
         {
             if (2 == e.ClickCount)
                 My_Button_Clicked(null, null); // handle the event
@@ -948,7 +948,7 @@ namespace LOCKet
         {
             if (e.Key == Key.LeftCtrl)
             {
-                _mouseWealCtrl = true;
+                _mouseWheelCtrl = true;
             }
             else if (e.Key == Key.Escape)
             {
@@ -965,7 +965,7 @@ namespace LOCKet
         {
             if (e.Key == Key.LeftCtrl)
             {
-                _mouseWealCtrl = false;
+                _mouseWheelCtrl = false;
             }
         }
 
@@ -1286,7 +1286,7 @@ namespace LOCKet
 
         private void OnImgMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (!_mouseWealCtrl)
+            if (!_mouseWheelCtrl)
             {
                 return;
             }
@@ -1520,16 +1520,16 @@ namespace LOCKet
         {
             get
             {
-                return isOfficeIstentalled;
+                return isOfficeInstalled;
             }
             set
             {
-                isOfficeIstentalled = value;
+                isOfficeInstalled = value;
                 OnPropertyChanged("HasOffice");
             }
         }
 
-        private bool isOfficeIstentalled = false;//judge the office installed
+        private bool isOfficeInstalled = false;//judge the office installed
         // open the origin office file
         private void SetOfficeCategory(string e)
         {
