@@ -72,28 +72,28 @@ namespace LOCKet
             OpenPdfBitmap(ConvertToWpf.AlwaysWithoutCompression, pdfPath);
         }
 
-        private void OpenPdfBitmap(ConvertToWpf e, string pdfPath)
+        private void OpenPdfBitmap(ConvertToWpf convertMode, string pdfPath)
         {
             // Existing page images are removed here, on the calling thread, which must be the
             // thread that owns the canvas.
             PdfLayer.Children.Clear();
             CanvasHeight = 0;
             CanvasWidth = 0;
-            _work = new Thread(() => InBackgroundHandleNewPdf(pdfPath, e, 800, 1200, 80));
+            _work = new Thread(() => InBackgroundHandleNewPdf(pdfPath, convertMode, 800, 1200, 80));
             // STA is required because FixedPage and RenderTargetBitmap are WPF objects that must
             // be created on a single-threaded apartment thread.
             _work.SetApartmentState(ApartmentState.STA);
             _work.Start();
         }
 
-        private void InBackgroundHandleNewPdf(string path, ConvertToWpf rasterizer, double width, double height, int dpi)
+        private void InBackgroundHandleNewPdf(string path, ConvertToWpf convertMode, double width, double height, int maxPages)
         {
             using (FileStream pdfStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 var document = new Document(pdfStream);
                 // The page count is capped by the last argument, which OpenPdfBitmap passes as 80,
                 // so at most 80 pages are rendered.
-                int pageCount = Math.Min(document.Pages.Count, dpi);
+                int pageCount = Math.Min(document.Pages.Count, maxPages);
                 // Both sizes are set only while they are still zero, as OpenPdfBitmap leaves them for
                 // each document; for 3 pages the height is 3600, one 1200-unit slot per page.
                 if ((0 == CanvasHeight) && (pageCount > 0))
@@ -111,7 +111,7 @@ namespace LOCKet
                     RenderSettings renderSettings = new RenderSettings();
                     ConvertToWpfOptions convertToWpfOptions = new ConvertToWpfOptions();
                     TallComponents.PDF.Rasterizer.Diagnostics.Summary summary = new TallComponents.PDF.Rasterizer.Diagnostics.Summary();
-                    convertToWpfOptions.ConvertToImages = (ConvertToWpf.AlwaysWithoutCompression == rasterizer);
+                    convertToWpfOptions.ConvertToImages = (ConvertToWpf.AlwaysWithoutCompression == convertMode);
                     FixedPage fixedPage = page.ConvertToWpf(renderSettings, convertToWpfOptions, summary);
 
                     // rasterize WPF fixed page content to bitmap
@@ -126,11 +126,11 @@ namespace LOCKet
                     bitmap.Freeze();
 
                     // Percentage of pages done; for page index 1 of 4 it is (2*100)/4 = 50.
-                    int progess = ((pageNr + 1) * 100) / pageCount;
+                    int progress = ((pageNr + 1) * 100) / pageCount;
                     GUIThreadDelegate updateUI_delegate = BitmapUIThreadTask;
                     // BeginInvoke queues the placement at Background priority without waiting, so
                     // rendering continues while the UI adds earlier pages.
-                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, updateUI_delegate, bitmap, pageNr, progess, Thread.CurrentThread);
+                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, updateUI_delegate, bitmap, pageNr, progress, Thread.CurrentThread);
                 }
             }
         }
