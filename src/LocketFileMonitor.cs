@@ -40,14 +40,14 @@ namespace LOCKet
 
         public void StartMonitor()
         {
-           System.Threading.Thread newThread = new Thread(new ThreadStart(Excute));
+           System.Threading.Thread newThread = new Thread(new ThreadStart(Execute));
            // Marked as background so a poll that never succeeds does not keep the process alive at
            // exit.
            newThread.IsBackground = true;
            newThread.Start();
         }
 
-        private void Excute()
+        private void Execute()
         {
             while (true)
             {
