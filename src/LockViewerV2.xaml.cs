@@ -98,7 +98,7 @@ namespace LOCKet
         private FixedDocumentSequence xpsSeqDoc = new FixedDocumentSequence();
 
         // x,y are for mouse-pointed Point
-        private Point xPoint1, xPointImg1;
+        private Point xPoint, xPointImg;
 
         // the xps document converted from the office file
         private XpsDocument xpsdocument;
@@ -1226,8 +1226,8 @@ namespace LOCKet
                 tf = (TranslateTransform)(((TransformGroup)ImgViewer.RenderTransform).Children[2]);
             }
 
-            xPoint1 = e.GetPosition(border);
-            xPointImg1 = new Point(tf.X, tf.Y);
+            xPoint = e.GetPosition(border);
+            xPointImg = new Point(tf.X, tf.Y);
 
         }
 
@@ -1278,9 +1278,9 @@ namespace LOCKet
                 {
                     tf = (TranslateTransform)(((TransformGroup)ImgViewer.RenderTransform).Children[2]);
                 }
-                var diff = xPoint1 - e.GetPosition(border);
-                tf.X = xPointImg1.X - diff.X;
-                tf.Y = xPointImg1.Y - diff.Y;
+                var diff = xPoint - e.GetPosition(border);
+                tf.X = xPointImg.X - diff.X;
+                tf.Y = xPointImg.Y - diff.Y;
             }
         }
 
