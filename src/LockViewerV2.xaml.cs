@@ -141,7 +141,7 @@ namespace LOCKet
         }
 
         // current imageUrl
-        public string DifImageUrl
+        public string GifImageUrl
         {
             get
             {
@@ -574,8 +574,8 @@ namespace LOCKet
             FreeHook();
             deleteFileFromDisk(_oFilePath);
             // an animated image is shown from a renamed copy
-            if (File.Exists(DifImageUrl))
-                LocketFile.RemoveFile(DifImageUrl);
+            if (File.Exists(GifImageUrl))
+                LocketFile.RemoveFile(GifImageUrl);
             if (File.Exists(_oFilePath))
             {
                 try
@@ -1181,12 +1181,12 @@ namespace LOCKet
 
         private void InitGifDoc(string e)
         {
-            DifImageUrl = LocketFile.RenameFileWithRandomName(e);
-            if (string.IsNullOrEmpty(DifImageUrl))
-                DifImageUrl = e;
+            GifImageUrl = LocketFile.RenameFileWithRandomName(e);
+            if (string.IsNullOrEmpty(GifImageUrl))
+                GifImageUrl = e;
 
             // read through memory, so the bitmap does not hold the copy open until close deletes it
-            gifimageViewer.SetBitMap(new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(DifImageUrl))));
+            gifimageViewer.SetBitMap(new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(GifImageUrl))));
             gifimageViewer.StartAnimate();
         }
 
