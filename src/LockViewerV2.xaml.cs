@@ -60,10 +60,10 @@ namespace LOCKet
         private int _currentpage = 1;
 
         // selected encoding
-        private string _fPathText;
+        private string _selectedEncoding;
 
         // current text encoding
-        private string _fEncording;
+        private string _fEncoding;
 
         // current doc content, for encoding
         private string _fileContent = string.Empty;
@@ -79,26 +79,26 @@ namespace LOCKet
         //flowdocument
         private FlowDocument _mDoc;
 
-        private bool _mouseWealCtrl;
+        private bool _mouseWheelCtrl;
 
         private string _oFilePath;
 
         // file 
         private LocketFile _pFile;
 
-        private bool _pefos;
+        private bool _isLoading;
 
         //current system type,for all UI display
         private SysType _sType;
 
-        private bool _tisb;
+        private bool _isBusy;
 
         private ReaderWriterLock xpsLock = new ReaderWriterLock();
 
         private FixedDocumentSequence xpsSeqDoc = new FixedDocumentSequence();
 
         // x,y are for mouse-pointed Point
-        private Point xPoint1, xPointImg1;
+        private Point xPoint, xPointImg;
 
         // the xps document converted from the office file
         private XpsDocument xpsdocument;
@@ -141,7 +141,7 @@ namespace LOCKet
         }
 
         // current imageUrl
-        public string DifImageUrl
+        public string GifImageUrl
         {
             get
             {
@@ -219,11 +219,11 @@ namespace LOCKet
         {
             get
             {
-                return _tisb;
+                return _isBusy;
             }
             set
             {
-                _tisb = value;
+                _isBusy = value;
                 OnPropertyChanged("IsBusy");
             }
         }
@@ -232,11 +232,11 @@ namespace LOCKet
         {
             get
             {
-                return _pefos;
+                return _isLoading;
             }
             set
             {
-                _pefos = value;
+                _isLoading = value;
                 OnPropertyChanged("IsLoading");
             }
         }
@@ -278,7 +278,7 @@ namespace LOCKet
             
 
             IsBusy = true;
-            _mouseWealCtrl = false;
+            _mouseWheelCtrl = false;
             // win show type
             OsType = LocketDataCenter.Instance.WindowsType;
             FileName = Path.GetFileName(filePath);
@@ -574,8 +574,8 @@ namespace LOCKet
             FreeHook();
             deleteFileFromDisk(_oFilePath);
             // an animated image is shown from a renamed copy
-            if (File.Exists(DifImageUrl))
-                LocketFile.RemoveFile(DifImageUrl);
+            if (File.Exists(GifImageUrl))
+                LocketFile.RemoveFile(GifImageUrl);
             if (File.Exists(_oFilePath))
             {
                 try
@@ -651,13 +651,13 @@ namespace LOCKet
 
         #endregion
 
-        #region private void OnMouseDoubleCLicked(object sender, MouseButtonEventArgs e)
+        #region private void OnMouseDoubleClicked(object sender, MouseButtonEventArgs e)
         /// <summary>
         /// double clicked on the min titlebar,to change windows
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OnMouseDoubleCLicked(object sender, MouseButtonEventArgs e)
+        private void OnMouseDoubleClicked(object sender, MouseButtonEventArgs e)
         {
             if (2 == e.ClickCount)
                 My_Button_Clicked(null, null); // handle the event
@@ -948,7 +948,7 @@ namespace LOCKet
         {
             if (e.Key == Key.LeftCtrl)
             {
-                _mouseWealCtrl = true;
+                _mouseWheelCtrl = true;
             }
             else if (e.Key == Key.Escape)
             {
@@ -965,7 +965,7 @@ namespace LOCKet
         {
             if (e.Key == Key.LeftCtrl)
             {
-                _mouseWealCtrl = false;
+                _mouseWheelCtrl = false;
             }
         }
 
@@ -1181,12 +1181,12 @@ namespace LOCKet
 
         private void InitGifDoc(string e)
         {
-            DifImageUrl = LocketFile.RenameFileWithRandomName(e);
-            if (string.IsNullOrEmpty(DifImageUrl))
-                DifImageUrl = e;
+            GifImageUrl = LocketFile.RenameFileWithRandomName(e);
+            if (string.IsNullOrEmpty(GifImageUrl))
+                GifImageUrl = e;
 
             // read through memory, so the bitmap does not hold the copy open until close deletes it
-            gifimageViewer.SetBitMap(new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(DifImageUrl))));
+            gifimageViewer.SetBitMap(new System.Drawing.Bitmap(new MemoryStream(File.ReadAllBytes(GifImageUrl))));
             gifimageViewer.StartAnimate();
         }
 
@@ -1226,8 +1226,8 @@ namespace LOCKet
                 tf = (TranslateTransform)(((TransformGroup)ImgViewer.RenderTransform).Children[2]);
             }
 
-            xPoint1 = e.GetPosition(border);
-            xPointImg1 = new Point(tf.X, tf.Y);
+            xPoint = e.GetPosition(border);
+            xPointImg = new Point(tf.X, tf.Y);
 
         }
 
@@ -1278,15 +1278,15 @@ namespace LOCKet
                 {
                     tf = (TranslateTransform)(((TransformGroup)ImgViewer.RenderTransform).Children[2]);
                 }
-                var diff = xPoint1 - e.GetPosition(border);
-                tf.X = xPointImg1.X - diff.X;
-                tf.Y = xPointImg1.Y - diff.Y;
+                var diff = xPoint - e.GetPosition(border);
+                tf.X = xPointImg.X - diff.X;
+                tf.Y = xPointImg.Y - diff.Y;
             }
         }
 
         private void OnImgMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            if (!_mouseWealCtrl)
+            if (!_mouseWheelCtrl)
             {
                 return;
             }
@@ -1392,10 +1392,10 @@ namespace LOCKet
         {
             Paragraph p = new Paragraph();
 
-            var fEncording = GetFileEncoding(e);
+            var fEncoding = GetFileEncoding(e);
 
-            _fPathText = _fEncording = fEncording.BodyName;
-            _fileContent = File.ReadAllText(e, fEncording);
+            _selectedEncoding = _fEncoding = fEncoding.BodyName;
+            _fileContent = File.ReadAllText(e, fEncoding);
             _fileBytes = File.ReadAllBytes(e);
 
             p.Inlines.Add(_fileContent);
@@ -1454,12 +1454,12 @@ namespace LOCKet
             var box = sender as ComboBox;
             if (box != null && null != box.SelectedItem)
             {
-                _fPathText = box.SelectedItem.ToString();
+                _selectedEncoding = box.SelectedItem.ToString();
 
-                if (CurrentDocType == DocType.TXT && !_fEncording.Equals(_fPathText))
+                if (CurrentDocType == DocType.TXT && !_fEncoding.Equals(_selectedEncoding))
                 {
-                    ChangeEncoding(_fEncording, _fPathText);
-                    _fEncording = _fPathText;
+                    ChangeEncoding(_fEncoding, _selectedEncoding);
+                    _fEncoding = _selectedEncoding;
                 }
             }
         }
@@ -1520,16 +1520,16 @@ namespace LOCKet
         {
             get
             {
-                return isOfficeIstentalled;
+                return isOfficeInstalled;
             }
             set
             {
-                isOfficeIstentalled = value;
+                isOfficeInstalled = value;
                 OnPropertyChanged("HasOffice");
             }
         }
 
-        private bool isOfficeIstentalled = false;//judge the office installed
+        private bool isOfficeInstalled = false;//judge the office installed
         // open the origin office file
         private void SetOfficeCategory(string e)
         {
