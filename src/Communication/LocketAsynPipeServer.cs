@@ -8,8 +8,8 @@ namespace LOCKet.Communication
     /// <summary>
     /// Callback function for received message.
     /// </summary>
-    /// <param name="RetrunMessge">received message</param>
-    public delegate void DelegateMessage(string RetrunMessge);
+    /// <param name="message">received message</param>
+    public delegate void DelegateMessage(string message);
 
     /// <summary>
     /// Pipe server for asyn receiving message
@@ -21,7 +21,7 @@ namespace LOCKet.Communication
         /// </summary>
         public event DelegateMessage PipeMessage;
         private string _pipeName;
-        private NamedPipeServerStream pipeServer1 = null;
+        private NamedPipeServerStream pipeServer = null;
 
         /// <summary>
         /// When app exit, stop listenning
@@ -30,23 +30,23 @@ namespace LOCKet.Communication
         {
             Application.Current.Exit += (sender, e) =>
             {
-                if (null == pipeServer1)
+                if (null == pipeServer)
                     return;
-                if(pipeServer1.IsConnected)
-                    pipeServer1.Close();
+                if(pipeServer.IsConnected)
+                    pipeServer.Close();
                 else
                 {
-                    pipeServer1.Close();
+                    pipeServer.Close();
                 }
             };
         }
         /// <summary>
-        /// Closer the pipe
+        /// Close the pipe
         /// </summary>
-        public void CloserPipeSever()
+        public void ClosePipeServer()
         {
-            pipeServer1.Close();
-            pipeServer1 = null;
+            pipeServer.Close();
+            pipeServer = null;
     }
 
 
@@ -63,26 +63,26 @@ namespace LOCKet.Communication
 
         private void BeginListenning()
         {
-            if (null != pipeServer1)
+            if (null != pipeServer)
             {
                 return;
             }
-            pipeServer1 = new NamedPipeServerStream(_pipeName, PipeDirection.In, 50, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            pipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.In, 50, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             try
             {
-                pipeServer1.WaitForConnection();
-                byte[] reciveBytes = new byte[3000];
-                int i = pipeServer1.Read(reciveBytes, 0, 3000);
+                pipeServer.WaitForConnection();
+                byte[] receiveBytes = new byte[3000];
+                int i = pipeServer.Read(receiveBytes, 0, 3000);
                 string message;
-                message = System.Text.Encoding.UTF8.GetString(reciveBytes, 0, i);
+                message = System.Text.Encoding.UTF8.GetString(receiveBytes, 0, i);
                 message = message.Replace('\0', ' ');
                 message = message.Trim();
 
                 PipeMessage(message);
-                pipeServer1.Close();
-                pipeServer1 = null;
-                pipeServer1 = new NamedPipeServerStream(_pipeName, PipeDirection.In, 50, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-                pipeServer1.BeginWaitForConnection(OnConnectionAccepted, pipeServer1);
+                pipeServer.Close();
+                pipeServer = null;
+                pipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.In, 50, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                pipeServer.BeginWaitForConnection(OnConnectionAccepted, pipeServer);
             }
             catch
             {
@@ -96,10 +96,10 @@ namespace LOCKet.Communication
             try
             {
                 pipeStream.EndWaitForConnection(ar);
-                byte[] reciveBytes = new byte[3000];
-                int i = pipeStream.Read(reciveBytes, 0, 3000);
+                byte[] receiveBytes = new byte[3000];
+                int i = pipeStream.Read(receiveBytes, 0, 3000);
                 string message;
-                message = System.Text.Encoding.UTF8.GetString(reciveBytes, 0, i);
+                message = System.Text.Encoding.UTF8.GetString(receiveBytes, 0, i);
                 message = message.Replace('\0', ' ');
                 message = message.Trim();
 
