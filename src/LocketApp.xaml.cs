@@ -42,7 +42,7 @@ namespace LOCKet
         /// <summary>
         /// Task arguments come from pipes
         /// </summary>
-        private void LocketApp_LFBP(string strContent)
+        private void LocketApp_PipeMessage(string strContent)
         {
             Dictionary<string, object> dicContent = LocketString.Convert2Dictionary(strContent);
             if (0 == dicContent.Count) return;
@@ -109,7 +109,7 @@ namespace LOCKet
         public virtual void OnInitializeCompleted()
         {
             if (!string.IsNullOrEmpty(this.m_strWaitContent)) {
-                this.LocketApp_LFBP(this.m_strWaitContent);
+                this.LocketApp_PipeMessage(this.m_strWaitContent);
                 this.m_strWaitContent = string.Empty;
             }
         }
@@ -148,8 +148,8 @@ namespace LOCKet
         /// </summary>
         private void LocketApp_Startup(object sender, StartupEventArgs e)
         {
-            AppDomain currentDiamin = AppDomain.CurrentDomain;
-            currentDiamin.UnhandledException += new UnhandledExceptionEventHandler(LocketApp_DomainUnhandled);
+            AppDomain currentDomain = AppDomain.CurrentDomain;
+            currentDomain.UnhandledException += new UnhandledExceptionEventHandler(LocketApp_DomainUnhandled);
 
             // Initialize the operating system BIT
             LocketDataCenter.Instance.WindowsType = LocketMac.GetOsVersionType();
@@ -172,7 +172,7 @@ namespace LOCKet
                 LocketDataCenter.Instance.WebSocket.InitWebSocket();
 
                 // Receive messages from dynamic link library
-                LocketDataCenter.Instance.PipeServer.PipeMessage += LocketApp_LFBP;
+                LocketDataCenter.Instance.PipeServer.PipeMessage += LocketApp_PipeMessage;
 
                 // Initialize the database
                 LocketApp.LocketDB = System.IO.Path.Combine(

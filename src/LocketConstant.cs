@@ -43,7 +43,7 @@ namespace LOCKet
     public const uint LKT_FILE_HASH_LENGTH = 64;
     public const uint LKT_FILE_HEADER_2_LENGTH = 256;
     public const uint LKT_FILE_BUFFER_UNIT = 4096;
-    public const int LKT_ZKEY_ID_LENTH = 16;
+    public const int LKT_ZKEY_ID_LENGTH = 16;
     public const int LKT_ZKEY_PV_LENGTH = 3000;
 
     // salts and initialisation vectors

@@ -86,15 +86,15 @@ namespace LOCKet
         private LocketDataCenter()
         {
             //sign in window
-            Func<LocketSignInWindow> fnSignIn = () => LktUIContolWin<LocketSignInWindow>();
+            Func<LocketSignInWindow> fnSignIn = () => CreateWindowOnUIThread<LocketSignInWindow>();
             lzSignInWin = new Lazy<LocketSignInWindow>(fnSignIn);
 
             //user info window
-            Func<LocketUserInfoWindow> fnUserInfo = () => LktUIContolWin<LocketUserInfoWindow>();
+            Func<LocketUserInfoWindow> fnUserInfo = () => CreateWindowOnUIThread<LocketUserInfoWindow>();
             lzUserInfoWindow = new Lazy<LocketUserInfoWindow>(fnUserInfo);
 
             //share center window
-            Func<LocketShareCenter> fnShareCenter = () => LktUIContolWin<LocketShareCenter>();
+            Func<LocketShareCenter> fnShareCenter = () => CreateWindowOnUIThread<LocketShareCenter>();
             lzShareCenter = new Lazy<LocketShareCenter>(fnShareCenter);
 
             //locket ini file reader
@@ -152,7 +152,7 @@ namespace LOCKet
 
         //create new window on UI thread
         [MethodImpl(MethodImplOptions.NoInlining)]
-        T LktUIContolWin<T>() where T: Window,new() 
+        T CreateWindowOnUIThread<T>() where T: Window,new() 
         {
              T temp = default(T);
             //run in the UI thread
@@ -182,7 +182,7 @@ namespace LOCKet
             }
         }
 
-        public LocketUserInfoWindow UserInfoWinodw 
+        public LocketUserInfoWindow UserInfoWindow 
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get

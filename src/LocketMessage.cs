@@ -194,7 +194,7 @@ namespace LOCKet
             };
         }
 
-        public static void ParsePhonetMessage(Dictionary<string, object> msgDic, bool kickout)
+        public static void ParsePhoneMessage(Dictionary<string, object> msgDic, bool kickout)
         {
             if (!msgDic.ContainsKey(LocketConstant.LKT_SERVER_FIELD_DEV_MODEL)
                 || !msgDic.ContainsKey(LocketConstant.LKT_SERVER_FIELD_DEV_OS))

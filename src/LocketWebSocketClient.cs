@@ -103,12 +103,12 @@ namespace LOCKet
                     break;
                 case LocketMsgType.WS_PHONE_SIGNIN:
                     {
-                        LocketMessage.ParsePhonetMessage(objMsg, false);
+                        LocketMessage.ParsePhoneMessage(objMsg, false);
                     }
                     break;
                 case LocketMsgType.WS_KICKOUT_BY_PHONE:
                     {
-                        LocketMessage.ParsePhonetMessage(objMsg, true);
+                        LocketMessage.ParsePhoneMessage(objMsg, true);
                         LocketMsgEmitter.SignOut();
                     }
                     break;

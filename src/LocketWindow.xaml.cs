@@ -59,7 +59,7 @@ namespace LOCKet
 		{
 			if (CheckSignInStatus())
 			{
-				LocketDataCenter.Instance.UserInfoWinodw.Open();
+				LocketDataCenter.Instance.UserInfoWindow.Open();
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace LOCKet
 		{
 			if (CheckSignInStatus())
 			{
-				LocketDataCenter.Instance.UserInfoWinodw.Open();
+				LocketDataCenter.Instance.UserInfoWindow.Open();
 			}
 		}
 

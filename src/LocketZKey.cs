@@ -63,11 +63,11 @@ namespace LOCKet
 
         public string GetKeyID()
         {
-            byte[] buffer = new byte[LocketConstant.LKT_ZKEY_ID_LENTH];
+            byte[] buffer = new byte[LocketConstant.LKT_ZKEY_ID_LENGTH];
             int length = 0;
             GetKeyID(ref buffer[0], ref length);
             KeyID = Encoding.UTF8.GetString(buffer);
-            if (length < LocketConstant.LKT_ZKEY_ID_LENTH) KeyID = KeyID.Remove(length);
+            if (length < LocketConstant.LKT_ZKEY_ID_LENGTH) KeyID = KeyID.Remove(length);
             return KeyID;
         }
 
@@ -82,7 +82,7 @@ namespace LOCKet
         {
             bool pluggedIn = false;
             GetKeyID();
-            if (null != KeyID && LocketConstant.LKT_ZKEY_ID_LENTH == KeyID.Length) pluggedIn = true;
+            if (null != KeyID && LocketConstant.LKT_ZKEY_ID_LENGTH == KeyID.Length) pluggedIn = true;
             return pluggedIn;
         }
 

@@ -436,9 +436,9 @@ namespace LOCKet.Task
 
             if (string.IsNullOrEmpty(version) || lockVersion.Equals(version)) return;
 
-            Version crrVer, severVer;
-            if (!Version.TryParse(lockVersion, out crrVer) || !Version.TryParse(version, out severVer)) return;
-            if (crrVer >= severVer) return;
+            Version currentVer, serverVer;
+            if (!Version.TryParse(lockVersion, out currentVer) || !Version.TryParse(version, out serverVer)) return;
+            if (currentVer >= serverVer) return;
 
             bool choice = false;
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate {

@@ -30,11 +30,11 @@ namespace LOCKet.Task{
             winInst.OnValidatedPasscode(valid);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        void RemoveTest(string taskID, bool valid) {
+        void RemoveTask(string taskID, bool valid) {
             if (taskList.ContainsKey(taskID)) taskList.Remove(taskID);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        void RemoveTest(string taskID){
+        void RemoveTask(string taskID){
             if (taskList.ContainsKey(taskID)) taskList.Remove(taskID);
         }
 
