@@ -3,7 +3,6 @@
  * keys, the server's JSON field names, the capacities of the buffers that LOCKetCore fills, and
  * the cloud disk's addresses, which lie under the configured server.
  */
-using System.Runtime.CompilerServices;
 
 namespace LOCKet
 {
@@ -165,7 +164,6 @@ namespace LOCKet
     public static string VDISK_URL_PRIVATE_URL { get { return VDiskUrl("/vdisk/media"); } }
     public static string VDISK_URL_UPLOAD { get { return VDiskUrl("/vdisk/files_put/"); } }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static string VDiskUrl(string path)
     {
       return LocketDataCenter.Instance.IniReader.GetFieldValue(LKT_INI_SETTINGS, LKT_INI_SERVER).TrimEnd('/') + path;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Runtime.CompilerServices;
 using RestSharp;
 using System.Web.Script.Serialization;
 using System.Windows.Threading;
@@ -76,7 +75,6 @@ namespace LOCKet
 
        public static LocketDataCenter Instance
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return instance;
@@ -151,7 +149,6 @@ namespace LOCKet
         }
 
         //create new window on UI thread
-        [MethodImpl(MethodImplOptions.NoInlining)]
         T CreateWindowOnUIThread<T>() where T: Window,new() 
         {
              T temp = default(T);
@@ -166,7 +163,6 @@ namespace LOCKet
 
         public LocketSignInWindow SignInWindow
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzSignInWin.Value;
@@ -175,7 +171,6 @@ namespace LOCKet
 
         public LocketShareCenter ShareCenterWindow
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzShareCenter.Value;
@@ -184,7 +179,6 @@ namespace LOCKet
 
         public LocketUserInfoWindow UserInfoWindow 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzUserInfoWindow.Value;
@@ -193,7 +187,6 @@ namespace LOCKet
 
         public LocketHttpAgent Server 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzMainServer.Value;
@@ -202,7 +195,6 @@ namespace LOCKet
 
         public LocketHttpAsynAgent AsynServer 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get 
             {
                 return lzAsynServer.Value;
@@ -211,7 +203,6 @@ namespace LOCKet
 
         public LocketCnfgIniReader IniReader 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzIniReader.Value;
@@ -220,7 +211,6 @@ namespace LOCKet
 
         public LocketZKey LocketKey 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzLocketKey.Value;
@@ -229,7 +219,6 @@ namespace LOCKet
 
           public LocketWebSocketClient WebSocket 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzWebSocketClient.Value;
@@ -238,7 +227,6 @@ namespace LOCKet
 
         public LocketAsynPipeServer PipeServer 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzAsynPipeServer.Value;
@@ -247,7 +235,6 @@ namespace LOCKet
 
         public FileTypeReference FileTypeInfo
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzFileTypeReference.Value;
@@ -256,7 +243,6 @@ namespace LOCKet
 
         public LocketWindowManager WindowMgr 
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzLocketWindowMgr.Value;
@@ -265,7 +251,6 @@ namespace LOCKet
 
         public LocketEventManager EventMgr
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzLocketEventMgr.Value;
@@ -274,7 +259,6 @@ namespace LOCKet
 
         public LocketTaskCenter TaskCenter
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzTaskCenter.Value;
@@ -283,7 +267,6 @@ namespace LOCKet
 
         public LocketAccount AccountInfo
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzAccount.Value;
@@ -292,7 +275,6 @@ namespace LOCKet
 
         public LocketHttpClient HttpClient
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzHttpClient.Value;
@@ -301,7 +283,6 @@ namespace LOCKet
 
         public LocketVDiskHttpServer VDiskServer
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return lzVDiskHttpServer.Value;
@@ -311,13 +292,11 @@ namespace LOCKet
 
         public SysType WindowsType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return enumWinType;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 enumWinType = value;

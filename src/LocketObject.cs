@@ -4,14 +4,12 @@
  */
 using System;
 using Newtonsoft.Json;
-using System.Runtime.CompilerServices;
 
 namespace LOCKet
 {
     public class LocketObject<T> where T : IConvertible
     {
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public LocketObject()
         {
 

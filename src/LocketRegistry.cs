@@ -10,13 +10,11 @@ using Microsoft.Win32;
 using System.IO;
 using System.Text.RegularExpressions;
 using LOCKet;
-using System.Runtime.CompilerServices;
 
 namespace LOCKet
 {
     public class LocketRegistry
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MakeLocketLKT()
         {
             string key = "Locket.lkt";
@@ -32,7 +30,6 @@ namespace LOCKet
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MakeJpgEditable()
         {
             string key = ".jpg\\OpenWithProgids";
@@ -53,7 +50,6 @@ namespace LOCKet
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OfficeVersion GetInstalledOfficeVersion()
         {
             OfficeVersion result = OfficeVersion.NONE;
@@ -74,7 +70,6 @@ namespace LOCKet
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetValue(string rootKey, string subKey, string regValue)
         {
             RegistryKey rkey = null;
@@ -109,7 +104,6 @@ namespace LOCKet
             return objValue;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetValue(string subKey, string regValue, string objValue)
         {
             RegistryKey rkey = null;

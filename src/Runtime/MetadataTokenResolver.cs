@@ -1,25 +1,21 @@
 namespace LOCKet.Runtime
 {
   using System;
-  using System.Runtime.CompilerServices;
 
   internal class MetadataTokenResolver
   {
     internal static ModuleHandle module;
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     internal static RuntimeTypeHandle ResolveTypeHandle(int token)
     {
       return module.GetRuntimeTypeHandleFromMetadataToken(token);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     internal static RuntimeFieldHandle ResolveFieldHandle(int token)
     {
       return module.GetRuntimeFieldHandleFromMetadataToken(token);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public MetadataTokenResolver()
     {
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Threading;
@@ -33,7 +32,6 @@ namespace LOCKet.Task
 
     private ProgressViewModel viewModel;
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public LocketProgressTask(ProgressViewModel model)
     {
       this.doneProcess = false;
@@ -43,7 +41,6 @@ namespace LOCKet.Task
       model.CancelEvent += new Action(this.CancelProcess);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdateViewerModel(double totalSize, double nowSize, bool isDone)
     {
       if (!isDone)
@@ -78,7 +75,6 @@ namespace LOCKet.Task
       Thread.Sleep(100);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private Thread StartUpdateThread()
     {
       this.viewModel.IsCancelled = false;
@@ -91,7 +87,6 @@ namespace LOCKet.Task
       return thread;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdateProgressBarThread()
     {
       while (!this.doneProcess && 1 != this.progress.IsCanceled)
@@ -101,7 +96,6 @@ namespace LOCKet.Task
       this.UpdateViewerModel(this.progress.TotalBytes, this.progress.TotalBytes, true);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void SetFileInfo()
     {
       FileInfo fileInfo = new FileInfo(this.mtInfo.TaskFile);
@@ -113,7 +107,6 @@ namespace LOCKet.Task
         this.tagModifyTime = this.tagCreationTime;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void EmitEventMsg(string tagFile, LKT_ERROR rst)
     {
       this.mtInfo.TaskFile = tagFile;
@@ -134,13 +127,11 @@ namespace LOCKet.Task
       this.viewModel.Complete(this.mtInfo);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void CancelProcess()
     {
       this.progress.IsCanceled = 1;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static void DecryptFile(LocketFile lktInfo, string lktPath, string plainPath, string rawpv)
     {
       LKT_ERROR lkT_ERROR = LKT_ERROR.E_OK;
@@ -158,7 +149,6 @@ namespace LOCKet.Task
         LocketFile.SafeCopyFile(lktTempFilePath, s, false);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Decrypt()
     {
       this.doneProcess = false;
@@ -175,7 +165,6 @@ namespace LOCKet.Task
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void DecryptThread()
     {
       Thread thread = this.StartUpdateThread();
@@ -229,7 +218,6 @@ namespace LOCKet.Task
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void Encrypt()
     {
       this.doneProcess = false;
@@ -242,7 +230,6 @@ namespace LOCKet.Task
       }.Start();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static LocketFile EncryptFile(string filePath, string encryptedName)
     {
       LocketFile locketFile = new LocketFile();
@@ -294,7 +281,6 @@ namespace LOCKet.Task
       return locketFile;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void EncryptThread()
     {
       Thread thread = this.StartUpdateThread();
@@ -368,7 +354,6 @@ namespace LOCKet.Task
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public bool OpenLktFile()
     {
       this.doneProcess = false;
@@ -383,7 +368,6 @@ namespace LOCKet.Task
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void OpenLktFileThread()
     {
       Thread thread = this.StartUpdateThread();
@@ -462,7 +446,6 @@ namespace LOCKet.Task
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public void OpenEncryptedImage()
     {
       string lktFileId = LocketFile.GetLocketFileID(this.mtInfo.TaskFile);
@@ -514,7 +497,6 @@ namespace LOCKet.Task
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private void ShowApplyWindow(string pth, string owner, string fid)
     {
       this.EmitEventMsg(pth, LKT_ERROR.E_OK);

@@ -6,7 +6,6 @@ namespace LOCKet.Task{
         /// validate passcode before unlock
         /// </summary>
         /// <param name="passcode">output the passcode</param>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool ValidatePasscode(out string passcode){
             passcode = string.Empty;
             if (LocketDataCenter.Instance.AccountInfo.UsePasscode == false) return true;
@@ -25,7 +24,6 @@ namespace LOCKet.Task{
         /// <summary>
         /// validate passcode withtitle and promot
         /// </summary>
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string ValidatePasscode(string title, string promot) {
             string passcode = string.Empty;
             if (LocketDataCenter.Instance.AccountInfo.UsePasscode == false) return passcode;
@@ -40,7 +38,6 @@ namespace LOCKet.Task{
             return passcode;
         }
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool ValidateKeyIdentity(string fileID, string fileName, LocketAuthenticationType authoType) {
             if (LocketDataCenter.Instance.AccountInfo.UseZKey == false) return true;
             bool validKeyId = false;
