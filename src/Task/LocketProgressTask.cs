@@ -37,7 +37,7 @@ namespace LOCKet.Task
       this.doneProcess = false;
       this.viewModel = model;
       this.mtInfo = this.viewModel.LocketTask;
-      this.mtInfo.FileInfo = (LocketFile) null;
+      this.mtInfo.FileInfo = null;
       model.CancelEvent += new Action(this.CancelProcess);
     }
 
@@ -46,12 +46,12 @@ namespace LOCKet.Task
       if (!isDone)
         nowSize *= 0.75;
       double x = (nowSize - this.viewModel.Progress) / 0.1;
-      double num1 = 0.0;
+      double remainSeconds = 0.0;
       if (x > 0.0)
-        num1 = (totalSize - nowSize) / x;
-      string str1 = LocketFormater.FormatBytes((long) x);
-      this.viewModel.ProgressRemainTime = LocketFormater.FormatSeconds(num1);
-      this.viewModel.ProgressSpeed = str1 + "/s";
+        remainSeconds = (totalSize - nowSize) / x;
+      string speed = LocketFormater.FormatBytes((long) x);
+      this.viewModel.ProgressRemainTime = LocketFormater.FormatSeconds(remainSeconds);
+      this.viewModel.ProgressSpeed = speed + "/s";
       this.viewModel.Progress = nowSize;
       this.viewModel.ProgressMax = totalSize;
       this.viewModel.FileName = this.tagFileName;
@@ -61,14 +61,7 @@ namespace LOCKet.Task
       ++this.viewModel.TimeCost;
       StringBuilder stringBuilder = new StringBuilder("");
       if (totalSize > 0.0)
-      {
-        StringBuilder str2 = stringBuilder;
-        double num2 = 100.0 * (nowSize / totalSize);
-        string format = "{0}%";
-        double d = Math.Round(num2, 0);
-        string str3 = d.ToString();
-        str2.AppendFormat(format, (object) str3);
-      }
+        stringBuilder.AppendFormat("{0}%", Math.Round(100.0 * (nowSize / totalSize), 0).ToString());
       else
         stringBuilder.Append("0.0%");
       this.viewModel.ProgressPercentage = stringBuilder.ToString();
@@ -91,7 +84,7 @@ namespace LOCKet.Task
     {
       while (!this.doneProcess && 1 != this.progress.IsCanceled)
       {
-        this.UpdateViewerModel(this.progress.TotalBytes, (double) this.progress.InproBytes, false);
+        this.UpdateViewerModel(this.progress.TotalBytes, this.progress.InproBytes, false);
       }
       this.UpdateViewerModel(this.progress.TotalBytes, this.progress.TotalBytes, true);
     }
@@ -134,19 +127,17 @@ namespace LOCKet.Task
 
     public static void DecryptFile(LocketFile lktInfo, string lktPath, string plainPath, string rawpv)
     {
-      LKT_ERROR lkT_ERROR = LKT_ERROR.E_OK;
-      string path1 = lktPath;
-      string s = plainPath;
-      string lktTempFilePath = LocketFile.GetLocketTempFilePath(Path.GetFileName(s));
+      LKT_ERROR error = LKT_ERROR.E_OK;
+      string lktTempFilePath = LocketFile.GetLocketTempFilePath(Path.GetFileName(plainPath));
       LocketCryptor.GetFileSHA1(lktPath);
-      byte[] bytes1 = Encoding.Default.GetBytes(path1);
+      byte[] bytes1 = Encoding.Default.GetBytes(lktPath);
       byte[] bytes2 = Encoding.Default.GetBytes(lktTempFilePath);
       byte[] bytes3 = Encoding.Default.GetBytes(lktInfo.EncryptKey);
       byte[] bytes4 = Encoding.Default.GetBytes(rawpv);
       ProgressInfo progress = default(ProgressInfo);
-      lkT_ERROR = LocketCoreApi.DecodeFile(ref bytes4[0], bytes4.Length, ref bytes1[0], bytes1.Length, ref bytes2[0], bytes2.Length, ref bytes3[0], bytes3.Length, ref progress);
-      if (LKT_ERROR.E_OK == lkT_ERROR)
-        LocketFile.SafeCopyFile(lktTempFilePath, s, false);
+      error = LocketCoreApi.DecodeFile(ref bytes4[0], bytes4.Length, ref bytes1[0], bytes1.Length, ref bytes2[0], bytes2.Length, ref bytes3[0], bytes3.Length, ref progress);
+      if (LKT_ERROR.E_OK == error)
+        LocketFile.SafeCopyFile(lktTempFilePath, plainPath, false);
     }
 
     public bool Decrypt()
@@ -168,7 +159,7 @@ namespace LOCKet.Task
     private void DecryptThread()
     {
       Thread thread = this.StartUpdateThread();
-      LKT_ERROR lkT_ERROR = LKT_ERROR.E_OK;
+      LKT_ERROR error = LKT_ERROR.E_OK;
       string taskFile = this.mtInfo.TaskFile;
       string lktFileId;
       if (!LocketFile.ValidateLocketFile(taskFile, out lktFileId))
@@ -202,8 +193,8 @@ namespace LOCKet.Task
             byte[] bytes2 = Encoding.Default.GetBytes(lktTempFilePath);
             byte[] bytes3 = Encoding.Default.GetBytes(fileKeyWithExtById.EncryptKey);
             byte[] bytes4 = Encoding.Default.GetBytes(this.mtInfo.UserPrivateKey);
-            lkT_ERROR = LocketCoreApi.DecodeFile(ref bytes4[0], bytes4.Length, ref bytes1[0], bytes1.Length, ref bytes2[0], bytes2.Length, ref bytes3[0], bytes3.Length, ref this.progress);
-            if (LKT_ERROR.E_OK == lkT_ERROR)
+            error = LocketCoreApi.DecodeFile(ref bytes4[0], bytes4.Length, ref bytes1[0], bytes1.Length, ref bytes2[0], bytes2.Length, ref bytes3[0], bytes3.Length, ref this.progress);
+            if (LKT_ERROR.E_OK == error)
             {
               if (FileActionStatusEnum.F_OK == LocketFile.SafeCopyFile(lktTempFilePath, plainFilePath, false))
                 LocketFile.RemoveFile(taskFile);
@@ -212,7 +203,7 @@ namespace LOCKet.Task
               LocketFile.RemoveFile(lktTempFilePath);
             this.doneProcess = true;
             thread.Join();
-            this.EmitEventMsg(taskFile, lkT_ERROR);
+            this.EmitEventMsg(taskFile, error);
           }
         }
       }
@@ -233,19 +224,18 @@ namespace LOCKet.Task
     public static LocketFile EncryptFile(string filePath, string encryptedName)
     {
       LocketFile locketFile = new LocketFile();
-      LKT_ERROR lkT_ERROR = LKT_ERROR.E_OK;
-      string orgpv = filePath;
-      string enpv = Path.Combine(LocketCacheManager.GetLktTempDirectory(), encryptedName);
+      LKT_ERROR error = LKT_ERROR.E_OK;
+      string encryptedPath = Path.Combine(LocketCacheManager.GetLktTempDirectory(), encryptedName);
       locketFile.DeFilePath = filePath;
-      locketFile.EnFilePath = enpv;
+      locketFile.EnFilePath = encryptedPath;
       string pThumb = " ";
       try
       {
-        Image image1 = Image.FromFile(orgpv);
-        double num1 = (double) image1.Width / (double) image1.Height;
-        Image image2 = image1.GetThumbnailImage(50, (int) (50.0 / num1), (Image.GetThumbnailImageAbort) null, IntPtr.Zero);
+        Image image1 = Image.FromFile(filePath);
+        double aspectRatio = (double) image1.Width / (double) image1.Height;
+        Image image2 = image1.GetThumbnailImage(50, (int) (50.0 / aspectRatio), null, IntPtr.Zero);
         image1.Dispose();
-        pThumb = Path.Combine(LocketCacheManager.GetLktThumbDirectory(), Path.GetFileName(orgpv));
+        pThumb = Path.Combine(LocketCacheManager.GetLktThumbDirectory(), Path.GetFileName(filePath));
         image2.Save(pThumb);
         image2.Dispose();
       }
@@ -253,30 +243,30 @@ namespace LOCKet.Task
       {
         pThumb = " ";
       }
-      byte[] bytes1 = Encoding.Default.GetBytes(enpv);
-      byte[] bytes2 = Encoding.Default.GetBytes(orgpv);
+      byte[] bytes1 = Encoding.Default.GetBytes(encryptedPath);
+      byte[] bytes2 = Encoding.Default.GetBytes(filePath);
       byte[] bytes3 = Encoding.Default.GetBytes(pThumb);
       StringBuilder id = new StringBuilder((int) LocketConstant.LKT_HEADER_UUID_LENGTH);
       StringBuilder key = new StringBuilder((int) LocketConstant.LKT_ENCRYPT_KEY_LENGTH);
       StringBuilder hash = new StringBuilder((int) LocketConstant.LKT_FILE_HASH_LENGTH);
       byte[] bytes4 = Encoding.Default.GetBytes(LocketDataCenter.Instance.AccountInfo.UserPublicKey);
       ProgressInfo progress = default(ProgressInfo);
-      lkT_ERROR = LocketCoreApi.EncodeFile(ref bytes4[0], bytes4.Length, ref bytes1[0], bytes1.Length, ref bytes2[0], bytes2.Length, ref bytes3[0], bytes3.Length, id, key, hash, ref progress);
-      bool flag = LKT_ERROR.E_OK == lkT_ERROR;
+      error = LocketCoreApi.EncodeFile(ref bytes4[0], bytes4.Length, ref bytes1[0], bytes1.Length, ref bytes2[0], bytes2.Length, ref bytes3[0], bytes3.Length, id, key, hash, ref progress);
+      bool flag = LKT_ERROR.E_OK == error;
       if (flag)
       {
         FileInfo fileInfo = new FileInfo(filePath);
         long length = fileInfo.Length;
         if (0L == length)
           length = 1L;
-        flag = LocketDataCenter.Instance.Server.BackEncryptKey(Path.GetFileName(orgpv), id.ToString(), key.ToString(), hash.ToString(), length, 1000.0);
+        flag = LocketDataCenter.Instance.Server.BackEncryptKey(Path.GetFileName(filePath), id.ToString(), key.ToString(), hash.ToString(), length, 1000.0);
         if (!flag)
-          lkT_ERROR = LKT_ERROR.E_NETWORK_NOT_AVAILABLE;
+          error = LKT_ERROR.E_NETWORK_NOT_AVAILABLE;
         locketFile.FileId = id.ToString();
         locketFile.EncryptKey = key.ToString();
       }
       if (!flag)
-        locketFile = (LocketFile) null;
+        locketFile = null;
       LocketFile.RemoveFile(pThumb);
       return locketFile;
     }
@@ -305,8 +295,8 @@ namespace LOCKet.Task
         try
         {
           Image image1 = Image.FromFile(taskFile);
-          double num1 = (double) image1.Width / (double) image1.Height;
-          Image image2 = image1.GetThumbnailImage(50, (int) (50.0 / num1), (Image.GetThumbnailImageAbort) null, IntPtr.Zero);
+          double aspectRatio = (double) image1.Width / (double) image1.Height;
+          Image image2 = image1.GetThumbnailImage(50, (int) (50.0 / aspectRatio), null, IntPtr.Zero);
           image1.Dispose();
           pThumb = Path.Combine(LocketCacheManager.GetLktThumbDirectory(), Path.GetFileName(taskFile));
           image2.Save(pThumb);
@@ -331,7 +321,7 @@ namespace LOCKet.Task
           long length = fileInfo.Length;
           if (0L == length)
             length = 1L;
-          flag = LocketDataCenter.Instance.Server.BackEncryptKey(Path.GetFileName(taskFile), id.ToString(), key.ToString(), hash.ToString(), length, (double) this.viewModel.TimeCost);
+          flag = LocketDataCenter.Instance.Server.BackEncryptKey(Path.GetFileName(taskFile), id.ToString(), key.ToString(), hash.ToString(), length, this.viewModel.TimeCost);
           if (!flag)
             msg = LKT_ERROR.E_NETWORK_NOT_AVAILABLE;
         }
@@ -420,10 +410,10 @@ namespace LOCKet.Task
           if (LKT_ERROR.E_OK == msg)
           {
             lktInfo.FileType = LocketDataCenter.Instance.FileTypeInfo.GetDocType(lktInfo.DeFilePath);
-            bool flag1 = false;
+            bool openInViewer = false;
             if (!lktInfo.IsMine && DocType.NONE != lktInfo.FileType && DocType.OFFICE >= lktInfo.FileType && (AuthoTypeEnum.ReadOnce == lktInfo.AuthoType || AuthoTypeEnum.ReadOnly == lktInfo.AuthoType))
-              flag1 = true;
-            if (!flag1)
+              openInViewer = true;
+            if (!openInViewer)
             {
               if (!lktInfo.IsMine && (DocType.NONE == lktInfo.FileType || DocType.OFFICE < lktInfo.FileType) && (AuthoTypeEnum.ReadOnce == lktInfo.AuthoType || AuthoTypeEnum.ReadOnly == lktInfo.AuthoType))
                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_FILE, LocketString.LoadLktString("IDR_STR_PROMOT_FILE_NOT_SUPPORT"));
@@ -431,7 +421,7 @@ namespace LOCKet.Task
                 new LocketEditor().Open(lktInfo.DeFilePath, lktInfo.EnFilePath, lktInfo.FileId, true);
             }
             else
-              System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate) new Action(() =>
+              System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
               {
                 LocketViewer locketViewer = new LocketViewer(lktInfo);
                 locketViewer.Show();
@@ -470,8 +460,8 @@ namespace LOCKet.Task
           {
             fileStream1.Seek(fileStream1.Length - fileKeyWithExtById.FileSize, SeekOrigin.Begin);
             string path = Path.Combine(Path.GetTempPath(), Path.GetFileName(this.mtInfo.TaskFile));
-            string str1 = path + ".lkt";
-            FileStream fileStream2 = new FileStream(str1, FileMode.Create, FileAccess.Write, FileShare.Write);
+            string lktPath = path + ".lkt";
+            FileStream fileStream2 = new FileStream(lktPath, FileMode.Create, FileAccess.Write, FileShare.Write);
             byte[] buffer = new byte[(int) LocketConstant.LKT_FILE_BUFFER_UNIT];
             int count = 0;
             StringBuilder stringBuilder = new StringBuilder("%LOCKet-1.0.0|");
@@ -486,9 +476,9 @@ namespace LOCKet.Task
             }
             fileStream2.Close();
             fileStream1.Close();
-            this.mtInfo.TaskFile = str1;
+            this.mtInfo.TaskFile = lktPath;
             this.mtInfo.FileInfo = fileKeyWithExtById;
-            this.mtInfo.FileInfo.EnFilePath = str1;
+            this.mtInfo.FileInfo.EnFilePath = lktPath;
             this.OpenLktFile();
           }
           else
@@ -500,21 +490,21 @@ namespace LOCKet.Task
     private void ShowApplyWindow(string pth, string owner, string fid)
     {
       this.EmitEventMsg(pth, LKT_ERROR.E_OK);
-      string str1 = LocketString.LoadLktStringWithParameters("IDR_STR_PROMOT_READ_PERMISSION", owner);
+      string message = LocketString.LoadLktStringWithParameters("IDR_STR_PROMOT_READ_PERMISSION", owner);
       bool flag = false;
-      System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate) new Action(() =>
+      System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
       {
         LocketAlert locketAlert = new LocketAlert();
-        locketAlert.SetMessage(str1);
+        locketAlert.SetMessage(message);
         locketAlert.ShowDialog();
         flag = locketAlert.HasConfirmed;
       }));
       if (flag)
       {
         LocketDataCenter.Instance.Server.ApplyFilePermission(fid);
-        string str2 = string.Format(LocketString.LoadLktString("IDR_STR_PROMOT_SENT_REQUEST"), (object) owner);
+        string sentMessage = string.Format(LocketString.LoadLktString("IDR_STR_PROMOT_SENT_REQUEST"), owner);
         this.mtInfo.TaskType = LocketMsgType.LKT_CANCEL;
-        LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_REQUEST, str2);
+        LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_REQUEST, sentMessage);
       }
       else
         this.mtInfo.TaskType = LocketMsgType.LKT_UNAUTHORIZED_OPEN;
