@@ -34,7 +34,7 @@ namespace LOCKet
     public LocketMsgType LocketAction;
     private string ActionType;
     private string m_pipeServerName;
-    //G01-1330-S100 file hash
+    // file hash
     private string m_hash;
     public bool AppendLktExtension;
     // !!! NOTE IMPORTANT
@@ -185,7 +185,7 @@ namespace LOCKet
         m_pipeServerName = value.Trim();
       }
     }
-    //G01-1330-S100 file hash
+    // file hash
     [Option('h', "hash")]
     public string OptionHash
     {
