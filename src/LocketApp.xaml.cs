@@ -237,8 +237,7 @@ namespace LOCKet
         private void DoMulti(List<string> fileList, LocketMsgType e, string pipe)
         {
             List<string> analysisFile = new List<string>();
-            foreach (string perObj in fileList) {
-                string perFile = perObj;
+            foreach (string perFile in fileList) {
                 if (File.Exists(perFile)) analysisFile.Add(perFile);
                 else if (Directory.Exists(perFile)) {
                     if (LocketFolder.IsSpecialFolder(perFile))
@@ -268,9 +267,7 @@ namespace LOCKet
                 dicTask.Add(LocketConstant.LKT_TASK_SHARES, analysisFile[0]);
                 LocketDataCenter.Instance.TaskCenter.AddRawTask(analysisFile[0], dicTask);
             } else {
-                foreach (string perfile in analysisFile) {
-                    string strfile = perfile;
-
+                foreach (string strfile in analysisFile) {
                     Dictionary<string, object> dicTask = new Dictionary<string, object>();
                     dicTask.Add(LocketConstant.LKT_TASK_ACTION, e);
                     dicTask.Add(LocketConstant.LKT_TASK_ID, strTask);
