@@ -132,12 +132,12 @@ namespace LOCKet.Event
             }
         }
 
-        private void Instance_PassAuthenticationEvent(string maskAccount)
+        private void Instance_PassAuthenticationEvent(string fileid)
         {
             Dictionary<string, ILocketEvent> dicNew = GetSubscribers();
             foreach (KeyValuePair<string, ILocketEvent> kv in dicNew)
             {
-                kv.Value.OnPassAuthentication(maskAccount);
+                kv.Value.OnPassAuthentication(fileid);
             }
         }
 

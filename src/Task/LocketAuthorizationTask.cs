@@ -46,11 +46,11 @@ namespace LOCKet.Task
 
             // The file key is decrypted once with the private key, then re-encrypted per contact
             // with that contact's public key, so each contact receives its own copy.
-            string b3 = LocketCryptor.RSADecryptFileKeyWithPrivateKey(_filekey, _privatekey);
+            string plainFileKey = LocketCryptor.RSADecryptFileKeyWithPrivateKey(_filekey, _privatekey);
             foreach (LocketContact friend in _friendList)
             {
                 friend.IsUpdating = true;
-                string filekey = LocketCryptor.RSAEncryptFilekeyWithPublicKey(b3, friend.PublicKey);
+                string filekey = LocketCryptor.RSAEncryptFilekeyWithPublicKey(plainFileKey, friend.PublicKey);
                 bool isadd = true;
                 AuthoTypeEnum authemode = (AuthoTypeEnum)friend.Permission;
                 switch (authemode)
