@@ -561,7 +561,7 @@ namespace LOCKet
 
         event Action<TaskInfoStruc> _taskStoped;
 
-        public event Action<TaskInfoStruc> TaskStoped
+        public event Action<TaskInfoStruc> TaskStopped
         {
             add { _taskStoped += value; }
             remove { _taskStoped -= value; }

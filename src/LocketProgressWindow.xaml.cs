@@ -70,13 +70,13 @@ namespace LOCKet
         /// <summary>
         /// End Task Event
         /// </summary>
-        public event Action<TaskInfoStruc> TaskStoped;
+        public event Action<TaskInfoStruc> TaskStopped;
         protected void NotifyTaskStopEvent(TaskInfoStruc task)
         {
-            if (null != this.TaskStoped) {
+            if (null != this.TaskStopped) {
                 this.m_TaskInfo.TaskStatus = TaskStatus.TASK_FINISHED;
                 this.m_TaskInfo.ErrorCode = task.TaskType;
-                this.TaskStoped(task);
+                this.TaskStopped(task);
             }
         }
 

@@ -396,13 +396,13 @@ namespace LOCKet
         {
         }
 
-        public event Action<TaskInfoStruc> TaskStoped;
+        public event Action<TaskInfoStruc> TaskStopped;
         protected void NotifyTaskStopEvent()
         {
-            if (null != TaskStoped)
+            if (null != TaskStopped)
             {
                 this.mTaskArg.TaskStatus = TaskStatus.TASK_FINISHED;
-                this.TaskStoped(this.mTaskArg);
+                this.TaskStopped(this.mTaskArg);
             }
         }
 

@@ -16,6 +16,6 @@ namespace LOCKet.Task
 
     event Action<TaskInfoStruc> TaskCanceled;
 
-    event Action<TaskInfoStruc> TaskStoped;
+    event Action<TaskInfoStruc> TaskStopped;
   }
 }

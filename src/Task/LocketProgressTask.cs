@@ -276,8 +276,8 @@ namespace LOCKet.Task
       Thread thread = this.StartUpdateThread();
       LKT_ERROR msg = LKT_ERROR.E_OK;
       string taskFile = this.mtInfo.TaskFile;
-      string cyphorFile = this.mtInfo.CyphorFile;
-      string lktTempFilePath = LocketFile.GetLocketTempFilePath(Path.GetFileName(cyphorFile));
+      string cipherFile = this.mtInfo.CipherFile;
+      string lktTempFilePath = LocketFile.GetLocketTempFilePath(Path.GetFileName(cipherFile));
       if (LocketFile.IsLink(taskFile))
       {
         LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_GENERAL, LocketString.LoadLktString("IDR_STR_PROMOT_LINK_FORBIDEEN"));
@@ -327,7 +327,7 @@ namespace LOCKet.Task
         }
         if (flag)
         {
-          FileActionStatusEnum actionStatusEnum = LocketFile.SafeCopyFile(lktTempFilePath, cyphorFile, !(LocketMsgType.LKT_ENCRYPT == this.mtInfo.TaskType));
+          FileActionStatusEnum actionStatusEnum = LocketFile.SafeCopyFile(lktTempFilePath, cipherFile, !(LocketMsgType.LKT_ENCRYPT == this.mtInfo.TaskType));
           if (FileActionStatusEnum.F_OK == actionStatusEnum)
           {
             if (LocketMsgType.LKT_ENCRYPT == this.mtInfo.TaskType)

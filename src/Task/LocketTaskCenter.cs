@@ -235,7 +235,7 @@ namespace LOCKet.Task
             switch (actionType)
             {
                 default:
-                    taskInfo.CyphorFile = LocketDictionary.GetStringValue(task, LocketConstant.LKT_TASK_EFILE);
+                    taskInfo.CipherFile = LocketDictionary.GetStringValue(task, LocketConstant.LKT_TASK_EFILE);
                     break;
                 case LocketMsgType.LKT_SHARE:
                     taskInfo.TaskFile = (string)task[LocketConstant.LKT_TASK_SHARES];
@@ -410,13 +410,13 @@ namespace LOCKet.Task
         {
             _currentTask = taskInfo;
             _currentTask.Worker.TaskCanceled += OnTaskCanceledByUser;
-            _currentTask.Worker.TaskStoped += OnTaskStoped;
+            _currentTask.Worker.TaskStopped += OnTaskStopped;
         }
 
-        private void OnTaskStoped(TaskInfoStruc taskInfo)
+        private void OnTaskStopped(TaskInfoStruc taskInfo)
         {
             _currentTask.Worker.TaskCanceled -= OnTaskCanceledByUser;
-            _currentTask.Worker.TaskStoped -= OnTaskStoped;
+            _currentTask.Worker.TaskStopped -= OnTaskStopped;
             LocketNotification.Instance.SetFileErrorMsg(taskInfo.TaskType, taskInfo.TaskFile);
             OnTaskFinished(taskInfo);
         }
@@ -424,7 +424,7 @@ namespace LOCKet.Task
         private void OnTaskCanceledByUser(TaskInfoStruc taskInfo)
         {
             _currentTask.Worker.TaskCanceled -= OnTaskCanceledByUser;
-            _currentTask.Worker.TaskStoped -= OnTaskStoped;
+            _currentTask.Worker.TaskStopped -= OnTaskStopped;
             LocketNotification.Instance.SetFileErrorMsg(LocketMsgType.LKT_CANCEL, taskInfo.TaskFile);
             OnTaskFinished(taskInfo);
         }

@@ -8,11 +8,11 @@ namespace LOCKet.Task
         public string TaskId { get; set; }
         public string FileId { get; set; }
         public string FileHash { get; set; }
-        public string FileEncrypKey { get; set; }
+        public string FileEncryptKey { get; set; }
         public string UserPrivateKey { get; set; }
         public string TaskFile { get; set; }
         public List<string> TaskFiles { get; set; }
-        public string CyphorFile { get; set; }
+        public string CipherFile { get; set; }
         public string PlainFile { get; set; }
         public string PipeName { get; set; }
         public bool NeedPrivateKey { get; set; }
