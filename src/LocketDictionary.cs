@@ -6,13 +6,11 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using System.Runtime.CompilerServices;
 
 namespace LOCKet
 {
     public static class LocketDictionary
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TValue GetValueOrDefault<TValue>(this IDictionary<string, TValue> dictionary, string key)
         {
             TValue value = default(TValue);
@@ -26,7 +24,6 @@ namespace LOCKet
             return value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetStringValue(this IDictionary<string, object> dic, string key)
         {
             // A key mapped to null also gives an empty string. Other values are converted with
@@ -37,7 +34,6 @@ namespace LOCKet
                 return string.Empty;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetInt32Value(this IDictionary<string, object> dic, string key)
         {
             if (dic != null && dic.ContainsKey(key))
@@ -46,7 +42,6 @@ namespace LOCKet
                 return 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Int64 GetInt64Value(this IDictionary<string, object> dic, string key)
         {
             if (dic != null && dic.ContainsKey(key))
@@ -55,7 +50,6 @@ namespace LOCKet
                 return 0L;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetBoolValue(this IDictionary<string, object> dic, string key)
         {
             if (dic != null && dic.ContainsKey(key))
@@ -64,7 +58,6 @@ namespace LOCKet
                 return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Dictionary<string, T> ConvertFromJson<T>(this IDictionary<string, T> dic, string json)
         {
             Dictionary<string, T> jsonDic = new Dictionary<string, T>();
@@ -81,7 +74,6 @@ namespace LOCKet
             return jsonDic;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string MakeJsonString<T>(this IDictionary<string, T> dic)
         {
             string result = string.Empty;
@@ -93,7 +85,6 @@ namespace LOCKet
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string MakeJsonString(this IDictionary<string, object> dic)
         {
             // The type argument is explicit because an unqualified call would bind back to this

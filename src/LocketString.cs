@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using Newtonsoft.Json;
@@ -9,13 +8,11 @@ namespace LOCKet
 {
   public static class LocketString
   {
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static string LoadLktString(string strid)
     {
       return (string) Application.Current.FindResource((object) strid);
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static string LoadLktStringWithParameters(string strid, string para)
     {
       StringBuilder stringBuilder = new StringBuilder();
@@ -23,7 +20,6 @@ namespace LOCKet
       return stringBuilder.ToString();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static string AddQueryParameter(this string url, string parameter, string value)
     {
       StringBuilder stringBuilder = new StringBuilder(url);
@@ -44,7 +40,6 @@ namespace LOCKet
       return stringBuilder.ToString();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Dictionary<string, T> Convert2Dictionary<T>(this string jsonString)
     {
       Dictionary<string, T> dictionary = new Dictionary<string, T>();
@@ -61,13 +56,11 @@ namespace LOCKet
       return dictionary;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static Dictionary<string, object> Convert2Dictionary(this string jsonString)
     {
       return jsonString.Convert2Dictionary<object>();
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<T> Convert2List<T>(this string jsonString)
     {
       List<T> objList = new List<T>();
