@@ -10,13 +10,13 @@ namespace LOCKet
   {
     public static string LoadLktString(string strid)
     {
-      return (string) Application.Current.FindResource((object) strid);
+      return (string) Application.Current.FindResource(strid);
     }
 
     public static string LoadLktStringWithParameters(string strid, string para)
     {
       StringBuilder stringBuilder = new StringBuilder();
-      stringBuilder.AppendFormat(LocketString.LoadLktString(strid), (object) para);
+      stringBuilder.AppendFormat(LocketString.LoadLktString(strid), para);
       return stringBuilder.ToString();
     }
 
