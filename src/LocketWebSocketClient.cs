@@ -10,7 +10,7 @@ namespace LOCKet
     public class LocketWebSocketClient : LocketMsgEmitter
     {
         private WebSocket m_oWebSocket;
-        private bool m_bSingedIn = false;
+        private bool m_bSignedIn = false;
         private bool m_bSignedOut = false;
 
         public LocketWebSocketClient()
@@ -28,7 +28,7 @@ namespace LOCKet
         {
             // close socket
             m_bSignedOut = true;
-            m_bSingedIn = false;
+            m_bSignedIn = false;
             if (null != m_oWebSocket && m_oWebSocket.State == WebSocketState.Open) m_oWebSocket.Close();
         }
 
@@ -66,9 +66,9 @@ namespace LOCKet
 
         void socket_Opened(object sender, EventArgs e)
         {
-            if (!m_bSingedIn)
+            if (!m_bSignedIn)
             {
-                m_bSingedIn = true;
+                m_bSignedIn = true;
             }
         }
 
