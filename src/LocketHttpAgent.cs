@@ -398,7 +398,7 @@ namespace LOCKet
 		/// </summary>
 		public void RequireVDiskAuthorization ( )
 		{ 
-			string vDiskAuthUrl = CallServerMethord ( Request_Type.REQ_VDISK_AUTHORIZE );
+			string vDiskAuthUrl = BuildPath ( Request_Type.REQ_VDISK_AUTHORIZE );
 			string response;
 			HttpGet( Request_Type.REQ_VDISK_AUTHORIZE, vDiskAuthUrl, out response );
 		}
@@ -819,11 +819,11 @@ namespace LOCKet
 			return ( HttpStatusCode.NoContent == HttpDelete ( Request_Type.REQ_UNBIND_CLOUD_DISK, LocketDictionary.MakeJsonString( restData ), out response ) );
 		}
 
-		#region Locket Http request methord collection
-		void AppendPassCodeRequestHeader ( Request_Type reqMethord, HttpWebRequest request )
+		#region Locket Http request method collection
+		void AppendPassCodeRequestHeader ( Request_Type reqType, HttpWebRequest request )
 		{
 			if ( null == request ) return;
-			switch ( reqMethord ) 
+			switch ( reqType ) 
 			{ 
 				case Request_Type.REQ_AUTHO_HISTORY:
 				case Request_Type.REQ_FILEKEY_BY_ID:
@@ -844,10 +844,10 @@ namespace LOCKet
 					break;
 			} 
 		}  
-		void AppendRequestHeaders ( Request_Type reqMethord, HttpWebRequest request )
+		void AppendRequestHeaders ( Request_Type reqType, HttpWebRequest request )
 		{
 			if ( null == request ) return;
-			switch ( reqMethord ) 
+			switch ( reqType ) 
 			{ 
 				case Request_Type.REQ_SIGN_UP: 
 				case Request_Type.REQ_SIGN_IN: 
@@ -890,14 +890,14 @@ namespace LOCKet
 				case Request_Type.REQ_CANCEL_SHARE:
 				case Request_Type.REQ_UNBIND_CLOUD_DISK: 
 				case Request_Type.REQ_GET_FILE_SHARE_HISTORY_BYID: 
-					prepareHeader (  reqMethord, request ); 
+					prepareHeader (  reqType, request ); 
 					break;
 			} 
 		}  
-		void prepareHeader ( Request_Type reqMethord, HttpWebRequest request ) 
+		void prepareHeader ( Request_Type reqType, HttpWebRequest request ) 
 		{
 			bool IsLoginRequest = false;
-			switch ( reqMethord ) 
+			switch ( reqType ) 
 			{ 
 				case Request_Type.REQ_SIGN_UP:
 				case Request_Type.REQ_SIGN_IN:
@@ -907,7 +907,7 @@ namespace LOCKet
 					IsLoginRequest = true;
 					break;
 			}
-			string requestMethord = requestMethod[ reqMethord];
+			string strMethod = requestMethod[ reqType];
 			MethodInfo method = request.Headers.GetType().GetMethod(@"AddWithoutValidate", BindingFlags.NonPublic | BindingFlags.Instance );
 			MethodInfo methodToUse = method;
 			methodToUse.Invoke ( request.Headers, new object[]{ "Date", DateTime.UtcNow.ToString ( "R" ) } );
@@ -932,12 +932,12 @@ namespace LOCKet
 					strXZZHeaders += "\n";
 				} 
 			} 
-			string queryUrl = CallServerMethord ( reqMethord );
+			string queryUrl = BuildPath ( reqType );
 
 			string strAuthorization = string.Empty;
 			if ( ! IsLoginRequest )
 			{
-				strAuthorization = requestMethord + 
+				strAuthorization = strMethod + 
             	        "\n" +
 	                    strDate + 
 	                    "\n" +
@@ -945,7 +945,7 @@ namespace LOCKet
 	                    queryUrl;
 			} 
 			else
-				strAuthorization = requestMethord + 
+				strAuthorization = strMethod + 
 	                    "\n" +
 	                    strDate + 
 	                    "\n" + 
@@ -1005,11 +1005,11 @@ namespace LOCKet
 			return httpRequest; 
 		} 
 		
-	    void SetMethordToDictionary (  Request_Type reqMethord, string methord )
+	    void SetRequestMethod (  Request_Type reqType, string method )
 		{
-			if ( requestMethod.ContainsKey ( reqMethord ) )
+			if ( requestMethod.ContainsKey ( reqType ) )
 				return;
-			requestMethod.Add ( reqMethord, methord );
+			requestMethod.Add ( reqType, method );
 		}
 		string PackageClientParam ( string url ) 
 		{
@@ -1026,14 +1026,14 @@ namespace LOCKet
 			return sb.ToString ();
 		}
 
-        bool CheckResponseSafe(Request_Type reqMethord, HttpWebResponse reqResponse)
+        bool CheckResponseSafe(Request_Type reqType, HttpWebResponse reqResponse)
         {
             bool bret = false;
             try
             {
                 string strResp = string.Empty;
                 WebHeaderCollection headers = reqResponse.Headers;
-                string strVallist = GetCheckValue(reqMethord, reqResponse);
+                string strVallist = GetCheckValue(reqType, reqResponse);
                 strResp = reqResponse.Headers[ "Authorization"];
                 strResp = strResp.Replace("LOCKet", "").Trim().ToLower();
                 bret = !string.IsNullOrEmpty(strVallist) && (strResp == strVallist) ;
@@ -1047,15 +1047,15 @@ namespace LOCKet
             }
             return bret;
         }
-        string GetCheckValue(Request_Type reqMethord, HttpWebResponse reqResponse)
+        string GetCheckValue(Request_Type reqType, HttpWebResponse reqResponse)
         {
             string strVallist = string.Empty;
             try
             {
-                string strMethod = requestMethod[reqMethord];
+                string strMethod = requestMethod[reqType];
                 string strStatus = ((int)reqResponse.StatusCode).ToString();
                 string strRespID = reqResponse.Headers["X-Response-ID"].ToString();
-                string strUrl = CallServerMethord(reqMethord);
+                string strUrl = BuildPath(reqType);
 
 
                 string strString2Sigin = strMethod + "\n" + strStatus + "\n" + strRespID + "\n" + strUrl;
@@ -1069,13 +1069,13 @@ namespace LOCKet
             return strVallist;
         }
 
-		HttpStatusCode HttpGet ( Request_Type reqMethord, string url, out string strRecv )
+		HttpStatusCode HttpGet ( Request_Type reqType, string url, out string strRecv )
 		{
-			SetMethordToDictionary ( reqMethord, "GET" );
+			SetRequestMethod ( reqType, "GET" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 			
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, url ) as HttpWebRequest;
+			HttpWebRequest request = GetHttpWebRequest( reqType, url ) as HttpWebRequest;
 			request.Method = "GET";
 			Stream streamResult = null; 
 			HttpWebResponse response = null;
@@ -1088,7 +1088,7 @@ namespace LOCKet
 				using ( StreamReader sr = new StreamReader ( streamResult, Encoding.UTF8 ) ) 
 				{
 					strRecv = sr.ReadToEnd ();
-					if (CheckResponseSafe(reqMethord, response) == false)
+					if (CheckResponseSafe(reqType, response) == false)
                     {
                         strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1097,19 +1097,19 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}   
 			return dRetCode;
 		}
-		HttpStatusCode HttpPost ( Request_Type reqMethord, string content,  out string strRecv )
+		HttpStatusCode HttpPost ( Request_Type reqType, string content,  out string strRecv )
 		{
-			SetMethordToDictionary ( reqMethord, "POST" );
+			SetRequestMethod ( reqType, "POST" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 
-			string postUrl = GetCompletedUrl ( reqMethord ); 
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, postUrl ) as HttpWebRequest;
-			if ( reqMethord == Request_Type.REQ_SIGN_IN || reqMethord == Request_Type.REQ_SIGN_UP )
+			string postUrl = GetCompletedUrl ( reqType ); 
+			HttpWebRequest request = GetHttpWebRequest( reqType, postUrl ) as HttpWebRequest;
+			if ( reqType == Request_Type.REQ_SIGN_IN || reqType == Request_Type.REQ_SIGN_UP )
 			{
 				request.UserAgent = string.Format ( "{0},{1},{2}", LocketMac.GetOsVersionString (), Environment.MachineName, Environment.MachineName );
 			}
@@ -1121,7 +1121,7 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb)
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 				return dRetCode;
 			}
 			reqStream.Write ( content );
@@ -1137,7 +1137,7 @@ namespace LOCKet
                 using (StreamReader sr = new StreamReader(streamResult, Encoding.UTF8))
                 {
                     strRecv = sr.ReadToEnd ();
-                    if (CheckResponseSafe(reqMethord, response) == false)
+                    if (CheckResponseSafe(reqType, response) == false)
                     {
                         strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1149,19 +1149,19 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}
 			content = string.Empty;
 			return dRetCode;
 		}
-		HttpStatusCode HttpPut (  Request_Type reqMethord, string content  )
+		HttpStatusCode HttpPut (  Request_Type reqType, string content  )
 		{
-			SetMethordToDictionary ( reqMethord, "PUT" );
+			SetRequestMethod ( reqType, "PUT" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			string strRecv = string.Empty;
 
-			string putUrl = GetCompletedUrl ( reqMethord ); 
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, putUrl ) as HttpWebRequest;
+			string putUrl = GetCompletedUrl ( reqType ); 
+			HttpWebRequest request = GetHttpWebRequest( reqType, putUrl ) as HttpWebRequest;
 			request.Method = "PUT";
 			if ( ! string.IsNullOrEmpty ( content ) )
 			{
@@ -1172,7 +1172,7 @@ namespace LOCKet
 				}
 				catch ( WebException exWeb)
 				{
-					dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+					dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 					return dRetCode;
 				}
 				reqStream.Write ( content );
@@ -1188,7 +1188,7 @@ namespace LOCKet
 				       Encoding.GetEncoding ( "ASCII" ) ) )
 				{
 					strRecv = sr.ReadToEnd ();
-					if (CheckResponseSafe(reqMethord, response) == false)
+					if (CheckResponseSafe(reqType, response) == false)
                     {
 						strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1198,19 +1198,19 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}
 			content = string.Empty;
 			return dRetCode;
 		}
-		HttpStatusCode HttpDelete ( Request_Type reqMethord, string content,  out string strRecv )
+		HttpStatusCode HttpDelete ( Request_Type reqType, string content,  out string strRecv )
 		{
-			SetMethordToDictionary ( reqMethord, "DELETE" );
+			SetRequestMethod ( reqType, "DELETE" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 
-			string deleteUrl = GetCompletedUrl ( reqMethord ); 
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, deleteUrl ) as HttpWebRequest;
+			string deleteUrl = GetCompletedUrl ( reqType ); 
+			HttpWebRequest request = GetHttpWebRequest( reqType, deleteUrl ) as HttpWebRequest;
 			request.Method = "DELETE";
 			StreamWriter reqStream = null; 
 			try{
@@ -1218,7 +1218,7 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb)
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 				return dRetCode;
 			}
 			reqStream.Write ( content );
@@ -1234,7 +1234,7 @@ namespace LOCKet
 				using ( StreamReader sr = new StreamReader ( streamResult, Encoding.UTF8 ) )
 				{
 					strRecv = sr.ReadToEnd ();
-					if (CheckResponseSafe(reqMethord, response) == false)
+					if (CheckResponseSafe(reqType, response) == false)
                     {
 						strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1245,13 +1245,13 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}
 			content = string.Empty;
 			return dRetCode;
 		}
 
-        System.Net.HttpStatusCode ProcWebException(System.Net.HttpStatusCode defCode, WebException exWeb, Request_Type reqMethord)
+        System.Net.HttpStatusCode ProcWebException(System.Net.HttpStatusCode defCode, WebException exWeb, Request_Type reqType)
         {
             var exStatus = exWeb.Status;
             if (null != exWeb.Response)
@@ -1261,7 +1261,7 @@ namespace LOCKet
                 {
                     case System.Net.HttpStatusCode.Unauthorized:
                         {
-                            if (reqMethord != Request_Type.REQ_SIGN_IN)
+                            if (reqType != Request_Type.REQ_SIGN_IN)
                             {
                                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_NETWORK, LocketString.LoadLktString("IDR_STR_ERROR_SESSION"));
                                 LocketMsgEmitter.SignOut();
@@ -1339,10 +1339,10 @@ namespace LOCKet
 		}
 		#endregion
 		#region SerK3
-		string CallServerMethord ( Request_Type reqMethord )
+		string BuildPath ( Request_Type reqType )
 		{
 			StringBuilder sb = new StringBuilder( "/api/1" );
-			switch (reqMethord)
+			switch (reqType)
 			{
 				case Request_Type.REQ_SIGN_UP:
 					sb.Append ( "/users/sign_up" );
@@ -1488,7 +1488,7 @@ namespace LOCKet
 		}
 		string GetCompletedUrl ( Request_Type e )
 		{
-			return (m_httpServerAddr + CallServerMethord ( e ));
+			return (m_httpServerAddr + BuildPath ( e ));
 		} 
 		#endregion
 	} 
