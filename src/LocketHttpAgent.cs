@@ -250,10 +250,10 @@ namespace LOCKet
 		public Dictionary<string, object> GetUserInfo ()
 		{
 			string userInfoUrl = GetCompletedUrl ( Request_Type.REQ_USER_INFO );
-			string reponseBody; 
-			HttpGet ( Request_Type.REQ_USER_INFO, userInfoUrl, out reponseBody );
-			var infoJsonRet = LocketString.Convert2Dictionary ( reponseBody );
-			ClearObject ( reponseBody );
+			string responseBody; 
+			HttpGet ( Request_Type.REQ_USER_INFO, userInfoUrl, out responseBody );
+			var infoJsonRet = LocketString.Convert2Dictionary ( responseBody );
+			ClearObject ( responseBody );
 			return infoJsonRet;
 		}
 
@@ -296,14 +296,14 @@ namespace LOCKet
 		/// </summary>
 		/// <returns>The passcode.</returns>
 		/// <param name="sha1code">Sha1code.</param>
-		/// <param name="resoponseStr">Resoponse string.</param>
-		public System.Net.HttpStatusCode VerifyPasscode ( string sha1code, out string resoponseStr )
+		/// <param name="responseStr">Response string.</param>
+		public System.Net.HttpStatusCode VerifyPasscode ( string sha1code, out string responseStr )
 		{
-			resoponseStr = string.Empty;
+			responseStr = string.Empty;
 			string chkUrl = GetCompletedUrl ( Request_Type.REQ_VERIFY_PASSCODE );
 			chkUrl = LocketString.AddQueryParameter ( chkUrl, "zcode", sha1code.ToLower() );
 			sha1code = string.Empty;
-			return HttpGet ( Request_Type.REQ_VERIFY_PASSCODE, chkUrl, out resoponseStr );
+			return HttpGet ( Request_Type.REQ_VERIFY_PASSCODE, chkUrl, out responseStr );
 		}
 
 
@@ -554,13 +554,13 @@ namespace LOCKet
 		}
 
 		/// <summary>
-		/// Resets the passssword.
+		/// Resets the password.
 		/// </summary>
-		/// <returns>The passssword.</returns>
+		/// <returns>The password.</returns>
 		/// <param name="oldPassword">Old password.</param>
 		/// <param name="newPassword">New password.</param>
 		/// <param name="newEnPv">New en pv.</param>
-		public System.Net.HttpStatusCode ResetPasssword ( string oldPassword, string newPassword, string newEnPv )
+		public System.Net.HttpStatusCode ResetPassword ( string oldPassword, string newPassword, string newEnPv )
 		{
 			var resetData = new Dictionary<string, string>();
 			resetData.Add( LocketConstant.LKT_RESET_OLD_PWD, oldPassword );
@@ -957,21 +957,21 @@ namespace LOCKet
 				new System.Security.Cryptography.HMACSHA1( 
                 	UTF8Encoding.UTF8.GetBytes( LocketCryptor.GetStrSHA1( LocketMac.GetMacAddress() ) ) ) )
 			{
-				string strBase64 = null; 
+				string strSignature = null; 
 				
 				byte[] hashBytes = myHmacsha1.ComputeHash ( UTF8Encoding.UTF8.GetBytes ( strAuthorization ) );
-				strBase64 = LocketCryptor.ByteToString( hashBytes ).ToLower();
-				request.Headers[ "Authorization" ] = "LOCKet " + strBase64; 
+				strSignature = LocketCryptor.ByteToString( hashBytes ).ToLower();
+				request.Headers[ "Authorization" ] = "LOCKet " + strSignature; 
 			}
 		} 
 		void StoreCookie (  HttpWebResponse response  )
 		{
 			if ( ! string.IsNullOrEmpty ( m_sidCookie ) )  return;
 
-			CookieCollection partncookiecollection  =  response.Cookies;
-			if ( null != partncookiecollection && ( m_sidCookie == string.Empty ) )
+			CookieCollection cookieCollection  =  response.Cookies;
+			if ( null != cookieCollection && ( m_sidCookie == string.Empty ) )
 			{ 
-				foreach ( System.Net.Cookie cookie in partncookiecollection )
+				foreach ( System.Net.Cookie cookie in cookieCollection )
 				{ 
 					if ( cookie.Name.Equals ( LocketConstant.LKT_SERVER_FIELD_COOKIE,
 						 System.StringComparison.CurrentCultureIgnoreCase ) )
@@ -1033,10 +1033,10 @@ namespace LOCKet
             {
                 string strResp = string.Empty;
                 WebHeaderCollection headers = reqResponse.Headers;
-                string strVallist = GetCheckValue(reqType, reqResponse);
+                string strSignature = GetCheckValue(reqType, reqResponse);
                 strResp = reqResponse.Headers[ "Authorization"];
                 strResp = strResp.Replace("LOCKet", "").Trim().ToLower();
-                bret = !string.IsNullOrEmpty(strVallist) && (strResp == strVallist) ;
+                bret = !string.IsNullOrEmpty(strSignature) && (strResp == strSignature) ;
             }
             catch
             {
@@ -1049,7 +1049,7 @@ namespace LOCKet
         }
         string GetCheckValue(Request_Type reqType, HttpWebResponse reqResponse)
         {
-            string strVallist = string.Empty;
+            string strSignature = string.Empty;
             try
             {
                 string strMethod = requestMethod[reqType];
@@ -1058,15 +1058,15 @@ namespace LOCKet
                 string strUrl = BuildPath(reqType);
 
 
-                string strString2Sigin = strMethod + "\n" + strStatus + "\n" + strRespID + "\n" + strUrl;
+                string strToSign = strMethod + "\n" + strStatus + "\n" + strRespID + "\n" + strUrl;
                 HMACSHA1 myHmacsha1 = new System.Security.Cryptography.HMACSHA1(UTF8Encoding.UTF8.GetBytes(LocketCryptor.GetStrSHA1(strRespID + strRespID).ToLower()));
-                byte[] hashBytes = myHmacsha1.ComputeHash(UTF8Encoding.UTF8.GetBytes(strString2Sigin));
-                strVallist = LocketCryptor.ByteToString(hashBytes).ToLower();
+                byte[] hashBytes = myHmacsha1.ComputeHash(UTF8Encoding.UTF8.GetBytes(strToSign));
+                strSignature = LocketCryptor.ByteToString(hashBytes).ToLower();
             }
             catch
             {
             }
-            return strVallist;
+            return strSignature;
         }
 
 		HttpStatusCode HttpGet ( Request_Type reqType, string url, out string strRecv )
@@ -1327,7 +1327,7 @@ namespace LOCKet
             return defCode;
         }
 		#endregion
-		#region Clear All Recourse
+		#region Clear All Resource
 		void ClearMember ( )
 		{
 			m_sidCookie = string.Empty;
@@ -1338,7 +1338,7 @@ namespace LOCKet
 			obj = string.Empty;
 		}
 		#endregion
-		#region SerK3
+		#region Request paths
 		string BuildPath ( Request_Type reqType )
 		{
 			StringBuilder sb = new StringBuilder( "/api/1" );

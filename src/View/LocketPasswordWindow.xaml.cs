@@ -87,7 +87,7 @@ namespace LOCKet.View
 			var oldPrv = LocketCryptor.DecrytpUsrPrivateKey(LocketDataCenter.Instance.AccountInfo.UserPrivateKey, _originalPasscode);
 			var encPrv = LocketCryptor.EncryptUserPrivateKey(oldPrv, newPwd);
 			var newPrv = LocketCryptor.DecrytpUsrPrivateKey(encPrv, newPwd);
-			var retStatus = LocketDataCenter.Instance.Server.ResetPasssword(LocketCryptor.GetStrSHA1(oldPwd), LocketCryptor.GetStrSHA1(newPwd), encPrv);
+			var retStatus = LocketDataCenter.Instance.Server.ResetPassword(LocketCryptor.GetStrSHA1(oldPwd), LocketCryptor.GetStrSHA1(newPwd), encPrv);
 			switch (retStatus)
 			{
 				case HttpStatusCode.NoContent:
