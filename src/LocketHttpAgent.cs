@@ -223,7 +223,7 @@ namespace LOCKet
 				serverurl = LocketString.AddQueryParameter ( serverurl, LocketConstant.LKT_SERVER_FIELD_CMD, LocketConstant.LKT_WS_EVENT_AUTHORIZE );
             
 			string responseStr;
-			System.Net.HttpStatusCode hsCode = HttpGet ( Request_Type.REQ_FILEKEY_BY_ID,  serverurl, out responseStr );
+			HttpGet ( Request_Type.REQ_FILEKEY_BY_ID,  serverurl, out responseStr );
 			Dictionary<string, object> jsonRet = LocketString.Convert2Dictionary( responseStr );
 			if ( null != jsonRet )
 			{
@@ -432,7 +432,7 @@ namespace LOCKet
 			if (count > 0 )
 				url = LocketString.AddQueryParameter ( url, "count", count.ToString() );
 			if ( ! string.IsNullOrEmpty ( timeCursor ) )
-				url = LocketString.AddQueryParameter ( url, "cursor", timeCursor.ToString() );
+				url = LocketString.AddQueryParameter ( url, "cursor", timeCursor );
              
 			string response;
 			HttpGet( Request_Type.REQ_GET_SENT_SHARE, url, out response );
@@ -455,7 +455,7 @@ namespace LOCKet
 			if (count > 0 )
 			   url = LocketString.AddQueryParameter ( url, "count", count.ToString() );
 			if ( ! string.IsNullOrEmpty ( timeCursor ) )
-			   url = LocketString.AddQueryParameter ( url, "cursor", timeCursor.ToString() );
+			   url = LocketString.AddQueryParameter ( url, "cursor", timeCursor );
 		    url = LocketString.AddQueryParameter ( url, "contactId", contactID );
 
 			string response;
@@ -784,7 +784,6 @@ namespace LOCKet
 		/// <param name="zfid">Zfid.</param>
 		public System.Net.HttpStatusCode NotifySnapRead ( string zfid)
 		{
-			string url = GetCompletedUrl ( Request_Type.REQ_NOTIFY_SNAPREAD ); 
 			var restData = new Dictionary<string, string>();  
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_ZFID, zfid );
 			string response;
@@ -909,8 +908,7 @@ namespace LOCKet
 			}
 			string strMethod = requestMethod[ reqType];
 			MethodInfo method = request.Headers.GetType().GetMethod(@"AddWithoutValidate", BindingFlags.NonPublic | BindingFlags.Instance );
-			MethodInfo methodToUse = method;
-			methodToUse.Invoke ( request.Headers, new object[]{ "Date", DateTime.UtcNow.ToString ( "R" ) } );
+			method.Invoke ( request.Headers, new object[]{ "Date", DateTime.UtcNow.ToString ( "R" ) } );
 			string strDate = request.Headers.Get ( "Date" );
 			var headers = request.Headers;
 			string strXZZHeaders = string.Empty; 
@@ -1032,7 +1030,6 @@ namespace LOCKet
             try
             {
                 string strResp = string.Empty;
-                WebHeaderCollection headers = reqResponse.Headers;
                 string strSignature = GetCheckValue(reqType, reqResponse);
                 strResp = reqResponse.Headers[ "Authorization"];
                 strResp = strResp.Replace("LOCKet", "").Trim().ToLower();
@@ -1075,7 +1072,7 @@ namespace LOCKet
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 			
-			HttpWebRequest request = GetHttpWebRequest( reqType, url ) as HttpWebRequest;
+			HttpWebRequest request = GetHttpWebRequest( reqType, url );
 			request.Method = "GET";
 			Stream streamResult = null; 
 			HttpWebResponse response = null;
@@ -1108,7 +1105,7 @@ namespace LOCKet
 			strRecv = string.Empty;
 
 			string postUrl = GetCompletedUrl ( reqType ); 
-			HttpWebRequest request = GetHttpWebRequest( reqType, postUrl ) as HttpWebRequest;
+			HttpWebRequest request = GetHttpWebRequest( reqType, postUrl );
 			if ( reqType == Request_Type.REQ_SIGN_IN || reqType == Request_Type.REQ_SIGN_UP )
 			{
 				request.UserAgent = string.Format ( "{0},{1},{2}", LocketMac.GetOsVersionString (), Environment.MachineName, Environment.MachineName );
@@ -1161,7 +1158,7 @@ namespace LOCKet
 			string strRecv = string.Empty;
 
 			string putUrl = GetCompletedUrl ( reqType ); 
-			HttpWebRequest request = GetHttpWebRequest( reqType, putUrl ) as HttpWebRequest;
+			HttpWebRequest request = GetHttpWebRequest( reqType, putUrl );
 			request.Method = "PUT";
 			if ( ! string.IsNullOrEmpty ( content ) )
 			{
@@ -1210,7 +1207,7 @@ namespace LOCKet
 			strRecv = string.Empty;
 
 			string deleteUrl = GetCompletedUrl ( reqType ); 
-			HttpWebRequest request = GetHttpWebRequest( reqType, deleteUrl ) as HttpWebRequest;
+			HttpWebRequest request = GetHttpWebRequest( reqType, deleteUrl );
 			request.Method = "DELETE";
 			StreamWriter reqStream = null; 
 			try{
