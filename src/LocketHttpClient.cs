@@ -12,10 +12,10 @@ namespace LOCKet
 {
     public class LocketHttpClient : LocketMsgEmitter
     {
-        private string m_strServerAdress;
+        private string m_strServerAddress;
         private string m_sessionId;
         private bool m_bInSession;
-        private Dictionary<Request_Type, string> m_requstmethods;
+        private Dictionary<Request_Type, string> m_requestMethods;
         private string m_tempCode;
 
         public LocketHttpClient(string serveraddr)
@@ -23,9 +23,9 @@ namespace LOCKet
         {   
             m_sessionId = string.Empty;
             m_tempCode = string.Empty;
-            m_strServerAdress = serveraddr;
+            m_strServerAddress = serveraddr;
             m_bInSession = false;
-            m_requstmethods = new Dictionary<Request_Type, string>();
+            m_requestMethods = new Dictionary<Request_Type, string>();
         }
 
         public void SetTempPasscode(string passcode)
@@ -165,7 +165,7 @@ namespace LOCKet
                 bShortHeader = true;
             }
 
-            string strMethod = m_requstmethods[e];
+            string strMethod = m_requestMethods[e];
 
             // Set RequestHeader Date field
             System.Reflection.MethodInfo miAddWithoutValidate
@@ -178,7 +178,7 @@ namespace LOCKet
             var strDateUTC = o.Headers.Get("Date");
 
             SortedDictionary<string, string> sortedHeader = new SortedDictionary<string, string>();
-            string strDataExtral = string.Empty;
+            string strDataExtra = string.Empty;
 
             if (!bShortHeader)
             {
@@ -195,10 +195,10 @@ namespace LOCKet
 
                 foreach (var key in sortedHeader)
                 {
-                    strDataExtral += key.Key.Trim().ToLower();
-                    strDataExtral += ":";
-                    strDataExtral += key.Value.Trim().ToLower();
-                    strDataExtral += "\n";
+                    strDataExtra += key.Key.Trim().ToLower();
+                    strDataExtra += ":";
+                    strDataExtra += key.Value.Trim().ToLower();
+                    strDataExtra += "\n";
                 }
             }
 
@@ -208,7 +208,7 @@ namespace LOCKet
             if (!bShortHeader)
             {
                 strSignString = strMethod + "\n" + strDateUTC + "\n"
-                                + strDataExtral + strUrl;
+                                + strDataExtra + strUrl;
             }
             else
             {
@@ -223,9 +223,9 @@ namespace LOCKet
                 myhmacsha1 = new HMACSHA1(Encoding.UTF8.GetBytes(LocketDataCenter.Instance.AccountInfo.PhoneNumber));
 
             byte[] arrbytHmacSHA1 = myhmacsha1.ComputeHash(Encoding.UTF8.GetBytes(strSignString));
-            string strHashSingBase64 = LocketCryptor.ByteToString(arrbytHmacSHA1).ToLower();
+            string strSignature = LocketCryptor.ByteToString(arrbytHmacSHA1).ToLower();
             ((System.Collections.Specialized.NameValueCollection)(o.Headers))["Authorization"] =
-                "LOCKet " + strHashSingBase64;
+                "LOCKet " + strSignature;
 
         }
 
@@ -236,11 +236,11 @@ namespace LOCKet
             CookieCollection cookieCollection = e.Cookies;
             if (cookieCollection != null && m_sessionId == string.Empty)
             {
-                foreach (Cookie ccc in cookieCollection)
+                foreach (Cookie cookie in cookieCollection)
                 {
-                    if (ccc.Name.Equals(LocketConstant.LKT_SERVER_FIELD_COOKIE, System.StringComparison.CurrentCultureIgnoreCase))
+                    if (cookie.Name.Equals(LocketConstant.LKT_SERVER_FIELD_COOKIE, System.StringComparison.CurrentCultureIgnoreCase))
                     {
-                        m_sessionId = ccc.Value;
+                        m_sessionId = cookie.Value;
                         break;
                     }
                 }
@@ -262,9 +262,9 @@ namespace LOCKet
 
         private void SetRequestMethod(Request_Type req, string str)
         {
-            if (m_requstmethods.ContainsKey(req))
+            if (m_requestMethods.ContainsKey(req))
                 return;
-            m_requstmethods.Add(req, str);
+            m_requestMethods.Add(req, str);
         }
 
         private string versionInfo(string filepath)
@@ -316,7 +316,7 @@ namespace LOCKet
             try
             {
 
-                var strMethod = m_requstmethods[e];
+                var strMethod = m_requestMethods[e];
                 var stateCode = ((int)(o.StatusCode)).ToString();
 
                 var sid = o.Headers["X-Response-ID"].ToString();
@@ -349,7 +349,7 @@ namespace LOCKet
 
         private string BuildUrl(Request_Type req)
         {
-            return m_strServerAdress + BuildPath(req);
+            return m_strServerAddress + BuildPath(req);
         }
 
         private string BuildPath(Request_Type req)
