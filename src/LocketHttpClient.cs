@@ -72,7 +72,6 @@ namespace LOCKet
             request.AddParameter(LocketConstant.LKT_SERVER_FIELD_PWD, pwdHash);
             request.AddParameter(LocketConstant.LKT_SERVER_FIELD_DEVICEID, deviceHash);
             request.AddParameter(LocketConstant.LKT_SERVER_FIELD_DEV_CODE, codeHash);
-            var strDateUTC = DateTime.UtcNow.ToString();
             AddCommonHeader(Request_Type.REQ_SIGN_IN, request);
             client.ExecuteAsync(request, response => {
                 Console.WriteLine(response.Content);
@@ -224,7 +223,7 @@ namespace LOCKet
 
             byte[] arrbytHmacSHA1 = myhmacsha1.ComputeHash(Encoding.UTF8.GetBytes(strSignString));
             string strSignature = LocketCryptor.ByteToString(arrbytHmacSHA1).ToLower();
-            ((System.Collections.Specialized.NameValueCollection)(o.Headers))["Authorization"] =
+            o.Headers["Authorization"] =
                 "LOCKet " + strSignature;
 
         }
@@ -292,7 +291,6 @@ namespace LOCKet
             try
             {
                 string sRet = string.Empty;
-                WebHeaderCollection requestHeader = o.Headers;
                 var sAuth = ComputeResponseSignature(e, o);
                 sRet = o.Headers["Authorization"];
                 sRet = sRet.Replace("LOCKet", "").Trim().ToLower();
@@ -326,8 +324,7 @@ namespace LOCKet
                 var myhmacsha1 = new HMACSHA1(Encoding.UTF8.GetBytes(LocketCryptor.GetStrSHA1(sid + sid).ToLower()));
 
                 var arrbytHmacSHA1 = myhmacsha1.ComputeHash(Encoding.UTF8.GetBytes(strToSign));
-                var strHashSing = LocketCryptor.ByteToString(arrbytHmacSHA1).ToLower();
-                sRet = strHashSing;
+                sRet = LocketCryptor.ByteToString(arrbytHmacSHA1).ToLower();
 
             }
             catch (Exception)
