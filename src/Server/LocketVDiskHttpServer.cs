@@ -76,9 +76,9 @@ namespace LOCKet.Server
             dicRetToken.Add("username", LocketDictionary.GetStringValue(dicUserInfo, "user_name"));
             string clearText = LocketDictionary.MakeJsonString(dicRetToken);
             string seed = LocketCryptor.GetRandow32Hex();
-            string sDecrypted = LocketCryptor.AESEncrypt(clearText, seed, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
+            string sEncrypted = LocketCryptor.AESEncrypt(clearText, seed, LocketConstant.LKT_SHARE_CONNECTIONS_IV);
 
-            localCloudCookie = sDecrypted + LocketCryptor.ConvertStr2Hex(seed);
+            localCloudCookie = sEncrypted + LocketCryptor.ConvertStr2Hex(seed);
 
             this.bindStatus = (HttpStatusCode.NoContent == LocketDataCenter.Instance.Server.BackUpCloudConnection(localCloudCookie, CloudDiskTypeEnum.DISK_V));
             if (this.bindStatus)
@@ -98,11 +98,11 @@ namespace LOCKet.Server
 
         public string GetBackedRefreshToken()
         {
-            string sAccessToken = string.Empty;
+            string sRefreshToken = string.Empty;
             if (this.bindStatus)
-                sAccessToken = LocketCryptor.AESDecrypVDiskRefToken(this.localCloudCookie);
+                sRefreshToken = LocketCryptor.AESDecrypVDiskRefToken(this.localCloudCookie);
 
-            return sAccessToken;
+            return sRefreshToken;
         }
 
         private void GetLocketWebDiskFromCenter()
@@ -348,9 +348,9 @@ namespace LOCKet.Server
             return this.vDiskUserName;
         }
 
-        public void GetPShareAccessCode(string filePath, out string acccess_code, out string copy_ref)
+        public void GetPShareAccessCode(string filePath, out string access_code, out string copy_ref)
         {
-            copy_ref = acccess_code = string.Empty;
+            copy_ref = access_code = string.Empty;
             if (this.QueryCloudUserInfo(true))
             {
                 RestClient restClient = new RestClient(LocketConstant.VDISK_URL_PRIVATE_ACCCODE);
@@ -363,7 +363,7 @@ namespace LOCKet.Server
                 RestResponse response = (RestResponse)restClient.Execute(request);
                 Dictionary<string, object> retContent = LocketString.Convert2Dictionary(response.Content.ToString());
 
-                acccess_code = LocketDictionary.GetStringValue(retContent, LocketConstant.VDISK_FIELD_ACCESSCODE);
+                access_code = LocketDictionary.GetStringValue(retContent, LocketConstant.VDISK_FIELD_ACCESSCODE);
                 copy_ref = LocketDictionary.GetStringValue(retContent, LocketConstant.VDISK_FIELD_COPYREF);
             }
         }
