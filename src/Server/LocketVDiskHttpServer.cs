@@ -210,7 +210,7 @@ namespace LOCKet.Server
             Dictionary<string, object> retObj = LocketString.Convert2Dictionary(retContent);
             if (retObj.ContainsKey("access_token"))
             {
-                this.BasicAuthor(retContent.ToString());
+                this.BasicAuthor(retContent);
             }
 
             if (this.bindStatus)
@@ -242,7 +242,7 @@ namespace LOCKet.Server
             Dictionary<string, object> retObj = LocketString.Convert2Dictionary(retContent);
             if (retObj.ContainsKey("access_token"))
             {
-                bRet = this.BasicAuthor(retContent.ToString());
+                bRet = this.BasicAuthor(retContent);
             }
 
             if (!bRet)
