@@ -774,7 +774,7 @@ namespace LOCKet
 		{ 
 			var restData = new Dictionary<string, string>();
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_CONTACT_ID, contactid ); 
-			HttpPut( Request_Type.REQ_MARK_CONACT_SHARE_MESSAGE, LocketDictionary.MakeJsonString<string>( restData ) );
+			HttpPut( Request_Type.REQ_MARK_CONTACT_SHARE_MESSAGE, LocketDictionary.MakeJsonString<string>( restData ) );
 		}
 
 		/// <summary>
@@ -877,7 +877,7 @@ namespace LOCKet
 				case Request_Type.REQ_EVENTS_LATEST:
 				case Request_Type.REQ_SET_READ:
 				case Request_Type.REQ_NOTIFY_SNAPREAD:
-				case Request_Type.REQ_MARK_CONACT_SHARE_MESSAGE:
+				case Request_Type.REQ_MARK_CONTACT_SHARE_MESSAGE:
 				case Request_Type.REQ_GET_UNS:
 				case Request_Type.REQ_GET_LATEST_SHARE:
 				case Request_Type.REQ_GET_SENT_SHARE:
@@ -1454,7 +1454,7 @@ namespace LOCKet
 				case Request_Type.REQ_MARK_SENT_SHARE_MESSAGE:
 					sb.Append ( "/secret_shares/desktop/set_outbox_read" );
 					break;
-				case Request_Type.REQ_MARK_CONACT_SHARE_MESSAGE:
+				case Request_Type.REQ_MARK_CONTACT_SHARE_MESSAGE:
 					sb.Append ( "/secret_shares/desktop/set_inbox_read" );
 					break;
 				case Request_Type.REQ_SHARE_FILE:
