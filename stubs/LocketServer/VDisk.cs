@@ -1,4 +1,4 @@
-// Stands in for the LOCKet program's server: the cloud-disk (VDisk) calls of the share jobs, an OAuth2
+// Stands in for the LOCKet program's server: the cloud-disk (VDisk) calls sharing makes, an OAuth2
 // authorize page and token, account info, upload, private access code + copy reference, the download
 // link and the download itself. The client reaches them through its VDISK_URL_* constants:
 //   VDISK_URL_AUTHORIZE        = <server>/vdisk/oauth2/authorize
@@ -9,7 +9,7 @@
 //   VDISK_URL_PRIVATE_URL      = <server>/vdisk/media
 //   VDISK_URL_SHARE            = <server>/vdisk/shares
 //   LKT_VDISK_APPURL           = <server>/vdisk/callback
-// VDISK_URL_GET_FILE_INFO and VDISK_URL_COPYREF belong to calls no job makes, and are not served.
+// VDISK_URL_GET_FILE_INFO and VDISK_URL_COPYREF belong to calls the client never makes, and are not served.
 using System.Net;
 using System.Security.Cryptography;
 
