@@ -692,24 +692,24 @@ namespace LOCKet
 		/// <summary>
 		/// Shares the file.
 		/// </summary>
-		/// <returns><c>true</c> if this instance share file the specified fileid contactid encrykey authotype comment acccode copyref shareid; otherwise, <c>false</c>.</returns>
+		/// <returns><c>true</c> if this instance share file the specified fileid contactid encryptkey authotype comment accesscode copyref shareid; otherwise, <c>false</c>.</returns>
 		/// <param name="fileid">Fileid.</param>
 		/// <param name="contactid">Contactid.</param>
-		/// <param name="encrykey">Encrykey.</param>
+		/// <param name="encryptkey">Encryptkey.</param>
 		/// <param name="authotype">Authotype.</param>
 		/// <param name="comment">Comment.</param>
-		/// <param name="acccode">Acccode.</param>
+		/// <param name="accesscode">Accesscode.</param>
 		/// <param name="copyref">Copyref.</param>
 		/// <param name="shareid">Shareid.</param>
-		public bool ShareFile ( string fileid, string contactid, string encrykey, AuthoTypeEnum authotype, string comment,  string acccode, string copyref, string shareid )
+		public bool ShareFile ( string fileid, string contactid, string encryptkey, AuthoTypeEnum authotype, string comment,  string accesscode, string copyref, string shareid )
 		{
 			var restData = new Dictionary<string, object>(); 
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_ZFID, fileid );						  
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_REVID, contactid );
-			restData.Add( LocketConstant.LKT_SERVER_FIELD_KEY, encrykey );
+			restData.Add( LocketConstant.LKT_SERVER_FIELD_KEY, encryptkey );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_AUTHOTYPE, (int)authotype );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_COMMENT, comment );
-			restData.Add( LocketConstant.LKT_SERVER_FIELD_ACCESSCODE, acccode );
+			restData.Add( LocketConstant.LKT_SERVER_FIELD_ACCESSCODE, accesscode );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_COPYREF, copyref );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_PAIRID, shareid ); 
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_ISPRIVATE, true ); 
