@@ -223,7 +223,7 @@ namespace LOCKet
 				serverurl = LocketString.AddQueryParameter ( serverurl, LocketConstant.LKT_SERVER_FIELD_CMD, LocketConstant.LKT_WS_EVENT_AUTHORIZE );
             
 			string responseStr;
-			System.Net.HttpStatusCode hsCode = HttpGet ( Request_Type.REQ_FILEKEY_BY_ID,  serverurl, out responseStr );
+			HttpGet ( Request_Type.REQ_FILEKEY_BY_ID,  serverurl, out responseStr );
 			Dictionary<string, object> jsonRet = LocketString.Convert2Dictionary( responseStr );
 			if ( null != jsonRet )
 			{
@@ -250,10 +250,10 @@ namespace LOCKet
 		public Dictionary<string, object> GetUserInfo ()
 		{
 			string userInfoUrl = GetCompletedUrl ( Request_Type.REQ_USER_INFO );
-			string reponseBody; 
-			HttpGet ( Request_Type.REQ_USER_INFO, userInfoUrl, out reponseBody );
-			var infoJsonRet = LocketString.Convert2Dictionary ( reponseBody );
-			ClearObject ( reponseBody );
+			string responseBody; 
+			HttpGet ( Request_Type.REQ_USER_INFO, userInfoUrl, out responseBody );
+			var infoJsonRet = LocketString.Convert2Dictionary ( responseBody );
+			ClearObject ( responseBody );
 			return infoJsonRet;
 		}
 
@@ -296,14 +296,14 @@ namespace LOCKet
 		/// </summary>
 		/// <returns>The passcode.</returns>
 		/// <param name="sha1code">Sha1code.</param>
-		/// <param name="resoponseStr">Resoponse string.</param>
-		public System.Net.HttpStatusCode VerifyPasscode ( string sha1code, out string resoponseStr )
+		/// <param name="responseStr">Response string.</param>
+		public System.Net.HttpStatusCode VerifyPasscode ( string sha1code, out string responseStr )
 		{
-			resoponseStr = string.Empty;
+			responseStr = string.Empty;
 			string chkUrl = GetCompletedUrl ( Request_Type.REQ_VERIFY_PASSCODE );
 			chkUrl = LocketString.AddQueryParameter ( chkUrl, "zcode", sha1code.ToLower() );
 			sha1code = string.Empty;
-			return HttpGet ( Request_Type.REQ_VERIFY_PASSCODE, chkUrl, out resoponseStr );
+			return HttpGet ( Request_Type.REQ_VERIFY_PASSCODE, chkUrl, out responseStr );
 		}
 
 
@@ -398,7 +398,7 @@ namespace LOCKet
 		/// </summary>
 		public void RequireVDiskAuthorization ( )
 		{ 
-			string vDiskAuthUrl = CallServerMethord ( Request_Type.REQ_VDISK_AUTHORIZE );
+			string vDiskAuthUrl = BuildPath ( Request_Type.REQ_VDISK_AUTHORIZE );
 			string response;
 			HttpGet( Request_Type.REQ_VDISK_AUTHORIZE, vDiskAuthUrl, out response );
 		}
@@ -432,7 +432,7 @@ namespace LOCKet
 			if (count > 0 )
 				url = LocketString.AddQueryParameter ( url, "count", count.ToString() );
 			if ( ! string.IsNullOrEmpty ( timeCursor ) )
-				url = LocketString.AddQueryParameter ( url, "cursor", timeCursor.ToString() );
+				url = LocketString.AddQueryParameter ( url, "cursor", timeCursor );
              
 			string response;
 			HttpGet( Request_Type.REQ_GET_SENT_SHARE, url, out response );
@@ -455,7 +455,7 @@ namespace LOCKet
 			if (count > 0 )
 			   url = LocketString.AddQueryParameter ( url, "count", count.ToString() );
 			if ( ! string.IsNullOrEmpty ( timeCursor ) )
-			   url = LocketString.AddQueryParameter ( url, "cursor", timeCursor.ToString() );
+			   url = LocketString.AddQueryParameter ( url, "cursor", timeCursor );
 		    url = LocketString.AddQueryParameter ( url, "contactId", contactID );
 
 			string response;
@@ -554,13 +554,13 @@ namespace LOCKet
 		}
 
 		/// <summary>
-		/// Resets the passssword.
+		/// Resets the password.
 		/// </summary>
-		/// <returns>The passssword.</returns>
+		/// <returns>The password.</returns>
 		/// <param name="oldPassword">Old password.</param>
 		/// <param name="newPassword">New password.</param>
 		/// <param name="newEnPv">New en pv.</param>
-		public System.Net.HttpStatusCode ResetPasssword ( string oldPassword, string newPassword, string newEnPv )
+		public System.Net.HttpStatusCode ResetPassword ( string oldPassword, string newPassword, string newEnPv )
 		{
 			var resetData = new Dictionary<string, string>();
 			resetData.Add( LocketConstant.LKT_RESET_OLD_PWD, oldPassword );
@@ -692,24 +692,24 @@ namespace LOCKet
 		/// <summary>
 		/// Shares the file.
 		/// </summary>
-		/// <returns><c>true</c> if this instance share file the specified fileid contactid encrykey authotype comment acccode copyref shareid; otherwise, <c>false</c>.</returns>
+		/// <returns><c>true</c> if this instance share file the specified fileid contactid encryptkey authotype comment accesscode copyref shareid; otherwise, <c>false</c>.</returns>
 		/// <param name="fileid">Fileid.</param>
 		/// <param name="contactid">Contactid.</param>
-		/// <param name="encrykey">Encrykey.</param>
+		/// <param name="encryptkey">Encryptkey.</param>
 		/// <param name="authotype">Authotype.</param>
 		/// <param name="comment">Comment.</param>
-		/// <param name="acccode">Acccode.</param>
+		/// <param name="accesscode">Accesscode.</param>
 		/// <param name="copyref">Copyref.</param>
 		/// <param name="shareid">Shareid.</param>
-		public bool ShareFile ( string fileid, string contactid, string encrykey, AuthoTypeEnum authotype, string comment,  string acccode, string copyref, string shareid )
+		public bool ShareFile ( string fileid, string contactid, string encryptkey, AuthoTypeEnum authotype, string comment,  string accesscode, string copyref, string shareid )
 		{
 			var restData = new Dictionary<string, object>(); 
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_ZFID, fileid );						  
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_REVID, contactid );
-			restData.Add( LocketConstant.LKT_SERVER_FIELD_KEY, encrykey );
+			restData.Add( LocketConstant.LKT_SERVER_FIELD_KEY, encryptkey );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_AUTHOTYPE, (int)authotype );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_COMMENT, comment );
-			restData.Add( LocketConstant.LKT_SERVER_FIELD_ACCESSCODE, acccode );
+			restData.Add( LocketConstant.LKT_SERVER_FIELD_ACCESSCODE, accesscode );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_COPYREF, copyref );
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_PAIRID, shareid ); 
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_ISPRIVATE, true ); 
@@ -774,7 +774,7 @@ namespace LOCKet
 		{ 
 			var restData = new Dictionary<string, string>();
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_CONTACT_ID, contactid ); 
-			HttpPut( Request_Type.REQ_MARK_CONACT_SHARE_MESSAGE, LocketDictionary.MakeJsonString<string>( restData ) );
+			HttpPut( Request_Type.REQ_MARK_CONTACT_SHARE_MESSAGE, LocketDictionary.MakeJsonString<string>( restData ) );
 		}
 
 		/// <summary>
@@ -784,7 +784,6 @@ namespace LOCKet
 		/// <param name="zfid">Zfid.</param>
 		public System.Net.HttpStatusCode NotifySnapRead ( string zfid)
 		{
-			string url = GetCompletedUrl ( Request_Type.REQ_NOTIFY_SNAPREAD ); 
 			var restData = new Dictionary<string, string>();  
 			restData.Add( LocketConstant.LKT_SERVER_FIELD_ZFID, zfid );
 			string response;
@@ -819,11 +818,11 @@ namespace LOCKet
 			return ( HttpStatusCode.NoContent == HttpDelete ( Request_Type.REQ_UNBIND_CLOUD_DISK, LocketDictionary.MakeJsonString( restData ), out response ) );
 		}
 
-		#region Locket Http request methord collection
-		void AppendPassCodeRequestHeader ( Request_Type reqMethord, HttpWebRequest request )
+		#region Locket Http request method collection
+		void AppendPassCodeRequestHeader ( Request_Type reqType, HttpWebRequest request )
 		{
 			if ( null == request ) return;
-			switch ( reqMethord ) 
+			switch ( reqType ) 
 			{ 
 				case Request_Type.REQ_AUTHO_HISTORY:
 				case Request_Type.REQ_FILEKEY_BY_ID:
@@ -844,10 +843,10 @@ namespace LOCKet
 					break;
 			} 
 		}  
-		void AppendRequestHeaders ( Request_Type reqMethord, HttpWebRequest request )
+		void AppendRequestHeaders ( Request_Type reqType, HttpWebRequest request )
 		{
 			if ( null == request ) return;
-			switch ( reqMethord ) 
+			switch ( reqType ) 
 			{ 
 				case Request_Type.REQ_SIGN_UP: 
 				case Request_Type.REQ_SIGN_IN: 
@@ -878,7 +877,7 @@ namespace LOCKet
 				case Request_Type.REQ_EVENTS_LATEST:
 				case Request_Type.REQ_SET_READ:
 				case Request_Type.REQ_NOTIFY_SNAPREAD:
-				case Request_Type.REQ_MARK_CONACT_SHARE_MESSAGE:
+				case Request_Type.REQ_MARK_CONTACT_SHARE_MESSAGE:
 				case Request_Type.REQ_GET_UNS:
 				case Request_Type.REQ_GET_LATEST_SHARE:
 				case Request_Type.REQ_GET_SENT_SHARE:
@@ -890,14 +889,14 @@ namespace LOCKet
 				case Request_Type.REQ_CANCEL_SHARE:
 				case Request_Type.REQ_UNBIND_CLOUD_DISK: 
 				case Request_Type.REQ_GET_FILE_SHARE_HISTORY_BYID: 
-					prepareHeader (  reqMethord, request ); 
+					prepareHeader (  reqType, request ); 
 					break;
 			} 
 		}  
-		void prepareHeader ( Request_Type reqMethord, HttpWebRequest request ) 
+		void prepareHeader ( Request_Type reqType, HttpWebRequest request ) 
 		{
 			bool IsLoginRequest = false;
-			switch ( reqMethord ) 
+			switch ( reqType ) 
 			{ 
 				case Request_Type.REQ_SIGN_UP:
 				case Request_Type.REQ_SIGN_IN:
@@ -907,10 +906,9 @@ namespace LOCKet
 					IsLoginRequest = true;
 					break;
 			}
-			string requestMethord = requestMethod[ reqMethord];
+			string strMethod = requestMethod[ reqType];
 			MethodInfo method = request.Headers.GetType().GetMethod(@"AddWithoutValidate", BindingFlags.NonPublic | BindingFlags.Instance );
-			MethodInfo methodToUse = method;
-			methodToUse.Invoke ( request.Headers, new object[]{ "Date", DateTime.UtcNow.ToString ( "R" ) } );
+			method.Invoke ( request.Headers, new object[]{ "Date", DateTime.UtcNow.ToString ( "R" ) } );
 			string strDate = request.Headers.Get ( "Date" );
 			var headers = request.Headers;
 			string strXZZHeaders = string.Empty; 
@@ -932,12 +930,12 @@ namespace LOCKet
 					strXZZHeaders += "\n";
 				} 
 			} 
-			string queryUrl = CallServerMethord ( reqMethord );
+			string queryUrl = BuildPath ( reqType );
 
 			string strAuthorization = string.Empty;
 			if ( ! IsLoginRequest )
 			{
-				strAuthorization = requestMethord + 
+				strAuthorization = strMethod + 
             	        "\n" +
 	                    strDate + 
 	                    "\n" +
@@ -945,7 +943,7 @@ namespace LOCKet
 	                    queryUrl;
 			} 
 			else
-				strAuthorization = requestMethord + 
+				strAuthorization = strMethod + 
 	                    "\n" +
 	                    strDate + 
 	                    "\n" + 
@@ -957,21 +955,21 @@ namespace LOCKet
 				new System.Security.Cryptography.HMACSHA1( 
                 	UTF8Encoding.UTF8.GetBytes( LocketCryptor.GetStrSHA1( LocketMac.GetMacAddress() ) ) ) )
 			{
-				string strBase64 = null; 
+				string strSignature = null; 
 				
 				byte[] hashBytes = myHmacsha1.ComputeHash ( UTF8Encoding.UTF8.GetBytes ( strAuthorization ) );
-				strBase64 = LocketCryptor.ByteToString( hashBytes ).ToLower();
-				request.Headers[ "Authorization" ] = "LOCKet " + strBase64; 
+				strSignature = LocketCryptor.ByteToString( hashBytes ).ToLower();
+				request.Headers[ "Authorization" ] = "LOCKet " + strSignature; 
 			}
 		} 
 		void StoreCookie (  HttpWebResponse response  )
 		{
 			if ( ! string.IsNullOrEmpty ( m_sidCookie ) )  return;
 
-			CookieCollection partncookiecollection  =  response.Cookies;
-			if ( null != partncookiecollection && ( m_sidCookie == string.Empty ) )
+			CookieCollection cookieCollection  =  response.Cookies;
+			if ( null != cookieCollection && ( m_sidCookie == string.Empty ) )
 			{ 
-				foreach ( System.Net.Cookie cookie in partncookiecollection )
+				foreach ( System.Net.Cookie cookie in cookieCollection )
 				{ 
 					if ( cookie.Name.Equals ( LocketConstant.LKT_SERVER_FIELD_COOKIE,
 						 System.StringComparison.CurrentCultureIgnoreCase ) )
@@ -1005,11 +1003,11 @@ namespace LOCKet
 			return httpRequest; 
 		} 
 		
-	    void SetMethordToDictionary (  Request_Type reqMethord, string methord )
+	    void SetRequestMethod (  Request_Type reqType, string method )
 		{
-			if ( requestMethod.ContainsKey ( reqMethord ) )
+			if ( requestMethod.ContainsKey ( reqType ) )
 				return;
-			requestMethod.Add ( reqMethord, methord );
+			requestMethod.Add ( reqType, method );
 		}
 		string PackageClientParam ( string url ) 
 		{
@@ -1026,17 +1024,16 @@ namespace LOCKet
 			return sb.ToString ();
 		}
 
-        bool CheckResponseSafe(Request_Type reqMethord, HttpWebResponse reqResponse)
+        bool CheckResponseSafe(Request_Type reqType, HttpWebResponse reqResponse)
         {
             bool bret = false;
             try
             {
                 string strResp = string.Empty;
-                WebHeaderCollection headers = reqResponse.Headers;
-                string strVallist = GetCheckValue(reqMethord, reqResponse);
+                string strSignature = GetCheckValue(reqType, reqResponse);
                 strResp = reqResponse.Headers[ "Authorization"];
                 strResp = strResp.Replace("LOCKet", "").Trim().ToLower();
-                bret = !string.IsNullOrEmpty(strVallist) && (strResp == strVallist) ;
+                bret = !string.IsNullOrEmpty(strSignature) && (strResp == strSignature) ;
             }
             catch
             {
@@ -1047,35 +1044,35 @@ namespace LOCKet
             }
             return bret;
         }
-        string GetCheckValue(Request_Type reqMethord, HttpWebResponse reqResponse)
+        string GetCheckValue(Request_Type reqType, HttpWebResponse reqResponse)
         {
-            string strVallist = string.Empty;
+            string strSignature = string.Empty;
             try
             {
-                string strMethod = requestMethod[reqMethord];
+                string strMethod = requestMethod[reqType];
                 string strStatus = ((int)reqResponse.StatusCode).ToString();
                 string strRespID = reqResponse.Headers["X-Response-ID"].ToString();
-                string strUrl = CallServerMethord(reqMethord);
+                string strUrl = BuildPath(reqType);
 
 
-                string strString2Sigin = strMethod + "\n" + strStatus + "\n" + strRespID + "\n" + strUrl;
+                string strToSign = strMethod + "\n" + strStatus + "\n" + strRespID + "\n" + strUrl;
                 HMACSHA1 myHmacsha1 = new System.Security.Cryptography.HMACSHA1(UTF8Encoding.UTF8.GetBytes(LocketCryptor.GetStrSHA1(strRespID + strRespID).ToLower()));
-                byte[] hashBytes = myHmacsha1.ComputeHash(UTF8Encoding.UTF8.GetBytes(strString2Sigin));
-                strVallist = LocketCryptor.ByteToString(hashBytes).ToLower();
+                byte[] hashBytes = myHmacsha1.ComputeHash(UTF8Encoding.UTF8.GetBytes(strToSign));
+                strSignature = LocketCryptor.ByteToString(hashBytes).ToLower();
             }
             catch
             {
             }
-            return strVallist;
+            return strSignature;
         }
 
-		HttpStatusCode HttpGet ( Request_Type reqMethord, string url, out string strRecv )
+		HttpStatusCode HttpGet ( Request_Type reqType, string url, out string strRecv )
 		{
-			SetMethordToDictionary ( reqMethord, "GET" );
+			SetRequestMethod ( reqType, "GET" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 			
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, url ) as HttpWebRequest;
+			HttpWebRequest request = GetHttpWebRequest( reqType, url );
 			request.Method = "GET";
 			Stream streamResult = null; 
 			HttpWebResponse response = null;
@@ -1088,7 +1085,7 @@ namespace LOCKet
 				using ( StreamReader sr = new StreamReader ( streamResult, Encoding.UTF8 ) ) 
 				{
 					strRecv = sr.ReadToEnd ();
-					if (CheckResponseSafe(reqMethord, response) == false)
+					if (CheckResponseSafe(reqType, response) == false)
                     {
                         strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1097,19 +1094,19 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}   
 			return dRetCode;
 		}
-		HttpStatusCode HttpPost ( Request_Type reqMethord, string content,  out string strRecv )
+		HttpStatusCode HttpPost ( Request_Type reqType, string content,  out string strRecv )
 		{
-			SetMethordToDictionary ( reqMethord, "POST" );
+			SetRequestMethod ( reqType, "POST" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 
-			string postUrl = GetCompletedUrl ( reqMethord ); 
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, postUrl ) as HttpWebRequest;
-			if ( reqMethord == Request_Type.REQ_SIGN_IN || reqMethord == Request_Type.REQ_SIGN_UP )
+			string postUrl = GetCompletedUrl ( reqType ); 
+			HttpWebRequest request = GetHttpWebRequest( reqType, postUrl );
+			if ( reqType == Request_Type.REQ_SIGN_IN || reqType == Request_Type.REQ_SIGN_UP )
 			{
 				request.UserAgent = string.Format ( "{0},{1},{2}", LocketMac.GetOsVersionString (), Environment.MachineName, Environment.MachineName );
 			}
@@ -1121,7 +1118,7 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb)
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 				return dRetCode;
 			}
 			reqStream.Write ( content );
@@ -1137,7 +1134,7 @@ namespace LOCKet
                 using (StreamReader sr = new StreamReader(streamResult, Encoding.UTF8))
                 {
                     strRecv = sr.ReadToEnd ();
-                    if (CheckResponseSafe(reqMethord, response) == false)
+                    if (CheckResponseSafe(reqType, response) == false)
                     {
                         strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1149,19 +1146,19 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}
 			content = string.Empty;
 			return dRetCode;
 		}
-		HttpStatusCode HttpPut (  Request_Type reqMethord, string content  )
+		HttpStatusCode HttpPut (  Request_Type reqType, string content  )
 		{
-			SetMethordToDictionary ( reqMethord, "PUT" );
+			SetRequestMethod ( reqType, "PUT" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			string strRecv = string.Empty;
 
-			string putUrl = GetCompletedUrl ( reqMethord ); 
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, putUrl ) as HttpWebRequest;
+			string putUrl = GetCompletedUrl ( reqType ); 
+			HttpWebRequest request = GetHttpWebRequest( reqType, putUrl );
 			request.Method = "PUT";
 			if ( ! string.IsNullOrEmpty ( content ) )
 			{
@@ -1172,7 +1169,7 @@ namespace LOCKet
 				}
 				catch ( WebException exWeb)
 				{
-					dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+					dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 					return dRetCode;
 				}
 				reqStream.Write ( content );
@@ -1188,7 +1185,7 @@ namespace LOCKet
 				       Encoding.GetEncoding ( "ASCII" ) ) )
 				{
 					strRecv = sr.ReadToEnd ();
-					if (CheckResponseSafe(reqMethord, response) == false)
+					if (CheckResponseSafe(reqType, response) == false)
                     {
 						strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1198,19 +1195,19 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}
 			content = string.Empty;
 			return dRetCode;
 		}
-		HttpStatusCode HttpDelete ( Request_Type reqMethord, string content,  out string strRecv )
+		HttpStatusCode HttpDelete ( Request_Type reqType, string content,  out string strRecv )
 		{
-			SetMethordToDictionary ( reqMethord, "DELETE" );
+			SetRequestMethod ( reqType, "DELETE" );
 			HttpStatusCode dRetCode = HttpStatusCode.ExpectationFailed;
 			strRecv = string.Empty;
 
-			string deleteUrl = GetCompletedUrl ( reqMethord ); 
-			HttpWebRequest request = GetHttpWebRequest( reqMethord, deleteUrl ) as HttpWebRequest;
+			string deleteUrl = GetCompletedUrl ( reqType ); 
+			HttpWebRequest request = GetHttpWebRequest( reqType, deleteUrl );
 			request.Method = "DELETE";
 			StreamWriter reqStream = null; 
 			try{
@@ -1218,7 +1215,7 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb)
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 				return dRetCode;
 			}
 			reqStream.Write ( content );
@@ -1234,7 +1231,7 @@ namespace LOCKet
 				using ( StreamReader sr = new StreamReader ( streamResult, Encoding.UTF8 ) )
 				{
 					strRecv = sr.ReadToEnd ();
-					if (CheckResponseSafe(reqMethord, response) == false)
+					if (CheckResponseSafe(reqType, response) == false)
                     {
 						strRecv = string.Empty;
                         dRetCode = HttpStatusCode.InternalServerError;
@@ -1245,13 +1242,13 @@ namespace LOCKet
 			}
 			catch ( WebException exWeb) 
 			{
-                dRetCode = ProcWebException(dRetCode, exWeb, reqMethord);
+                dRetCode = ProcWebException(dRetCode, exWeb, reqType);
 			}
 			content = string.Empty;
 			return dRetCode;
 		}
 
-        System.Net.HttpStatusCode ProcWebException(System.Net.HttpStatusCode defCode, WebException exWeb, Request_Type reqMethord)
+        System.Net.HttpStatusCode ProcWebException(System.Net.HttpStatusCode defCode, WebException exWeb, Request_Type reqType)
         {
             var exStatus = exWeb.Status;
             if (null != exWeb.Response)
@@ -1261,7 +1258,7 @@ namespace LOCKet
                 {
                     case System.Net.HttpStatusCode.Unauthorized:
                         {
-                            if (reqMethord != Request_Type.REQ_SIGN_IN)
+                            if (reqType != Request_Type.REQ_SIGN_IN)
                             {
                                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_NETWORK, LocketString.LoadLktString("IDR_STR_ERROR_SESSION"));
                                 LocketMsgEmitter.SignOut();
@@ -1327,7 +1324,7 @@ namespace LOCKet
             return defCode;
         }
 		#endregion
-		#region Clear All Recourse
+		#region Clear All Resource
 		void ClearMember ( )
 		{
 			m_sidCookie = string.Empty;
@@ -1338,11 +1335,11 @@ namespace LOCKet
 			obj = string.Empty;
 		}
 		#endregion
-		#region SerK3
-		string CallServerMethord ( Request_Type reqMethord )
+		#region Request paths
+		string BuildPath ( Request_Type reqType )
 		{
 			StringBuilder sb = new StringBuilder( "/api/1" );
-			switch (reqMethord)
+			switch (reqType)
 			{
 				case Request_Type.REQ_SIGN_UP:
 					sb.Append ( "/users/sign_up" );
@@ -1457,7 +1454,7 @@ namespace LOCKet
 				case Request_Type.REQ_MARK_SENT_SHARE_MESSAGE:
 					sb.Append ( "/secret_shares/desktop/set_outbox_read" );
 					break;
-				case Request_Type.REQ_MARK_CONACT_SHARE_MESSAGE:
+				case Request_Type.REQ_MARK_CONTACT_SHARE_MESSAGE:
 					sb.Append ( "/secret_shares/desktop/set_inbox_read" );
 					break;
 				case Request_Type.REQ_SHARE_FILE:
@@ -1488,7 +1485,7 @@ namespace LOCKet
 		}
 		string GetCompletedUrl ( Request_Type e )
 		{
-			return (m_httpServerAddr + CallServerMethord ( e ));
+			return (m_httpServerAddr + BuildPath ( e ));
 		} 
 		#endregion
 	} 
