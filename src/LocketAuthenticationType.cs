@@ -2,9 +2,9 @@ namespace LOCKet
 {
   public enum LocketAuthenticationType
   {
-    LKT_VIEW = 201, // 0x000000C9
-    LKT_AUTH = 202, // 0x000000CA
-    LKT_DECRYPT = 203, // 0x000000CB
-    LKT_SHARE = 204, // 0x000000CC
+    LKT_VIEW = 201,
+    LKT_AUTH = 202,
+    LKT_DECRYPT = 203,
+    LKT_SHARE = 204,
   }
 }
