@@ -1,24 +1,5 @@
 namespace LOCKet
 {
-    public partial class LocketAboutWindow : LOCKet.Controls.LocketBoardlessWindow
-    {
-        public LocketAboutWindow() : base("LocketAboutWindow", false)
-        {
-            InitializeComponent();
-        }
-        private void OnTermsRequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
-        {
-            string s = "https://www.minelin.example/support/termsOfService";
-            System.Diagnostics.Process.Start(s);
-        }
-        protected override void OnClose(object sender, System.EventArgs e)
-        {
-            Dismiss(true);
-        }
-    }
-}
-namespace LOCKet
-{
     public partial class LocketAuthoNotifyWindow : System.Windows.Controls.UserControl
     {
         private bool isClosing;
