@@ -34,7 +34,7 @@ namespace LOCKet
         {
         }
 
-        private void ShowCustomeBalloon(string message, LocketMsgType type)
+        private void ShowCustomBalloon(string message, LocketMsgType type)
         {
             if (true != LocketDataCenter.Instance.IniReader.GetFieldBoolValue(LocketConstant.LKT_INI_SETTINGS, LocketConstant.LKT_INI_PROMPT)) return;
             System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate
@@ -132,22 +132,22 @@ namespace LOCKet
         }
         public void SetErrorMsg(LocketMsgType type)
         {
-            ShowCustomeBalloon(GetTypeMessage(type), type);
+            ShowCustomBalloon(GetTypeMessage(type), type);
         }
         public void SetFileErrorMsg(LocketMsgType type, string file)
         {
             string filename = System.IO.Path.GetFileName(file);
-            string errorMsg = GetTypeMessage((type));
+            string errorMsg = GetTypeMessage(type);
             if (0 == errorMsg.Trim().Length) return;
             errorMsg += " ";
             errorMsg += filename;
             if (!string.IsNullOrEmpty(errorMsg))
-                ShowCustomeBalloon(errorMsg, type);
+                ShowCustomBalloon(errorMsg, type);
         }
 
         public void SetCustomMsg(LocketMsgType type, string msg)
         {
-            ShowCustomeBalloon(msg, type);
+            ShowCustomBalloon(msg, type);
         }
 
         public void SendSignOutMsg()

@@ -47,10 +47,10 @@ namespace LOCKet
 			set { SetValue(NotifyMsgTypeProperty, value); }
 		}
 
-		private bool _loaded;
+		private bool _isClosing;
         public LocketNotifyPanel(LocketMsgType type)
         {
-            _loaded = false;
+            _isClosing = false;
             InitializeComponent();
             TaskbarIcon.AddBalloonClosingHandler(this, OnBalloonClosing);
             NotifyMsgType = type;
@@ -59,14 +59,14 @@ namespace LOCKet
         private void OnBalloonClosing(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            _loaded = true;
+            _isClosing = true;
         }
 
         private void OnBalloonContentMouseEnter(object sender, MouseEventArgs e)
         {
         }
 
-        private void balloonTimer_Tick(object sender, EventArgs e)
+        private void OnFadeOutCompleted(object sender, EventArgs e)
         {
             var popup = (Popup)this.Parent;
             popup.IsOpen = false;
