@@ -39,16 +39,16 @@ namespace LOCKet {
             this.okbtn.Focus();
         }
 
-        private void window_MouseDown(object e, RoutedEventArgs o) {
+        private void cancel(object sender, RoutedEventArgs e) {
             close(null, null);
         }
 
-        void confirm(object e, RoutedEventArgs o) {
+        void confirm(object sender, RoutedEventArgs e) {
             this.HasConfirmed = true;
             this.Dismiss(true);
         }
 
-        void close(object e, RoutedEventArgs o) {
+        void close(object sender, RoutedEventArgs e) {
             this.HasConfirmed = false;
             this.Dismiss(true);
         }

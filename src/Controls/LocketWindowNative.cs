@@ -20,9 +20,9 @@ namespace LOCKet.Controls
         [DllImport("User32.dll", EntryPoint = "GetForegroundWindow")]
         private static extern IntPtr GetForegroundWindow();
         [DllImport("User32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        static extern uint GetWindowThreadProcessId(IntPtr p0, IntPtr p1);
+        static extern uint GetWindowThreadProcessId(IntPtr hWnd, IntPtr lpdwProcessId);
         [DllImport("User32.dll", EntryPoint = "AttachThreadInput")]
-        static extern bool AttachThreadInput(uint p0, uint p1, bool p2);
+        static extern bool AttachThreadInput(uint idAttach, uint idAttachTo, bool fAttach);
         [DllImport("User32.dll", EntryPoint = "SetWindowPos")]
         public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
 
