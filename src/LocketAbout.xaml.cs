@@ -8,8 +8,7 @@ namespace LOCKet
         }
         private void OnTermsRequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            string s = "https://www.minelin.example/support/termsOfService";
-            System.Diagnostics.Process.Start(s);
+            System.Diagnostics.Process.Start("https://www.minelin.example/support/termsOfService");
         }
         protected override void OnClose(object sender, System.EventArgs e)
         {

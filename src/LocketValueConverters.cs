@@ -9,8 +9,7 @@ namespace LOCKet
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string assetsPath = @".\authorized.png";
-            return assetsPath; 
+            return @".\authorized.png";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -47,7 +47,7 @@ namespace LOCKet.Controls
             );
 
             IntPtr desregion = Win32GuiApi.CreateRectRgn(0, 0, 0, 0);
-            int rs = Win32GuiApi.CombineRgn(desregion, mainregion, subregion, 2);
+            Win32GuiApi.CombineRgn(desregion, mainregion, subregion, Win32GuiApi.RGN_OR);
             Win32GuiApi.SetWindowRgn(windowPtr, desregion, true);
             if (null != this.OnWindowClipped)
                 this.OnWindowClipped();
