@@ -229,12 +229,11 @@ namespace LOCKet
         {
             string fileId = e.Argument.ToString();
 
-            List<Dictionary<string, object>> authoInfo = new List<Dictionary<string, object>>();
-            authoInfo = LocketDataCenter.Instance.Server.GetAuthorizeHistory(fileId);
+            List<Dictionary<string, object>> authoInfo = LocketDataCenter.Instance.Server.GetAuthorizeHistory(fileId);
 
             foreach (Dictionary<string, object> info in authoInfo)
             {
-                bool isStarred = (bool)info[LocketConstant.LKT_SERVER_STATUS_AUTHO];
+                bool isAuthorized = (bool)info[LocketConstant.LKT_SERVER_STATUS_AUTHO];
 
                 object authoTime;
                 info.TryGetValue(LocketConstant.LKT_SERVER_FIELD_TIME, out authoTime);
@@ -248,11 +247,11 @@ namespace LOCKet
                     AuthoTime = authoTime == null ? LocketString.LoadLktString("IDR_STR_TP_UNAUTHO") : authoTime.ToString(),
 
                     Permission = Convert.ToInt32(info[LocketConstant.LKT_SERVER_FIELD_AUTHOTYPE].ToString()),
-                    IsAuthorized = isStarred,
+                    IsAuthorized = isAuthorized,
                 };
 
                 ResetPermissionByDoc(friend.Phone, friend.Name);
-                if (false == isStarred)
+                if (false == isAuthorized)
                 {
                     friend.IsAuthorized = false;
                     friend.Permission = (int)ContactPermission.LKT_CONTACT_PERMISSION_UNAUTHO;
@@ -442,7 +441,7 @@ namespace LOCKet
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void PermissioCombox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void PermissionCombox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             //firstly check the document type to rediect invisible combo options.
             if (false == this.SupportSpecialPermission)
@@ -457,11 +456,11 @@ namespace LOCKet
             if (e.RemovedItems.Count > 0) //only one combo selection event
             {
                 ComboBox currentCombo = ((ComboBox)sender);
-                LocketContact cantact = GetRelativeContactFromCombo(currentCombo);
+                LocketContact contact = GetRelativeContactFromCombo(currentCombo);
 
                 //check the check box (UI avaliable)
-                cantact.IsSelected = true;
-                AdjustAuthoList(cantact, true);
+                contact.IsSelected = true;
+                AdjustAuthoList(contact, true);
             }
         }
 
