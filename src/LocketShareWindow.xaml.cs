@@ -104,9 +104,9 @@ namespace LOCKet
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            Thread uploadThread = new Thread(this.LoadUserContactProc);
-            uploadThread.IsBackground = true;
-            uploadThread.Start();
+            Thread loadThread = new Thread(this.LoadUserContactProc);
+            loadThread.IsBackground = true;
+            loadThread.Start();
         }
 
         private void OnPhonePreviewKeyDown(object sender, TextCompositionEventArgs e)
@@ -150,15 +150,15 @@ namespace LOCKet
 			{
                 if (text.ToUpper().Equals(c.Phone.ToUpper()))
                 {
-                    for (int i = 0; i < this.ContatsListBox.Items.Count; i++)
+                    for (int i = 0; i < this.ContactsListBox.Items.Count; i++)
 				    {
-                         ListBoxItem listitem =  (ListBoxItem)this.ContatsListBox.ItemContainerGenerator.ContainerFromIndex(i);
+                         ListBoxItem listitem =  (ListBoxItem)this.ContactsListBox.ItemContainerGenerator.ContainerFromIndex(i);
                          if (null == listitem) continue;
                          string phone = ((LocketContact)listitem.DataContext).Phone;
                          if (text.ToUpper().Equals(phone.ToUpper()))
                          {
-                             this.ContatsListBox.SelectedIndex = i;
-                             this.ContatsListBox.UpdateLayout();
+                             this.ContactsListBox.SelectedIndex = i;
+                             this.ContactsListBox.UpdateLayout();
                              break;
                          }
 				    }
@@ -215,23 +215,19 @@ namespace LOCKet
 
         private List<string> GetSelectedContactsID()
         {
-            List<LocketContact> users = new List<LocketContact>();
             List<string> list = new List<string>();
             foreach (LocketContact item in this.Contacts)
             {
                 if (item.IsSelected)
                 {
                     list.Add(item.FriendId);
-                    users.Add(item);
                 }
             }
             return list;
         }
 
-        private bool ProceedExitingShares(LocketFile file, AuthoTypeEnum autho)
+        private bool ProceedExistingShares(LocketFile file, AuthoTypeEnum autho)
         {
-            bool isExisting = false;
-
             List<LocketContact> friends = this.GetSelectedContacts();
             List<string> existFriendIds = this.GetSelectedContactsID();
 
@@ -258,8 +254,7 @@ namespace LOCKet
                     }
                 }
             }
-            isExisting = 0 == friends.Count;
-            return isExisting;
+            return 0 == friends.Count;
         }
 
         private void UploadFileToCloud()
@@ -288,7 +283,7 @@ namespace LOCKet
                 return;
             }
             
-            if (!this.ProceedExitingShares(file, autho))
+            if (!this.ProceedExistingShares(file, autho))
                 file.EnFilePath = this.mTaskArg.TaskFile;
 
             this.Msg4Share (file, autho);
@@ -441,7 +436,7 @@ namespace LOCKet
                             PublicKey = LocketDictionary.GetStringValue(content, LocketConstant.LKT_SERVER_FIELD_PK),
                             IsAuthorized = false,
                             IsSelected = true,
-                            IsTemp = LocketDictionary.GetBoolValue(content,"isTemp")
+                            IsTemp = LocketDictionary.GetBoolValue(content, LocketConstant.LKT_SERVER_FIELD_ISTEMP)
                         };
 
                     if (contact.IsTemp)
