@@ -16,8 +16,8 @@ namespace LOCKet
         private string _progressRemainTime;
         private string percentString;
         private string cancelString;
-        private bool IsCancel;
-        private LocketMsgType ActionMsgType;
+        private bool _isCancel;
+        private LocketMsgType _actionType;
         public event Action<LOCKet.Task.TaskInfoStruc> CompleteEvent;
         public event Action CancelEvent;
 
@@ -35,11 +35,11 @@ namespace LOCKet
         public bool IsCancelled
         {
             get {
-                lock (this) return IsCancel;
+                lock (this) return _isCancel;
             }
             set
             {
-                lock (this) IsCancel = value;
+                lock (this) _isCancel = value;
             }
         }
 
@@ -60,12 +60,12 @@ namespace LOCKet
         {
             get
             {
-                return ActionMsgType;
+                return _actionType;
             }
             set
             {
                 this.RaisePropertyChangingEvent("ActionType");
-                ActionMsgType = value;
+                _actionType = value;
                 this.RaisePropertyChangedEvent("ActionType");
             }
         }
@@ -202,11 +202,11 @@ namespace LOCKet
         internal void PostProgressAdd(int value)
         {
             this.Progress += value;
-            float tmp1 = Convert.ToSingle(_progress);
-            float tmp2 = Convert.ToSingle(_progressMax);
-            float tmp = tmp1 / tmp2 * 100;
-            int tmp3 = float.IsNaN(tmp)?0:Convert.ToInt32(tmp);
-            this.ProgressMessage = string.Format(percentString, tmp3);
+            float progress = Convert.ToSingle(_progress);
+            float progressMax = Convert.ToSingle(_progressMax);
+            float percent = progress / progressMax * 100;
+            int percentValue = float.IsNaN(percent)?0:Convert.ToInt32(percent);
+            this.ProgressMessage = string.Format(percentString, percentValue);
         }
 
         internal void PostProgressCancel()
