@@ -87,11 +87,11 @@ namespace LOCKet.Model
                 _FileName = value;
                 if (!String.IsNullOrEmpty(value))
                 {
-                    FileTypeReference FTR = new FileTypeReference();
-                    DocType tmpDT = FTR.GetDocType(FileName);
-                    if (DocType.OFFICE == tmpDT)
-                        tmpDT = FTR.GetDetailOfficeType(FileName);
-                    FileType = tmpDT;
+                    FileTypeReference typeReference = new FileTypeReference();
+                    DocType docType = typeReference.GetDocType(FileName);
+                    if (DocType.OFFICE == docType)
+                        docType = typeReference.GetDetailOfficeType(FileName);
+                    FileType = docType;
                 }
                 OpenTooltip = LocketString.LoadLktString("IDR_TP_OPEN_BY_CLICK") + FileName;
                 RaisePropertyChangedEvent("FileName");
@@ -436,13 +436,13 @@ namespace LOCKet.Model
             _contacts = contacts;
             _file = file;
             this.FileHash = LocketCryptor.GetFileSHA1(FilePath);
-            string ts_oauth_token = LocketDataCenter.Instance.VDiskServer.GetBackedAccessToken();
+            string accessToken = LocketDataCenter.Instance.VDiskServer.GetBackedAccessToken();
             string url = LocketConstant.VDISK_URL_UPLOAD + Path.GetFileName(FilePath);
-            url = LocketString.AddQueryParameter(url, LocketConstant.VDISK_FIELD_ACCESSTOKEN, ts_oauth_token);
+            url = LocketString.AddQueryParameter(url, LocketConstant.VDISK_FIELD_ACCESSTOKEN, accessToken);
             url = LocketString.AddQueryParameter(url, "overwrite", "false");
             url = LocketString.AddQueryParameter(url, "sha1", FileHash);
             url = LocketString.AddQueryParameter(url, "size", LocketFile.GetFileSize(FilePath).ToString());
-            if (!IsCanceled && !String.IsNullOrEmpty(ts_oauth_token))
+            if (!IsCanceled && !String.IsNullOrEmpty(accessToken))
             {
                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_UPLOAD, LocketString.LoadLktString("IDR_STR_PROMOT_SECURE_UPLOAD"));
                 WebClientObj = new WebClient();
@@ -504,7 +504,7 @@ namespace LOCKet.Model
             else
             {
                 string path = LocketDictionary.GetStringValue(result, "path");
-                ProcessUploadFileComplateAndCreateACL(path);
+                ProcessUploadFileCompleteAndCreateACL(path);
 
             }
 
@@ -512,7 +512,7 @@ namespace LOCKet.Model
             IsUploading = false;
         }
 
-        private void ProcessUploadFileComplateAndCreateACL(string vdiskFilePath)
+        private void ProcessUploadFileCompleteAndCreateACL(string vdiskFilePath)
         {
             if (!string.IsNullOrEmpty(vdiskFilePath))
             {
@@ -594,7 +594,7 @@ namespace LOCKet.Model
                 LocketMsgEmitter.SendDesktopMsg(LocketMsgType.LKT_DOWNLOAD, msg);
             }
         }
-        private void CompledDownloadFile(Object sender, AsyncCompletedEventArgs e)
+        private void CompletedDownloadFile(Object sender, AsyncCompletedEventArgs e)
         {
             if (IsCanceled || e.Cancelled)
             {
@@ -651,7 +651,7 @@ namespace LOCKet.Model
                 WebClientObj = new WebClient();
                 Uri url = new Uri(downloadAddr);
                 WebClientObj.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
-                WebClientObj.DownloadFileCompleted += new AsyncCompletedEventHandler(CompledDownloadFile);
+                WebClientObj.DownloadFileCompleted += new AsyncCompletedEventHandler(CompletedDownloadFile);
                 WebClientObj.DownloadFileAsync(url, _FilePathTemp);
             }
             else { IsDownloading = IsTransforming = IsCanceled = false; }
