@@ -110,13 +110,13 @@ namespace LOCKet
             }
         }
 
-        private bool isUpdateing;
+        private bool isUpdating;
         public bool IsUpdating
         {
-            get { return isUpdateing; }
+            get { return isUpdating; }
             set
             {
-                isUpdateing = value;
+                isUpdating = value;
                 RaisePropertyChangedEvent("IsUpdating");
             }
         }
@@ -156,13 +156,13 @@ namespace LOCKet
             }
         }
 
-        private bool isSeperator;
+        private bool isSeparator;
         public bool IsSeparator
         {
-            get { return isSeperator; }
+            get { return isSeparator; }
             set
             {
-                isSeperator = value;
+                isSeparator = value;
                 RaisePropertyChangedEvent("IsSeparator");
             }
         }

@@ -643,9 +643,7 @@ namespace LOCKet
         {
             List<LocketShareEvent> myShareEvents = _outboxDb.LoadSentItemsFromCache();
 
-            List<LocketShareEvent> temp = SortRecords(myShareEvents);
-
-            SortAndDisplayReceivedRecords(temp);
+            SortAndDisplayReceivedRecords(SortRecords(myShareEvents));
         }
 
         private void LoadMyShare()
