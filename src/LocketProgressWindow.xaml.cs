@@ -111,9 +111,9 @@ namespace LOCKet
             this.m_pViewModel.LocketTask = this.m_TaskInfo;
             this.Open();
 
-            Thread ThreadTaskIn = new Thread(TaskWorkThreadProc);
-            ThreadTaskIn.IsBackground = true;
-            ThreadTaskIn.Start();
+            Thread taskThread = new Thread(TaskWorkThreadProc);
+            taskThread.IsBackground = true;
+            taskThread.Start();
         }
 
 
